@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PanelScript : MonoBehaviour
+{
+    public Transform ChildHolder;
+}

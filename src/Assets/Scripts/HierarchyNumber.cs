@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HierarchyNumber : MonoBehaviour
+{
+    public int number;
+    public string WhichPanel;
+}

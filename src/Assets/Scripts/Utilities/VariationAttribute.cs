@@ -1,0 +1,27 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+
+public class VariationAttribute : MonoBehaviour
+{
+    public TMP_InputField VariationName, VariationOptions;
+
+    public string[] options;
+
+    private void FixedUpdate()
+    {
+        if (VariationOptions.text != null && VariationOptions.text.Length > 0)
+        {
+            options = VariationOptions.text.Split(",");
+        }
+    }
+    public void UpdateOptions()
+    {
+        AddStockGroup.instance.UpdateAttributesOptions();
+    }
+    public void Delete()
+    {
+        Destroy(this.gameObject);
+        AddStockGroup.instance.UpdateAttributesOptions();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class MessageTemplateData
+{
+    public int type;
+    public string[] variables;
+    public string message;
+}
