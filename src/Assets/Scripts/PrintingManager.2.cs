@@ -7,7 +7,6 @@ using UnityEngine.Networking;
 using TMPro;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using iTextSharp.text.io;
 using System.IO.Compression;
 public partial class PrintingManager : MonoBehaviour
 {

@@ -658,12 +658,12 @@ public partial class PrintingManager : MonoBehaviour
 
   public void GenerateBill()
   {
-    size = new PageSize();
+    size = LETTER;
   }
 
   public void GenerateFile()
   {
-    size = new PageSize();
+    size = LETTER;
     // Check if the file exists, and if so, delete it
     if (File.Exists(path))
     {

@@ -14,6 +14,7 @@ using UnityEngine.UI;
 
 public class TallyBillFetcher : MonoBehaviour
 {
+    public enum GST { IGSTRATE, CGSTRATE, SGSTRATE, CESSRATE }
     [System.Serializable]
 
     public class TallyBillData
@@ -40,10 +41,10 @@ public class TallyBillFetcher : MonoBehaviour
         [JsonProperty("VCHENTRYMODE")]
         public string InvoiceMode;
         [JsonProperty("ALLINVENTORYENTRIES.LIST")]
-        [JsonConverter(typeof(SingleOrArrayConverter<TallyInventoryItems>))]
+        [JsonConverter(typeof(SingleOrArray<TallyInventoryItems>))]
         public List<TallyInventoryItems> InventoryItems;
         [JsonProperty("ALLLEDGERENTRIES.LIST")]
-        [JsonConverter(typeof(SingleOrArrayConverter<TallyPaymentDetails>))]
+        [JsonConverter(typeof(SingleOrArray<TallyPaymentDetails>))]
         public List<TallyPaymentDetails> paymentDetails;
         [JsonProperty("BASICSHIPDOCUMENTNO")]
         public string DispatchDocNumber;
@@ -90,7 +91,7 @@ public class TallyBillFetcher : MonoBehaviour
         [JsonProperty("TEMPGSTCESSQTYRATE")]
         public string CESSRate2;
         [JsonProperty("BATCHALLOCATIONS.LIST")]
-        [JsonConverter(typeof(SingleOrArrayConverter<TallyBatch>))]
+        [JsonConverter(typeof(SingleOrArray<TallyBatch>))]
         public List<TallyBatch> Batches;
         [JsonProperty("RATEDETAILS.LIST")]
         public List<ProductGSTDetails> gstDetails;
@@ -101,7 +102,7 @@ public class TallyBillFetcher : MonoBehaviour
     public class productDescription
     {
         [JsonProperty("BASICUSERDESCRIPTION")]
-        [JsonConverter(typeof(SingleOrArrayConverter<string>))]
+        [JsonConverter(typeof(SingleOrArray<string>))]
         public List<string> productDescption;
     }
 
@@ -138,7 +139,7 @@ public class TallyBillFetcher : MonoBehaviour
     [System.Serializable]
     public class AddressList
     {
-        [JsonConverter(typeof(SingleOrArrayConverter<string>))]
+        [JsonConverter(typeof(SingleOrArray<string>))]
         public List<string> ADDRESS;
     }
 

@@ -64,7 +64,7 @@ public class BillData
         netRevenue = billManager.netRevenue;
         spending = billManager.totalSpendings;
         BillTime = billManager.billingTime;
-        if(billManager.billType == BillingManager.BillType.SalesBill || billManager.billType == BillingManager.BillType.DebitNote)
+        if(billManager.billType == BillingManager.BillType.SalesInvoice || billManager.billType == BillingManager.BillType.DebitNote)
         {
             netDue = billManager.AmountDue;
         }
@@ -121,7 +121,7 @@ public class BillData
             transactionIds.Add(transcationDetail.transcationDeteails.TransactionID, transcationDetail.transcationDeteails.TransactionID);
         }
         originalInvoiceNumber = billManager.originalInvoiceNumber;
-        if(netDue != 0 && billManager.billType == BillingManager.BillType.SalesBill)
+        if(netDue != 0 && billManager.billType == BillingManager.BillType.SalesInvoice)
         {
             dueDay = billManager.DueDateInput.day.ToString();
             dueMonth = billManager.DueDateInput.month.ToString();

@@ -38,9 +38,12 @@ public class BusinessManager : MonoBehaviour
         {
             GameObject go = Instantiate(BusinessPrefab, Vector3.zero, Quaternion.identity);
             go.transform.SetParent(BusinessParent, false);
+            go.GetComponent<BusinessesButton>().userid = userid;
+            go.GetComponent<BusinessesButton>().BusinessName = Business;
         }
         go1 = Instantiate(AddBusinessButtonPrefab, Vector3.zero, Quaternion.identity);
         go1.transform.SetParent(BusinessParent, false);
+        go1.GetComponent<AddBusinessButton>().BusinessPage = AddBusinessPanel;
     }
     public void AddBusinessButton()
     {

@@ -8,7 +8,7 @@ using System.Text;
 using System.IO;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using GenerateEwayBill;
+using static GenerateEwayBill;
 
 public class OldInvoicePage : MonoBehaviour
 {

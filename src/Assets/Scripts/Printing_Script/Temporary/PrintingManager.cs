@@ -18,7 +18,7 @@ public partial class PrintingManager : MonoBehaviour
     public static PrintingManager instance;
 
     public string path;
-    public PageSize size;
+    public Rectangle size;
 
     public WhatsAppSender sender;
 

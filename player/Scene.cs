@@ -1,0 +1,72 @@
+// The Unity player's part: points the settings at this machine, starts (or finds) the services,
+// and builds the scene the editor would have made: the app's managers, their fields filled by the
+// engine stand-in's rules, and the inspector values the jobs need.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Services;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+
+namespace Player
+{
+    public static class Scene
+    {
+        public static readonly Assembly App = typeof(DatabaseManager).Assembly;
+        public static ServicesServer Server { get; private set; }
+
+        /// <summary>Settings for this machine: data folders under <paramref name="home"/>, and every web
+        /// request sent to the services at <paramref name="servicesUrl"/> (started here when null).</summary>
+        public static void Start(string home, string servicesUrl = null, string dataFile = null)
+        {
+            home = Path.GetFullPath(home);
+            Default("UNITY_DATA_PATH", Path.Combine(home, "Data"));
+            Default("UNITY_PERSISTENT_DATA_PATH", Path.Combine(home, "PersistentData"));
+            Default("UNITY_TEMPORARY_CACHE_PATH", Path.Combine(home, "Temp"));
+            Default("UNITY_STREAMING_ASSETS_PATH", Path.Combine(AppContext.BaseDirectory, "StreamingAssets"));
+            if (servicesUrl == null)
+            {
+                Server = ServicesServer.Start(0, dataFile);
+                servicesUrl = Server.BaseUrl;
+            }
+            Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", servicesUrl);
+            Engine.Init();
+            SceneManager.sceneBuilder = Build;
+        }
+
+        static void Default(string name, string value)
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(name))) Environment.SetEnvironmentVariable(name, value);
+        }
+
+        public static void Stop()
+        {
+            Engine.Clear();
+            Server?.Dispose();
+            Server = null;
+        }
+
+        /// <summary>Builds a scene: the main app (build index 0) or the self-updater ("Updater").</summary>
+        public static void Build(UnityEngine.SceneManagement.Scene scene)
+        {
+            if (scene.name == "Updater")
+            {
+                new GameObject("DownloadHandler").AddComponent<DownloadHandler>();
+                return;
+            }
+            foreach (var type in Managers()) Engine.FindOrCreate(type);
+            Inspector.Apply();
+        }
+
+        // Every MonoBehaviour of the build with a static instance/Instance of its own type.
+        static Type[] Managers() => App.GetTypes()
+            .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType)
+            .Where(t => t.GetField("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.FieldType == t
+                     || t.GetField("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.FieldType == t
+                     || t.GetProperty("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.PropertyType == t
+                     || t.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.PropertyType == t)
+            .OrderBy(t => t.Name).ToArray();
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class MessagingSettings
+{
+    public MessageTemplateData reminderMessageData;
+    public MessageTemplateData documentMessageData;
+}

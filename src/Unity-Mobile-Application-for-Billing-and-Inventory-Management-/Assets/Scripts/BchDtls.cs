@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class BchDtls
+{
+    public string Nm;
+}
