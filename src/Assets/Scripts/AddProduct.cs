@@ -206,10 +206,11 @@ public class BillItemData
         double actualAmount = (quantityPrice * 100) / (100f + taxrate);
         taxableAmount = actualAmount;
         
-        this.CGST = taxableAmount * product.cgst / 100;
-        this.SGST = taxableAmount * product.sgst / 100;
-        this.CESS = taxableAmount* product.cess/100;
-        this.IGST = taxableAmount * product.igst / 100;
+        this.GST = product.gst;
+        this.CGST = product.cgst;
+        this.SGST = product.sgst;
+        this.CESS = product.cess;
+        this.IGST = product.gst;
 
         this.totalPrice = quantityPrice * Quantity;
     }

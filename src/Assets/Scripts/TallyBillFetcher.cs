@@ -203,6 +203,7 @@ public class TallyBillFetcher : MonoBehaviour
     {
         TallyBills = null;
         LedgerFloills = new ImportedBills();
+        allLedgerFloBills.Clear();
     }
 
     private IEnumerator FetchTallyVouchers(string dateFrom, string dateTo)
@@ -313,7 +314,8 @@ public class TallyBillFetcher : MonoBehaviour
 
     public void ImportBillData(string jsonData)
     {
-        JArray partyArray = (JArray)JObject.Parse(jsonData)["BODY"]?["DATA"]?["TALLYMESSAGE"];
+        JToken messages = (JObject.Parse(jsonData)["BODY"]?["DATA"] as JObject)?["TALLYMESSAGE"];
+        JArray partyArray = messages as JArray ?? (messages == null ? new JArray() : new JArray(messages));
 
         TallyBills = JsonConvert.DeserializeObject<TallyBillData[]>(partyArray.ToString());
 
@@ -341,6 +343,7 @@ public class TallyBillFetcher : MonoBehaviour
         LedgerFloills.CreditNotes = new List<BillData>();
         LedgerFloills.PurchaseBills = new List<BillData>();
         LedgerFloills.DebitNotes = new List<BillData>();
+        allLedgerFloBills.Clear();
         yield return new WaitForEndOfFrame();
         for (int i = 0; i < Tbills.Length; i++)
         {
@@ -348,26 +351,26 @@ public class TallyBillFetcher : MonoBehaviour
             {
                 BillData b = new BillData(Tbills[i]);
                 LedgerFloills.SalesInvoices.Add(b);
-                allLedgerFloBills.Add(b);
+                if (import_SI.isOn) allLedgerFloBills.Add(b);
             }
 
             if (Tbills[i].VOUCHER.VCHTYPE == "Credit Note")
             {
                 BillData b = new BillData(Tbills[i]);
                 LedgerFloills.CreditNotes.Add(b);
-                allLedgerFloBills.Add(b);
+                if (import_CN.isOn) allLedgerFloBills.Add(b);
             }
             if (Tbills[i].VOUCHER.VCHTYPE == "Purchase")
             {
                 BillData b = new BillData(Tbills[i]);
                 LedgerFloills.PurchaseBills.Add(b);
-                allLedgerFloBills.Add(b);
+                if (import_PB.isOn) allLedgerFloBills.Add(b);
             }
             if (Tbills[i].VOUCHER.VCHTYPE == "Debit Note")
             {
                 BillData b = new BillData(Tbills[i]);
                 LedgerFloills.DebitNotes.Add(b);
-                allLedgerFloBills.Add(b);
+                if (import_DN.isOn) allLedgerFloBills.Add(b);
             }
             yield return null;
         }

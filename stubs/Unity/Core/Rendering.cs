@@ -68,7 +68,8 @@ namespace UnityEngine
 
         public bool LoadImage(byte[] data)
         {
-            using var bmp = data == null ? null : SKBitmap.Decode(data);
+            using var codec = data == null || data.Length == 0 ? null : SKCodec.Create(new SKMemoryStream(data)); // not an image: false, as Unity
+            using var bmp = codec == null ? null : SKBitmap.Decode(codec);
             if (bmp == null) return false;
             Reinitialize(bmp.Width, bmp.Height);
             for (int y = 0; y < height; y++)
