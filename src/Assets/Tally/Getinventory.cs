@@ -182,6 +182,7 @@ public class ReadInventoryFromTally : MonoBehaviour
                       
 
                         Product p = new Product();
+                        p.ProductNumber = ApplicationManager.instance.GetCurrentTimeStamp() + UnityEngine.Random.Range(1000, 9999).ToString();
                         p.Name = product.NAME;
                         p.HSNCode = product.HSNDETAILS.HSNCODE;
                         p.currentQuantity = double.Parse(ExtractNumber(product.CLOSINGBALANCE.Text).ToString());
@@ -237,10 +238,11 @@ public class ReadInventoryFromTally : MonoBehaviour
                                 details.barcode = string.Empty;
                               
                                 details.Quantity = float.Parse(ExtractNumber(batch.OPENINGBALANCE).ToString());
-                                p.batches.Add(details.batchId+count.ToString(), details);
+                                p.batches.Add(details.batchId, details);
                                 count++;
                             }
                         }
+                        use.Quantity += p.batches.Values.Sum(b => b.Quantity); // the batches hold the opening stock: usage since then leaves the closing balance
 
                         if (product.GSTDETAILS != null)
                         {
@@ -261,15 +263,12 @@ public class ReadInventoryFromTally : MonoBehaviour
                     if (AddProduct.instance.products.Count > 0)
                     {
 
-                        foreach (Product product2 in AddProduct.instance.products)
+                        foreach (Product product in LEdgerFloproducts)
                         {
-                            foreach (Product product in LEdgerFloproducts)
+                            if (!AddProduct.instance.products.Exists(product2 => product2.Name == product.Name))
                             {
-                                if (product2.Name != product.Name)
-                                {
-                                    DatabaseManager.instance.WriteProductData(product.Name, product);
+                                DatabaseManager.instance.WriteProductData(product.ProductNumber, product);
 
-                                }
                             }
                         }
 
@@ -278,7 +277,7 @@ public class ReadInventoryFromTally : MonoBehaviour
                     {
                         foreach (Product product in LEdgerFloproducts)
                         {
-                            DatabaseManager.instance.WriteProductData(product.Name, product);
+                            DatabaseManager.instance.WriteProductData(product.ProductNumber, product);
 
                         }
                     }
