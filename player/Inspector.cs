@@ -13,6 +13,9 @@ namespace Player
             var tally = (TallyBillFetcher)Engine.FindOrCreate(typeof(TallyBillFetcher));
             tally.dateFrom = DateInput("DateFrom");
             tally.dateTo = DateInput("DateTo");
+            // integrations: the chat assistant's socket, on the services
+            ((ChatbotManager)Engine.FindOrCreate(typeof(ChatbotManager))).ServerUrl =
+                System.Environment.GetEnvironmentVariable("UNITY_WEB_REDIRECT").Replace("http://", "ws://").TrimEnd('/') + "/chat";
             // integrations: what SettingsPage.Start reads before it sets SettingsPage.instance and loads the settings
             // (the imported bills take their terms and state from it)
             var settings = (SettingsPage)Engine.FindOrCreate(typeof(SettingsPage));

@@ -154,6 +154,9 @@ namespace UnityEngine.StandIn
         }
         static bool Live(MonoBehaviour b) => !b.destroyed && b.enabled && b.gameObject.activeInHierarchy;
 
+        /// <summary>Runs the action on the main thread at the next frame (from any thread).</summary>
+        internal static void Post(Action action) => posted.Enqueue((_ => action(), null));
+
         static void RunPosted()
         {
             while (posted.TryDequeue(out var p))

@@ -68,8 +68,7 @@ namespace UnityEngine
 
         public bool LoadImage(byte[] data)
         {
-            using var codec = data == null || data.Length == 0 ? null : SKCodec.Create(new SKMemoryStream(data)); // not an image: false, as Unity
-            using var bmp = codec == null ? null : SKBitmap.Decode(codec);
+            using var bmp = data == null || data.Length == 0 ? null : SKBitmap.Decode(data);
             if (bmp == null) return false;
             Reinitialize(bmp.Width, bmp.Height);
             for (int y = 0; y < height; y++)

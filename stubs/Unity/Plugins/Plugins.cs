@@ -81,7 +81,7 @@ namespace PimDeWitte.UnityMainThreadDispatcher
         readonly Queue<Action> queue = new Queue<Action>();
         public static UnityMainThreadDispatcher Instance() =>
             instance ? instance : (instance = new GameObject("UnityMainThreadDispatcher").AddComponent<UnityMainThreadDispatcher>());
-        public void Enqueue(Action action) { lock (queue) queue.Enqueue(action); }
+        public void Enqueue(Action action) => UnityEngine.StandIn.Engine.Post(action); // the engine calls no Update of a plug-in
         public void Update()
         {
             while (true)

@@ -97,7 +97,8 @@ public class GeminiAPI : MonoBehaviour
             else
             {
                 Debug.LogError("Error calling Google Script: " + request.error);
-                AddProduct.instance.returnInformationFromAI(new GSTData());
+                ErrorHandler.LogError("Could not get the GST details: " + request.error);
+                AddProduct.instance.LoadingBar.SetActive(false);
             }
         }
     }
