@@ -22,7 +22,12 @@ public class BroadcastOffers : MonoBehaviour
         messageBubble.sizeDelta = new Vector2(messageBubble.sizeDelta.x, messageShow.GetPreferredValues(bubbleWidth - 30, Mathf.Infinity).y);
         messageShow.GetComponent<RectTransform>().sizeDelta = messageBubble.sizeDelta;
     }
+    // Sends the previewed offer to every customer of the business on WhatsApp, as the reminders are sent.
     public void BroadcastMessage()
     {
+        foreach (string phoneNumber in CustomerListManager.instance.customerList.Keys)
+        {
+            WhatsappWebAPI.instance.StartCoroutine(WhatsappWebAPI.instance.Send(phoneNumber, messageShow.text, null, null, null));
+        }
     }
 }

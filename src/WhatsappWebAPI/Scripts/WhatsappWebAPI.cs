@@ -63,7 +63,7 @@ public class WhatsappWebAPI : MonoBehaviour
         return Regex.Replace(template.message, @"\{([^{}]+)\}", match => values.TryGetValue(match.Groups[1].Value.Trim(), out string value) ? value : match.Value);
     }
 
-    IEnumerator Send(string phoneNumber, string message, byte[] file, string fileName, Action onDone)
+    public IEnumerator Send(string phoneNumber, string message, byte[] file, string fileName, Action onDone)
     {
         string to = phoneNumber.TrimStart('+');
         if (to.Length == 10)
