@@ -1,4 +1,6 @@
 // The inspector values the jobs need, in their plainest form (what the editor's scene would hold).
+using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
 
@@ -8,6 +10,35 @@ namespace Player
     {
         public static void Apply()
         {
+            Inventory();
         }
+
+        static T Get<T>() where T : Component => (T)Engine.FindOrCreate(typeof(T));
+
+        // Inventory (JOBS.md B): GST slabs, units, and the "without/with tax" dropdown beside each price.
+        static void Inventory()
+        {
+            var add = Get<AddProduct>();
+            add.gstDetails = new[] { Slab("0%", 0, 0), Slab("5%", 5, 0), Slab("12%", 12, 0), Slab("18%", 18, 0), Slab("28%", 28, 0), Slab("28% + 12% Cess", 28, 12) };
+            add.quantityTypeList = new[] { Unit("Numbers", "Nos"), Unit("Kilograms", "Kg"), Unit("Litres", "Ltr"), Unit("Boxes", "Box"), Unit("Pieces", "Pcs") };
+            foreach (var price in new[] { add.PurchasePrice, add.RetailSellPrice, add.WholeSalePrice, add.MRPInput })
+                TaxFlag(price.transform.GetChild(0).GetComponent<TMP_Dropdown>());
+            add.ProductTypeDropdown.AddOptions(new List<string> { "Regular", "Production" });
+            TaxFlag(add.batchPriceTaxInfo);
+            TaxFlag(add.batchPurchasePriceTaxInfo);
+            var edit = Get<EdirProductDetails>();
+            edit.gstDetails = System.Array.ConvertAll(add.gstDetails, g => new EdirProductDetails.GSTDetails { DropDownString = g.DropDownString, GST = g.GST, CGST = g.CGST, SGST = g.SGST, IGST = g.IGST, CESS = g.CESS });
+            edit.quantityTypeList = System.Array.ConvertAll(add.quantityTypeList, q => new EdirProductDetails.QuantityType { QuantityName = q.QuantityName, shortForm = q.shortForm });
+            foreach (var price in new[] { edit.PurchasePrice, edit.RetailSellPrice, edit.WholeSalePrice })
+                TaxFlag(price.transform.GetChild(1).GetComponent<TMP_Dropdown>());
+            var batch = Get<AddNewBatchPanel>();
+            TaxFlag(batch.purchasePriceTaxInfo);
+            TaxFlag(batch.sellPriceTaxInfo);
+        }
+
+        static void TaxFlag(TMP_Dropdown d) => d.AddOptions(new List<string> { "Without tax", "With tax" });
+        static AddProduct.GSTDetails Slab(string text, float gst, float cess) =>
+            new AddProduct.GSTDetails { DropDownString = text, GST = gst, CGST = gst / 2, SGST = gst / 2, IGST = gst, CESS = cess };
+        static AddProduct.QuantityType Unit(string name, string shortForm) => new AddProduct.QuantityType { QuantityName = name, shortForm = shortForm };
     }
 }

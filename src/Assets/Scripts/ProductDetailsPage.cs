@@ -244,7 +244,7 @@ public class ProductDetailsPage : MonoBehaviour
                     temp.GetComponent<ConversionData>().SecondQuantityUnit.options.Add(option);
                 }
                 temp.transform.SetSiblingIndex(3);
-                temp.GetComponent<ConversionData>().FirstQuantityUnitText.text = AddProduct.instance.quantityTypeList[AddProduct.instance.quantitytype.value].shortForm;
+                temp.GetComponent<ConversionData>().FirstQuantityUnitText.text = AddProduct.instance.quantityTypeList[product1.quantitytype].shortForm;
                 temp.GetComponent<ConversionData>().SecondQuantityUnit.value = int.Parse(Conversion.Value.LastUnit);
                 temp.GetComponent<ConversionData>().ConversionValue.text = Conversion.Value.ConversionUnit;
                 editproductpage.ConversionGameobjects.Add(temp);

@@ -100,7 +100,7 @@ public class DatabaseManager : MonoBehaviour
 
     public void WriteProductList(List<Product> products)
     {
-        string json = JsonConvert.SerializeObject(products);
+        string json = JsonConvert.SerializeObject(products.ToDictionary(p => p.ProductNumber));
         StartCoroutine(WriteWholeList(UserId +"/SoftwareDetails/Products.json", json));
     }
 
@@ -343,6 +343,7 @@ public class DatabaseManager : MonoBehaviour
 
         using (UnityWebRequest www = UnityWebRequest.Put(url, jsondata))
         {
+            www.method = "PATCH";
             www.SetRequestHeader("Content-Type", "application/json");
         
             byte[] jsonBytes = System.Text.Encoding.UTF8.GetBytes(jsondata); 

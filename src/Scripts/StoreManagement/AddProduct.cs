@@ -246,7 +246,7 @@ public void  RefreshProductCategories()
             }
             else
             {
-                product.PurchasePrice = getTaxedPrice(double.Parse(PurchasePrice.text), gstDetails[GSTDetailsDropDown.value]);
+                product.PurchasePrice = getTaxedPrice(double.Parse(PurchasePrice.text), gstDetails[GSTPurchaseDropdown.value]);
             }
 
             if (RetailSellPrice.transform.GetChild(0).GetComponent<TMP_Dropdown>().value == 0)
@@ -289,7 +289,7 @@ public void  RefreshProductCategories()
             product.igst = gstDetails[GSTDetailsDropDown.value].IGST;
             product.cess = gstDetails[GSTDetailsDropDown.value].CESS;
             product.purchaseGST = gstDetails[GSTPurchaseDropdown.value].GST;
-            product.purchaseCess = gstDetails[GSTDetailsDropDown.value].CESS;
+            product.purchaseCess = gstDetails[GSTPurchaseDropdown.value].CESS;
             product.Location = Location.text;
             product.quantitytype = quantitytype.value;
             if (availablequantity.text != string.Empty)

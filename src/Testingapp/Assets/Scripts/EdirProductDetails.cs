@@ -157,6 +157,7 @@ public class EdirProductDetails : MonoBehaviour
 		product.Barcode = Barcode.text;
 		product.ExpiryDate = ExpiryDate.text;
 		product.HSNCode = HSNInput.text;
+		product.quantitytype = quantitytype.value;
 		product.gst = gstDetails[GSTDetailsDropDown.value].GST;
 		product.cgst = gstDetails[GSTDetailsDropDown.value].CGST;
 		product.sgst = gstDetails[GSTDetailsDropDown.value].SGST;
@@ -230,7 +231,7 @@ public class EdirProductDetails : MonoBehaviour
 		string jsonData = JsonConvert.SerializeObject(new
 		{
 			Name = product.Name,
-			Brand = product.BrandName,
+			BrandName = product.BrandName,
 			Description = product.Description,
 			PurchasePrice = product.PurchasePrice,
 			RetailSellPrice = product.RetailSellPrice,
@@ -265,6 +266,7 @@ public class EdirProductDetails : MonoBehaviour
 		else
 		{
 			ErrorHandler.Log("Product updated successfully");
+			ConversionQuantities.Clear();
 			for (int i = 0; i < AddProduct.instance.products.Count; i++)
 			{
 				if (product.ProductNumber == AddProduct.instance.products[i].ProductNumber)
