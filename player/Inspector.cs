@@ -31,6 +31,7 @@ namespace Player
             edit.quantityTypeList = System.Array.ConvertAll(add.quantityTypeList, q => new EdirProductDetails.QuantityType { QuantityName = q.QuantityName, shortForm = q.shortForm });
             foreach (var price in new[] { edit.PurchasePrice, edit.RetailSellPrice, edit.WholeSalePrice })
                 TaxFlag(price.transform.GetChild(1).GetComponent<TMP_Dropdown>());
+            Get<EditProduct>().QuantityDropdown.AddOptions(new List<string> { "Add stock", "Remove stock", "Missing", "Damaged" });
             var batch = Get<AddNewBatchPanel>();
             TaxFlag(batch.purchasePriceTaxInfo);
             TaxFlag(batch.sellPriceTaxInfo);

@@ -358,12 +358,12 @@ public class InventoryManager : MonoBehaviour
         product.GetComponent<FindProducts>().editproduct = editproduct;
         product.GetComponent<TransactionTable>().mainCanvas = ApplicationManager.instance.mainCanvas;
         product.GetComponent<TransactionTable>().TableHolder = ChildHolder.GetComponent<RectTransform>();
-        int totalquantity = 0;
-        if (p.Usage != null && p.Usage.Count > 0)
+        double totalquantity = 0;
+        if (p.usage != null)
         {
-            foreach (var item in p.Usage.Values)
+            foreach (var item in p.usage.Values)
             {
-                totalquantity += int.Parse(item);
+                totalquantity += item.Quantity;
             }
         }
         product.GetComponent<FindProducts>().Productused = totalquantity;
@@ -381,7 +381,6 @@ public class InventoryManager : MonoBehaviour
 
         lifeTimeSales += totalquantity * p.RetailSellPrice;
         double stock = p.availablequantity - totalquantity;
-        stockValue += stock * p.RetailSellPrice;
 
         if (Application.platform != RuntimePlatform.IPhonePlayer)
         product.GetComponent<FindProducts>().TotalQuantity.transform.GetChild(0).GetChild(0).GetChild(1).GetComponent<Button>().onClick.AddListener(() =>
@@ -583,7 +582,8 @@ public class InventoryManager : MonoBehaviour
         if (AddQuantity.text != string.Empty)
         {
             quantityused += int.Parse(AddQuantity.text);
-            StartCoroutine(WriteQuantityData(DatabaseManager.instance.UserId + "/SoftwareDetails/Products/" + ProductNumber + "/availablequantity.json", quantityused.ToString()));
+            double opening = ChildHolder.transform.GetChild(childcount).GetComponent<FindProducts>().product.availablequantity + int.Parse(AddQuantity.text);
+            StartCoroutine(WriteQuantityData(DatabaseManager.instance.UserId + "/SoftwareDetails/Products/" + ProductNumber + "/availablequantity.json", opening.ToString()));
         }
     }
 
@@ -623,7 +623,8 @@ public class InventoryManager : MonoBehaviour
                 TotalQuantity += int.Parse(AddQuantity.text);
                 ChildHolder.transform.GetChild(childcount).gameObject.GetComponent<FindProducts>().TotalQuantity.text = "Available Qty:" + TotalQuantity.ToString();
                 ChildHolder.transform.GetChild(childcount).gameObject.GetComponent<FindProducts>().totalQuantity += int.Parse(AddQuantity.text);
-                ChildHolder.transform.GetChild(childcount).gameObject.GetComponent<FindProducts>().QuantityUsed.text = (int.Parse(ChildHolder.transform.GetChild(childcount).gameObject.GetComponent<FindProducts>().QuantityUsed.text) + int.Parse(AddQuantity.text)).ToString();
+                FindProducts row = ChildHolder.transform.GetChild(childcount).gameObject.GetComponent<FindProducts>();
+                row.QuantityUsed.text = (row.totalQuantity - row.Productused + row.totalProduction).ToString() + AddProduct.instance.quantityTypeList[row.product.quantitytype].shortForm;
                 addstockPanel.SetActive(false);
             }
 

@@ -77,6 +77,9 @@ public class DatabaseManager : MonoBehaviour
     private IEnumerator CheckAuthAsync()
     {
         yield return new WaitUntil((() => UserId != string.Empty));
+        ReadProductData(UserId + "/SoftwareDetails/Products.json");
+        yield return new WaitUntil(() => Read);
+        InventoryManager.instance.LoadProducts();
     }
 
     public void WriteProductData(string ProductName, Product product)
@@ -213,7 +216,7 @@ public class DatabaseManager : MonoBehaviour
             string responseText = request.downloadHandler.text;
             try
             {
-                products = JsonConvert.DeserializeObject<Dictionary<string, Product>>(responseText);
+                products = JsonConvert.DeserializeObject<Dictionary<string, Product>>(responseText) ?? new Dictionary<string, Product>();
             }
             catch (Exception ex)
             {

@@ -698,14 +698,22 @@ public void  RefreshProductCategories()
 
     public void GetStockDetails()
     {
+        TotalStockCost = 0;
         foreach (Product product in products)
         {
             float total = 0;
-            if (product.Usage != null && product.Usage.Count > 0)
+            if (product.usage != null)
             {
-                foreach (string s in product.Usage.Values)
+                foreach (ProductUsage u in product.usage.Values)
                 {
-                    total += float.Parse(s);
+                    total += u.Quantity;
+                }
+            }
+            if (product.batches != null)
+            {
+                foreach (BatchDetails b in product.batches.Values)
+                {
+                    total -= b.Quantity;
                 }
             }
             float damagedQuantity = 0;

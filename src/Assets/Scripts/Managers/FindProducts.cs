@@ -166,7 +166,7 @@ public class FindProducts : MonoBehaviour
     {
        if(Productused == 0)
         {
-            StartCoroutine(DeleteDataFromFirebase(DatabaseManager.instance.UserId + "/SoftwareDetails/Products/" + ProductNumber.text));
+            StartCoroutine(DeleteDataFromFirebase(DatabaseManager.instance.UserId + "/SoftwareDetails/Products/" + product.ProductNumber));
         }
         else
         {
@@ -219,7 +219,7 @@ public class FindProducts : MonoBehaviour
         inventoryManager.ProductName.text = ProductName.text;
         inventoryManager.globaldamaged = globaldamaged;
         inventoryManager.globalmissing = globalmissing;
-        inventoryManager.ProductNumber = ProductNumber.text;
+        inventoryManager.ProductNumber = product.ProductNumber;
         inventoryManager.TotalQuantity = totalQuantity - Productused;
         EditPanel.SetActive(true);
 
@@ -292,7 +292,7 @@ public class FindProducts : MonoBehaviour
             }
         }
         inventoryManager.ProductName.text = ProductName.text;
-        inventoryManager.ProductNumber = ProductNumber.text;
+        inventoryManager.ProductNumber = product.ProductNumber;
         inventoryManager.quantityused = (int)(totalQuantity - Productused + totalProduction);
         inventoryManager.TotalQuantity = totalQuantity - Productused - globaldamaged - globalmissing;
     }

@@ -163,7 +163,7 @@ public class EditProduct : MonoBehaviour
 			{
 				productUsage.batch = "0";
 			}
-			productUsage.Quantity = -(float.Parse(InputField.text));
+			productUsage.Quantity = (float.Parse(InputField.text));
 			productUsage.id = ApplicationManager.instance.GetCurrentTimeStamp();
 			productUsage.usageType = "DamagedStock";
 			string jsondata = JsonConvert.SerializeObject(productUsage);
