@@ -13,12 +13,10 @@ namespace Player
             Inventory();
         }
 
-        static T Get<T>() where T : Component => (T)Engine.FindOrCreate(typeof(T));
-
         // Inventory (JOBS.md B): GST slabs, units, and the "without/with tax" dropdown beside each price.
         static void Inventory()
         {
-            var add = Get<AddProduct>();
+            var add = (AddProduct)Engine.FindOrCreate(typeof(AddProduct));
             add.gstDetails = new[] { Slab("0%", 0, 0), Slab("5%", 5, 0), Slab("12%", 12, 0), Slab("18%", 18, 0), Slab("28%", 28, 0), Slab("28% + 12% Cess", 28, 12) };
             add.quantityTypeList = new[] { Unit("Numbers", "Nos"), Unit("Kilograms", "Kg"), Unit("Litres", "Ltr"), Unit("Boxes", "Box"), Unit("Pieces", "Pcs") };
             foreach (var price in new[] { add.PurchasePrice, add.RetailSellPrice, add.WholeSalePrice, add.MRPInput })
@@ -26,15 +24,24 @@ namespace Player
             add.ProductTypeDropdown.AddOptions(new List<string> { "Regular", "Production" });
             TaxFlag(add.batchPriceTaxInfo);
             TaxFlag(add.batchPurchasePriceTaxInfo);
-            var edit = Get<EdirProductDetails>();
+            var edit = (EdirProductDetails)Engine.FindOrCreate(typeof(EdirProductDetails));
             edit.gstDetails = System.Array.ConvertAll(add.gstDetails, g => new EdirProductDetails.GSTDetails { DropDownString = g.DropDownString, GST = g.GST, CGST = g.CGST, SGST = g.SGST, IGST = g.IGST, CESS = g.CESS });
             edit.quantityTypeList = System.Array.ConvertAll(add.quantityTypeList, q => new EdirProductDetails.QuantityType { QuantityName = q.QuantityName, shortForm = q.shortForm });
             foreach (var price in new[] { edit.PurchasePrice, edit.RetailSellPrice, edit.WholeSalePrice })
                 TaxFlag(price.transform.GetChild(1).GetComponent<TMP_Dropdown>());
-            Get<EditProduct>().QuantityDropdown.AddOptions(new List<string> { "Add stock", "Remove stock", "Missing", "Damaged" });
-            var batch = Get<AddNewBatchPanel>();
+            ((EditProduct)Engine.FindOrCreate(typeof(EditProduct))).QuantityDropdown.AddOptions(new List<string> { "Add stock", "Remove stock", "Missing", "Damaged" });
+            // The settings page's start, which the godowns wait for, needs its logo image, and the godown form its states
+            // (the shell area sets both in full; these stand only where it has not).
+            var settings = (SettingsPage)Engine.FindOrCreate(typeof(SettingsPage));
+            if (settings.logoImageShow.Length == 0) settings.logoImageShow = new[] { new GameObject("LogoImage").AddComponent<UnityEngine.UI.RawImage>() };
+            if (settings.placeOfSupplyData.Length == 0) settings.placeOfSupplyData = new[] { new SettingsPage.PlaceOfSupplyData { StateName = "Maharashtra", code = "27" }, new SettingsPage.PlaceOfSupplyData { StateName = "Karnataka", code = "29" } };
+            var batch = (AddNewBatchPanel)Engine.FindOrCreate(typeof(AddNewBatchPanel));
             TaxFlag(batch.purchasePriceTaxInfo);
             TaxFlag(batch.sellPriceTaxInfo);
+            ((iCalender)Engine.FindOrCreate(typeof(iCalender))).gameObject.SetActive(false); // the calendar popup, closed (as in the accounting area)
+            var production = (ProductionManager)Engine.FindOrCreate(typeof(ProductionManager));
+            production.batchingType.AddOptions(new List<string> { "Existing batch", "New batch", "No batch" });
+            TaxFlag(production.RetailPriceTaxInfoDropdown);
         }
 
         static void TaxFlag(TMP_Dropdown d) => d.AddOptions(new List<string> { "Without tax", "With tax" });

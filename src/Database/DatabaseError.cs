@@ -268,7 +268,7 @@ public class ProductionManager : MonoBehaviour
                     foreach (var item in data.usage)
                     {
                         string key = item.Key;
-                        int index = int.Parse(item.Key.Replace("item", ""));
+                        string index = item.Key.Replace("item", "");
 
                         AddProduct.ProductUsage use = new AddProduct.ProductUsage();
                         use.id = data.productionId;
@@ -276,7 +276,7 @@ public class ProductionManager : MonoBehaviour
                         use.Quantity = float.Parse(item.Value);
                         use.batch = "0";
 
-                        AddProduct.instance.products[index].usage.Add(data.productionId, use);
+                        searchProduct(index).usage.Add(data.productionId, use);
                     }
                 }
                 catch (Exception e)

@@ -67,9 +67,9 @@ public class GodownManager : MonoBehaviour
             yield return request.SendWebRequest();
             if (request.result == UnityWebRequest.Result.Success)
             {
-                if (request.result == UnityWebRequest.Result.Success && request.downloadHandler.text != "null")
+                if (request.result == UnityWebRequest.Result.Success)
                 {
-                    Godowns = JsonConvert.DeserializeObject<Dictionary<string, GodownData>>(request.downloadHandler.text);
+                    Godowns = JsonConvert.DeserializeObject<Dictionary<string, GodownData>>(request.downloadHandler.text) ?? new Dictionary<string, GodownData>();
                     if (Godowns.Count > 0)
                     {
                         NoGodownsPrompt.SetActive(false);

@@ -26,16 +26,16 @@ public class ProductionHistoryElement : MonoBehaviour
                     string timestamp = data.productionId.Substring(11);
                     ApplicationManager.timestamp timestamp1 = ApplicationManager.instance.GetTimeFromTimestamp(timestamp);
                     Date.text = data.Date;
-                    Quantity.text = data.productionQuantity + " " + AddProduct.instance.quantityTypeList[AddProduct.instance.products[int.Parse(data.ProductionItemId)].quantitytype].shortForm;
-                    if (AddProduct.instance.products[int.Parse(data.ProductionItemId)].batches.ContainsKey(data.batchId))
+                    Quantity.text = data.productionQuantity + " " + AddProduct.instance.quantityTypeList[ProductionManager.instance.searchProduct(data.ProductionItemId).quantitytype].shortForm;
+                    if (ProductionManager.instance.searchProduct(data.ProductionItemId).batches.ContainsKey(data.batchId))
                     {
-                        Batch.text = AddProduct.instance.products[int.Parse(data.ProductionItemId)].batches[data.batchId].batchName;
-                        RetailPrice.text = ApplicationManager.instance.currencyShow+""+ApplicationManager.instance.FormatCurrencyWithCommas( AddProduct.instance.products[int.Parse(data.ProductionItemId)].batches[data.batchId].price);
+                        Batch.text = ProductionManager.instance.searchProduct(data.ProductionItemId).batches[data.batchId].batchName;
+                        RetailPrice.text = ApplicationManager.instance.currencyShow+""+ApplicationManager.instance.FormatCurrencyWithCommas( ProductionManager.instance.searchProduct(data.ProductionItemId).batches[data.batchId].price);
                     }
                     else
                     {
                         Batch.text = "Default";
-                        RetailPrice.text = ApplicationManager.instance.currencyShow + "" + ApplicationManager.instance.FormatCurrencyWithCommas(AddProduct.instance.products[int.Parse(data.ProductionItemId)].RetailSellPrice);
+                        RetailPrice.text = ApplicationManager.instance.currencyShow + "" + ApplicationManager.instance.FormatCurrencyWithCommas(ProductionManager.instance.searchProduct(data.ProductionItemId).RetailSellPrice);
                     }
                     if (data.ProductionItemId != productNumber.ToString())
                     {
@@ -107,11 +107,11 @@ public class ProductionHistoryElement : MonoBehaviour
 
                 try
                 {
-                    AddProduct.instance.products[int.Parse(data.ProductionItemId)].usage.Remove(data.productionId);
+                    ProductionManager.instance.searchProduct(data.ProductionItemId).usage.Remove(data.productionId);
                     if(data.usage!=null)
                     foreach(KeyValuePair<string,string> usage in data.usage)
                         {
-                            AddProduct.instance.products[int.Parse(usage.Key.Replace("item", ""))].usage.Remove(data.productionId);
+                            ProductionManager.instance.searchProduct(usage.Key.Replace("item", "")).usage.Remove(data.productionId);
                         }
                 }
                 catch
