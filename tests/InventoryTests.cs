@@ -97,4 +97,135 @@ public class InventoryTests
         Assert.Equal("0902", (string)Product(app, "Green Tea")["HSNCode"]);
         Assert.Equal("11,988", app.Show("InventoryManager.totalStockShow"));  // 4000 + 5600 + 2388
     }
+
+    [Fact]
+    public void EditProductStoresBrandUnitAndConversionAndReopensThePage()
+    {
+        using var app = Open();
+        Add(app, "Basmati Rice", "100", "120", "50");
+        app.Run("call " + Row(0) + "ShowProductInformation", "call ProductDetailsPage.EditPage", "set EdirProductDetails.BrandName Daawat",
+            "set EdirProductDetails.RetailSellPrice 130", "set EdirProductDetails.GSTDetailsDropDown 1", "set EdirProductDetails.quantitytype 1",
+            "call EdirProductDetails.AddConversion", "set EdirProductDetails.ConversionGameobjects.[0].ConversionData.SecondQuantityUnit 3",
+            "set EdirProductDetails.ConversionGameobjects.[0].ConversionData.ConversionValue 25", "call EdirProductDetails.SaveButton");
+        var p = Product(app, "Basmati Rice");
+        Assert.Equal("Daawat", (string)p["BrandName"]);
+        Assert.Equal(1, (int)p["quantitytype"]);
+        Assert.Equal(130.0, (double)p["RetailSellPrice"]);
+        Assert.Equal(5.0, (double)p["gst"]);
+        Assert.Equal("25", (string)((JProperty)p["Conversion"].First).Value["ConversionUnit"]);
+        Assert.Equal("Daawat", app.Show("ProductDetailsPage.brandNameShow"));
+        app.Run("call ProductDetailsPage.EditPage", "set EdirProductDetails.Description Long grain", "call EdirProductDetails.SaveButton");
+        Assert.Equal("Long grain", (string)Product(app, "Basmati Rice")["Description"]);  // a second save with its conversion row
+    }
+
+    [Fact]
+    public void AddAndEditABatchOnTheProductPage()
+    {
+        using var app = Open();
+        Add(app, "Basmati Rice", "100", "120", "50", "set AddProduct.GSTDetailsDropDown 1");
+        app.Run("call " + Row(0) + "ShowProductInformation", "call ProductDetailsPage.AddBatchPage", "set AddNewBatchPanel.BatchName LOT-7",
+            "set AddNewBatchPanel.QuantityInput 20", "set AddNewBatchPanel.RetailSellPrice 100", "set AddNewBatchPanel.sellPriceTaxInfo 1", "call AddNewBatchPanel.addBatch");
+        var batch = (JProperty)Product(app, "Basmati Rice")["batches"].First;
+        Assert.Equal(105.0, (double)batch.Value["price"]);
+        Assert.Equal("70", app.Show("ProductDetailsPage.StockShow"));
+        string row = "ProductDetailsPage.batchesHolder.[1].BatchDetailsProductPage.";
+        app.Run("call " + row + "EditButton", "set " + row + "BatchNameEdit LOT-7A", "set " + row + "PriceEdit 140", "call " + row + "Savebatch");
+        batch = (JProperty)Product(app, "Basmati Rice")["batches"].First;
+        Assert.Equal("LOT-7A", (string)batch.Value["batchName"]);
+        Assert.Equal(140.0, (double)batch.Value["price"]);
+        Assert.Equal(20.0, (double)batch.Value["Quantity"]);
+    }
+
+    [Fact]
+    public void StockUsageEntriesDamagedTotalsAddedQuantityAndDelete()
+    {
+        using var app = Open();
+        Add(app, "Basmati Rice", "100", "120", "50");
+        Add(app, "Sugar", "40", "45", "30");
+        app.Run("call " + Row(0) + "EditpanelActive");
+        foreach (var (type, qty) in new[] { (0, 10), (1, 5), (2, 2), (3, 3) })
+            app.Run("set EditProduct.QuantityDropdown " + type, "set EditProduct.InputField " + qty, "call EditProduct.AddStock");
+        Assert.Equal("50Nos", app.Show(Row(0) + "QuantityUsed"));  // 50 + 10 - 5 - 2 - 3
+        var usage = Product(app, "Basmati Rice")["usage"].Values().ToList();
+        Assert.Equal(new[] { "EditStock", "EditStock", "MissingStock", "DamagedStock" }, usage.Select(u => (string)u["usageType"]));
+
+        app.Run("call " + Row(1) + "ActivateEditPanel", "set InventoryManager.DamagedField 2", "set InventoryManager.MissingField 1", "call InventoryManager.PostDeffectiveProducts");
+        Assert.Equal("2", (string)Product(app, "Sugar")["Deffective"]["Damaged"]);
+        app.Run("call " + Row(1) + "ActivateAddQuantityPanel", "set InventoryManager.AddQuantity 20", "call InventoryManager.AddQuantityData");
+        Assert.Equal(50.0, (double)Product(app, "Sugar")["availablequantity"]);
+        Assert.Equal("50Nos", app.Show(Row(1) + "QuantityUsed"));
+
+        app.Run("call " + Row(1) + "DeleteProduct");
+        Assert.Equal(new[] { "Basmati Rice" }, Products(app).Properties().Select(p => (string)p.Value["Name"]));
+        Assert.Equal(1, int.Parse(app.Show("AddProduct.products.Count")));
+    }
+
+    [Fact]
+    public void InventoryListSearchCategoryFilterAndStockValue()
+    {
+        using var app = Open();
+        app.Run("set AddProduct.productCategoryInput Grains", "call AddProduct.addCategory");
+        Add(app, "Basmati Rice", "100", "120", "50", "set AddProduct.CategorySelect Grains");
+        Add(app, "Sugar", "40", "45", "30");
+        Assert.Equal("7,350", app.Show("InventoryManager.totalStockShow"));
+        app.Run("set InventoryManager.SearchField rice", "call InventoryManager.SearchProduct");
+        Assert.DoesNotContain("Sugar", app.Show("InventoryManager.ChildHolder"));
+        app.Run("set InventoryManager.SearchField ", "call InventoryManager.SearchProduct", "set InventoryManager.CategoryDropdown Grains", "call InventoryManager.OnFilterChanged");
+        var list = app.Show("InventoryManager.ChildHolder");
+        Assert.Contains("Basmati Rice", list);
+        Assert.DoesNotContain("Sugar", list);
+    }
+
+    [Fact]
+    public void GodownsListDefaultAndCreateFeedsTheInventory()
+    {
+        using var app = Open();
+        Assert.Equal("0 Default Godown", app.Show("InventoryManager.GodownSelectDropdown"));
+        Add(app, "Sugar", "40", "45", "30");
+        app.Run("set GodownManager.GodownNameInput Bhiwandi Store", "set GodownManager.PhoneNumberInput 9822012345", "set GodownManager.AddressInput MIDC",
+            "set GodownManager.PincodeInput 421302", "set GodownManager.CityInput Bhiwandi", "call GodownManager.SaveGodown");
+        var godowns = (JObject)app.Db(app.Show("DatabaseManager.UserId") + "/SoftwareDetails/Godowns");
+        Assert.Equal("Bhiwandi", (string)godowns.Properties().Single().Value["GodownCity"]);
+        Assert.Equal("1 Bhiwandi Store", app.Show("InventoryManager.GodownSelectDropdown"));
+        app.Run("call InventoryManager.UpdateGodownQuantity");
+        Assert.Equal("0Nos", app.Show(Row(0) + "QuantityUsed"));
+        app.Run("set InventoryManager.GodownSelectDropdown 0", "call InventoryManager.UpdateGodownQuantity");
+        Assert.Equal("30Nos", app.Show(Row(0) + "QuantityUsed"));
+    }
+
+    [Fact]
+    public void ProductionRunHistoryAndDelete()
+    {
+        using var app = Open();
+        Add(app, "Wheat Flour", "30", "40", "100");
+        Add(app, "Yeast", "10", "15", "20");
+        app.Run("set AddProduct.ProductTypeDropdown 1", "call AddProduct.addProductionItem 0", "call AddProduct.addProductionItem 1", "set AddProduct.productionQuantityInput 10");
+        Add(app, "Bread", "20", "30", "0");
+        string open = "call " + Row(2) + "TotalQuantity.transform.[0].[0].[1].Button.onClick.Invoke";
+        app.Run(open, "set ProductionManager.ProductionQuantityInput 20", "set ProductionManager.productionItemsHolder.[0].ProductionItemUi.QuantityInput 2",
+            "set ProductionManager.batchingType 1", "set ProductionManager.BatchNameInput BR-01", "set ProductionManager.batchRetailPriceInput 32", "call ProductionManager.SaveProduction");
+        var bread = Product(app, "Bread");
+        Assert.Equal("BR-01", (string)((JProperty)bread["batches"].First).Value["batchName"]);
+        Assert.Equal(-20.0, (double)bread["usage"].First.First["Quantity"]);
+        Assert.Equal(2.0, (double)Product(app, "Wheat Flour")["usage"].First.First["Quantity"]);
+        Assert.Contains("Production", app.Show("AddProduct.products.[0].usage"));  // recorded in memory too
+
+        app.Run("call " + Row(2) + "ShowProductInformation");
+        Assert.Equal("20", app.Show("ProductDetailsPage.StockShow"));
+        Assert.Contains("BR-01", app.Show("ProductDetailsPage.productionDataHolder"));
+        app.Run("call ProductDetailsPage.productionDataHolder.[0].ProductionHistoryElement.DeleteProduction", "call ApplicationManager.ConfirmationButton.onClick.Invoke");
+        Assert.Null(Product(app, "Bread")["usage"]);
+        Assert.Null(Product(app, "Wheat Flour")["usage"]);
+        Assert.Null(app.Db(app.Show("DatabaseManager.UserId") + "/SoftwareDetails/Production/ProductionData"));
+        Assert.Equal("{}", app.Show("AddProduct.products.[0].usage"));
+    }
+
+    [Fact]
+    public void ProductionPageRefusesARegularProduct()
+    {
+        using var app = Open();
+        Add(app, "Sugar", "40", "45", "30");
+        app.Run("call " + Row(0) + "TotalQuantity.transform.[0].[0].[1].Button.onClick.Invoke");
+        Assert.Equal("null", app.Show("ProductionManager.product"));
+    }
 }
