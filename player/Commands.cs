@@ -158,9 +158,7 @@ namespace Player
             if (f != null) return f.GetValue(target);
             var p = type.GetProperty(member, Any);
             if (p != null && p.GetIndexParameters().Length == 0) return p.GetValue(target);
-            if ((o is GameObject || o is Transform) && FindType(member) is Type ct && typeof(Component).IsAssignableFrom(ct))
-                return ((o as GameObject) ?? ((Transform)o).gameObject).GetComponent(ct); // a component on it, e.g. X.field.transform.[0].TMP_Dropdown
-            if (o is GameObject g) return g.transform.Find(member);
+            if (o is GameObject g) return (object)g.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.gameObject == g && c.GetType().Name == member) ?? g.transform.Find(member); // its component of that class, or child
             if (o is Transform tr) return tr.Find(member);
             throw new UnknownName(type.Name + "." + member);
         }

@@ -39,6 +39,17 @@ namespace Player
             TaxFlag(batch.purchasePriceTaxInfo);
             TaxFlag(batch.sellPriceTaxInfo);
             ((iCalender)Engine.FindOrCreate(typeof(iCalender))).gameObject.SetActive(false); // the calendar popup, closed (as in the accounting area)
+            // Stock group prefabs, under an inactive holder as assets outside the scene.
+            var prefabs = new GameObject("Inventory prefabs");
+            prefabs.SetActive(false);
+            GameObject Prefab<T>() where T : Component { var g = new GameObject(typeof(T).Name); g.transform.SetParent(prefabs.transform); g.AddComponent<T>(); return g; }
+            var group = (AddStockGroup)Engine.FindOrCreate(typeof(AddStockGroup));
+            group.VariationAttributeObject = Prefab<VariationAttribute>();
+            group.VariationAttributeEditorObject = Prefab<StockGroupAttributeEditor>();
+            group.StockGroupElement = Prefab<StockGroupElement>();
+            var hsn = (HSNDataLoader)Engine.FindOrCreate(typeof(HSNDataLoader));
+            hsn.ExcelFilePath = System.IO.Path.Combine(Application.streamingAssetsPath, "HSN.csv");
+            ((SearchHSNData)Engine.FindOrCreate(typeof(SearchHSNData))).HsnField = add.HSNInput;
             var production = (ProductionManager)Engine.FindOrCreate(typeof(ProductionManager));
             production.batchingType.AddOptions(new List<string> { "Existing batch", "New batch", "No batch" });
             TaxFlag(production.RetailPriceTaxInfoDropdown);

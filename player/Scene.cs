@@ -26,6 +26,7 @@ namespace Player
             Default("UNITY_PERSISTENT_DATA_PATH", Path.Combine(home, "PersistentData"));
             Default("UNITY_TEMPORARY_CACHE_PATH", Path.Combine(home, "Temp"));
             Default("UNITY_STREAMING_ASSETS_PATH", Path.Combine(AppContext.BaseDirectory, "StreamingAssets"));
+            Default("HSN_TABLE_FILE", Path.Combine(Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH"), "HSN.csv")); // the app's HSN table serves the GST lookup too
             if (servicesUrl == null)
             {
                 Server = ServicesServer.Start(0, dataFile);

@@ -19,14 +19,14 @@ public class InventoryTests
 
     static JObject Products(App app) => app.Db(app.Show("DatabaseManager.UserId") + "/SoftwareDetails/Products") as JObject ?? new JObject();
     static JToken Product(App app, string name) => Products(app).Properties().Select(p => p.Value).Single(p => (string)p["Name"] == name);
-    static string Row(int i) => "InventoryManager.ChildHolder.transform.[" + i + "].FindProducts.";
+    static string Row(int i) => "InventoryManager.ChildHolder.transform.[" + i + "].gameObject.FindProducts.";
 
     [Fact]
     public void AddProductWithTaxedPricesBatchesConversionPricingAndCategory()
     {
         using var app = Open();
         app.Run("set AddProduct.productCategoryInput Grains", "call AddProduct.addCategory", "set AddProduct.CategorySelect Grains",
-            "set AddProduct.GSTDetailsDropDown 2", "set AddProduct.GSTPurchaseDropdown 1", "set AddProduct.PurchasePrice.transform.[0].TMP_Dropdown 1",
+            "set AddProduct.GSTDetailsDropDown 2", "set AddProduct.GSTPurchaseDropdown 1", "set AddProduct.PurchasePrice.transform.[0].gameObject.TMP_Dropdown 1",
             "call AddProduct.getRandomBarcode", "call AddProduct.AddConversion",
             "set AddProduct.ConversionGameobjects.[0].ConversionData.SecondQuantityUnit 3", "set AddProduct.ConversionGameobjects.[0].ConversionData.ConversionValue 12",
             "set AddProduct.pricingOptionAddMenu.optionNameInput Dozen", "set AddProduct.pricingOptionAddMenu.optionPriceInput 300", "call AddProduct.addNewPricingOption",
@@ -128,7 +128,7 @@ public class InventoryTests
         var batch = (JProperty)Product(app, "Basmati Rice")["batches"].First;
         Assert.Equal(105.0, (double)batch.Value["price"]);
         Assert.Equal("70", app.Show("ProductDetailsPage.StockShow"));
-        string row = "ProductDetailsPage.batchesHolder.[1].BatchDetailsProductPage.";
+        string row = "ProductDetailsPage.batchesHolder.[1].gameObject.BatchDetailsProductPage.";
         app.Run("call " + row + "EditButton", "set " + row + "BatchNameEdit LOT-7A", "set " + row + "PriceEdit 140", "call " + row + "Savebatch");
         batch = (JProperty)Product(app, "Basmati Rice")["batches"].First;
         Assert.Equal("LOT-7A", (string)batch.Value["batchName"]);
@@ -201,8 +201,8 @@ public class InventoryTests
         Add(app, "Yeast", "10", "15", "20");
         app.Run("set AddProduct.ProductTypeDropdown 1", "call AddProduct.addProductionItem 0", "call AddProduct.addProductionItem 1", "set AddProduct.productionQuantityInput 10");
         Add(app, "Bread", "20", "30", "0");
-        string open = "call " + Row(2) + "TotalQuantity.transform.[0].[0].[1].Button.onClick.Invoke";
-        app.Run(open, "set ProductionManager.ProductionQuantityInput 20", "set ProductionManager.productionItemsHolder.[0].ProductionItemUi.QuantityInput 2",
+        string open = "call " + Row(2) + "TotalQuantity.transform.[0].[0].[1].gameObject.Button.onClick.Invoke";
+        app.Run(open, "set ProductionManager.ProductionQuantityInput 20", "set ProductionManager.productionItemsHolder.[0].gameObject.ProductionItemUi.QuantityInput 2",
             "set ProductionManager.batchingType 1", "set ProductionManager.BatchNameInput BR-01", "set ProductionManager.batchRetailPriceInput 32", "call ProductionManager.SaveProduction");
         var bread = Product(app, "Bread");
         Assert.Equal("BR-01", (string)((JProperty)bread["batches"].First).Value["batchName"]);
@@ -213,7 +213,7 @@ public class InventoryTests
         app.Run("call " + Row(2) + "ShowProductInformation");
         Assert.Equal("20", app.Show("ProductDetailsPage.StockShow"));
         Assert.Contains("BR-01", app.Show("ProductDetailsPage.productionDataHolder"));
-        app.Run("call ProductDetailsPage.productionDataHolder.[0].ProductionHistoryElement.DeleteProduction", "call ApplicationManager.ConfirmationButton.onClick.Invoke");
+        app.Run("call ProductDetailsPage.productionDataHolder.[0].gameObject.ProductionHistoryElement.DeleteProduction", "call ApplicationManager.ConfirmationButton.onClick.Invoke");
         Assert.Null(Product(app, "Bread")["usage"]);
         Assert.Null(Product(app, "Wheat Flour")["usage"]);
         Assert.Null(app.Db(app.Show("DatabaseManager.UserId") + "/SoftwareDetails/Production/ProductionData"));
@@ -225,7 +225,81 @@ public class InventoryTests
     {
         using var app = Open();
         Add(app, "Sugar", "40", "45", "30");
-        app.Run("call " + Row(0) + "TotalQuantity.transform.[0].[0].[1].Button.onClick.Invoke");
+        app.Run("call " + Row(0) + "TotalQuantity.transform.[0].[0].[1].gameObject.Button.onClick.Invoke");
         Assert.Equal("null", app.Show("ProductionManager.product"));
+    }
+
+    [Fact]
+    public void StockGroupWithVariantsAndItsPage()
+    {
+        using var app = Open();
+        app.Run("set AddStockGroup.GroupNameInput T-Shirt", "set AddStockGroup.retailPriceInput 350", "set AddStockGroup.GSTSaleDropdown 1",
+            "call AddStockGroup.AddVariationAttribute", "call AddStockGroup.AddVariationAttribute");
+        string attr = "set AddStockGroup.VariantsHolder.[{0}].gameObject.VariationAttribute.", item = "AddStockGroup.VariationHolderEditor.[{0}].gameObject.StockGroupAttributeEditor.";
+        app.Run(string.Format(attr, 0) + "VariationName Size", string.Format(attr, 0) + "VariationOptions S,M",
+            string.Format(attr, 1) + "VariationName Colour", string.Format(attr, 1) + "VariationOptions Red,Blue,Black", "frames 2",
+            "call AddStockGroup.UpdateAttributesOptions", "call " + string.Format(item, 0) + "GetBarcode",
+            "set " + string.Format(item, 0) + "OpeningStockInput 5", "set " + string.Format(item, 1) + "RetailPriceInput 375", "call AddStockGroup.SaveStockGroupData");
+        var products = Products(app).Properties().Select(p => p.Value).ToList();
+        Assert.Equal(6, products.Count);
+        Assert.Equal(5.0, (double)Product(app, "T-Shirt-S-Red")["availablequantity"]);
+        Assert.Equal(13, ((string)Product(app, "T-Shirt-S-Red")["Barcode"]).Length);
+        Assert.Equal(375.0, (double)Product(app, "T-Shirt-S-Blue")["RetailSellPrice"]);
+        Assert.Equal("Black", (string)Product(app, "T-Shirt-M-Black")["attributes"]["Colour"]);
+        var group = ((JObject)app.Db(app.Show("DatabaseManager.UserId") + "/SoftwareDetails/ProductGroups")).Properties().Single().Value;
+        Assert.Equal(6, ((JObject)group["ProductIdsInGroup"]).Count);
+        Assert.All(products, p => Assert.Equal((string)group["groupid"], (string)p["GroupId"]));
+
+        app.Run("call AddStockGroup.StockGroupShowHolder.[0].gameObject.StockGroupElement.OnClick");
+        Assert.Equal("T-Shirt", app.Show("StockGroupInfoShowPage.GroupNameShowTitle"));
+        Assert.Contains("T-Shirt-M-Black", app.Show("StockGroupInfoShowPage.ItemHolder"));
+    }
+
+    [Fact]
+    public void VariantsWithoutAttributesAreNone()
+    {
+        using var app = Open();
+        Assert.DoesNotContain("error", app.Run("call AddStockGroup.UpdateAttributesOptions") ?? "");
+        Assert.Equal(0, int.Parse(app.Show("AddStockGroup.VariationHolderEditor.childCount")));
+    }
+
+    [Theory]
+    [InlineData("bread", "1905")]
+    [InlineData("Rice", "1006")]
+    public void HsnSearchCopiesTheCodeIntoTheProductForm(string text, string code)
+    {
+        using var app = new App();
+        app.Run("set SearchHSNData.SearchField " + text, "call SearchHSNData.Search", "call SearchHSNData.childholder.transform.[0].gameObject.HSNData.GetHsnData");
+        Assert.Equal(code, app.Show("AddProduct.HSNInput"));
+    }
+
+    [Fact]
+    public void HsnSearchNeedsThreeLetters()
+    {
+        using var app = new App();
+        app.Run("set SearchHSNData.SearchField ri", "call SearchHSNData.Search");
+        Assert.Equal(0, int.Parse(app.Show("SearchHSNData.childholder.transform.childCount")));
+    }
+
+    [Fact]
+    public void BarcodeLabelPdfAndPreview()
+    {
+        using var app = Open();
+        Add(app, "Basmati Rice", "100", "120", "50", "call AddProduct.getRandomBarcode");
+        app.Run("call " + Row(0) + "ShowProductInformation", "call ProductDetailsPage.PrintBarcode",
+            "set Barcodeprinting.IncludeProductNameToggle true", "set Barcodeprinting.ShowRetailPriceToggle true", "set Barcodeprinting.PaperWidthInput 60", "call Barcodeprinting.UpdatePreview");
+        var pdf = File.ReadAllBytes(Path.Combine(app.PersistentData, "Barcode.pdf"));
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+        Assert.Contains("/MediaBox[0 0 170.08 85.04]", System.Text.Encoding.ASCII.GetString(pdf));  // 60 mm wide
+        Assert.True(int.Parse(app.Show("Barcodeprinting.printPreview.texture.width")) > 0);
+    }
+
+    [Fact]
+    public void BarcodeLabelNeedsABarcode()
+    {
+        using var app = Open();
+        Add(app, "Basmati Rice", "100", "120", "50");
+        app.Run("call " + Row(0) + "ShowProductInformation", "call ProductDetailsPage.PrintBarcode");
+        Assert.False(File.Exists(Path.Combine(app.PersistentData, "Barcode.pdf")));
     }
 }

@@ -374,6 +374,7 @@ public class AddStockGroup : MonoBehaviour
         }
 
         List<string[]> lists = input.Values.ToList();
+        if (lists.Count == 0) return result;
         Recurse(new List<string>(), lists, 0);
 
         return result;

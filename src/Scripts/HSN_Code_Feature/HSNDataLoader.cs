@@ -35,6 +35,7 @@ public class HSNDataLoader : MonoBehaviour
         {
             Destroy(this);
         }
+        StartCoroutine(LoadCSV());
     }
 
     IEnumerator LoadCSV()

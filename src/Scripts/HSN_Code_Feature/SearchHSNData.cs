@@ -15,7 +15,7 @@ public class SearchHSNData : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-
+        StartingHieght = childholder.GetComponent<RectTransform>().sizeDelta;
 
     }
     public void Search()
