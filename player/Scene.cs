@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Services;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -33,8 +34,27 @@ namespace Player
                 servicesUrl = Server.BaseUrl;
             }
             Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", servicesUrl);
+            Printing(new Uri(servicesUrl).Authority);
             Engine.Init();
             SceneManager.sceneBuilder = Build;
+        }
+
+        [DllImport("libcups.so.2")] static extern void cupsSetServer(string server);
+
+        // The printers: CUPS (which System.Drawing asks for the installed printers) is pointed at the services'
+        // printer stand-in, and the app's install folder gets the stand-in for its SumatraPDF plug-in, which
+        // "prints" a PDF by spooling it, with its job line, into the Printed folder beside it.
+        static void Printing(string cupsServer)
+        {
+            Environment.SetEnvironmentVariable("CUPS_SERVER", cupsServer);
+            try { cupsSetServer(cupsServer); } catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { }
+            string dir = Path.Combine(Application.dataPath, "PrintingManager"), sumatra = Path.Combine(dir, "SumatraPDF.exe");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(sumatra, "#!/bin/sh\n# Stand-in for SumatraPDF: -print-to <printer> -print-settings <settings> <file>\n" +
+                "while [ $# -gt 0 ]; do case \"$1\" in -print-to) p=\"$2\"; shift;; -print-settings) s=\"$2\"; shift;; *) f=\"$1\";; esac; shift; done\n" +
+                "d=\"$(dirname \"$0\")/Printed\"; mkdir -p \"$d\"; n=$(ls \"$d\" | grep -c pdf); cp \"$f\" \"$d/job$n.pdf\"\n" +
+                "echo \"$p|$s|$(basename \"$f\")|job$n.pdf\" >> \"$d/jobs.txt\"\n");
+            File.SetUnixFileMode(sumatra, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         }
 
         static void Default(string name, string value)

@@ -292,6 +292,12 @@ public class InventoryTests
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
         Assert.Contains("/MediaBox[0 0 170.08 85.04]", System.Text.Encoding.ASCII.GetString(pdf));  // 60 mm wide
         Assert.True(int.Parse(app.Show("Barcodeprinting.printPreview.texture.width")) > 0);
+
+        app.Run("set Barcodeprinting.NoOfCopiesInput 3", "set Barcodeprinting.PrinterListDropdown Office_Printer", "call Barcodeprinting.PrintLabel");
+        string jobs = Path.Combine(System.Environment.GetEnvironmentVariable("UNITY_DATA_PATH"), "PrintingManager", "Printed", "jobs.txt");
+        for (int i = 0; i < 100 && !File.Exists(jobs); i++) System.Threading.Thread.Sleep(50);
+        Assert.Equal("Office_Printer|3x|Barcode.pdf|job0.pdf", File.ReadAllText(jobs).Trim());
+        Assert.Equal("60", app.Run("call PlayerPrefs.GetString BP_PaperWidth"));
     }
 
     [Fact]

@@ -53,6 +53,7 @@ public sealed class ServicesServer : IDisposable
         Route(h => h == "imagehost.example" || h == "uploads.example" || h == "files.example" || h == "updates.example", Files.Handle);
         Route(h => h == "203.0.113.10:3000" || h == "203.0.113.10", razorpay.Handle);
         Route(h => h == "timeapi.io", TimeApi.Handle);
+        Route(h => h == "localhost" || h == "127.0.0.1", Printers.Handle);  // CUPS asking for the printers
 
         var builder = WebApplication.CreateEmptyBuilder(new WebApplicationOptions());
         builder.WebHost.UseKestrelCore().ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
