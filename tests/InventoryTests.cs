@@ -213,6 +213,7 @@ public class InventoryTests
         app.Run("call " + Row(2) + "ShowProductInformation");
         Assert.Equal("20", app.Show("ProductDetailsPage.StockShow"));
         Assert.Contains("BR-01", app.Show("ProductDetailsPage.productionDataHolder"));
+        Assert.Contains("Production_", app.Show("ProductDetailsPage.usageHolder"));  // the usage row, dated from the production record
         app.Run("call ProductDetailsPage.productionDataHolder.[0].gameObject.ProductionHistoryElement.DeleteProduction", "call ApplicationManager.ConfirmationButton.onClick.Invoke");
         Assert.Null(Product(app, "Bread")["usage"]);
         Assert.Null(Product(app, "Wheat Flour")["usage"]);
