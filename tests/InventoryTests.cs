@@ -309,4 +309,20 @@ public class InventoryTests
         app.Run("call " + Row(0) + "ShowProductInformation", "call ProductDetailsPage.PrintBarcode");
         Assert.False(File.Exists(Path.Combine(app.PersistentData, "Barcode.pdf")));
     }
+
+    [Fact]
+    public void ProductsLoadWhenTheBusinessOpensAgain()
+    {
+        using var app = Open();
+        Add(app, "Basmati Rice", "100", "120", "50", "set AddProduct.enableBatchingToggle true", "set AddProduct.batchNameInput B-1",
+            "set AddProduct.batchPriceInput 100", "set AddProduct.batchQuantityInput 10", "call AddProduct.addBatch");
+        app.Run("call " + Row(0) + "EditpanelActive", "set EditProduct.QuantityDropdown 1", "set EditProduct.InputField 5", "call EditProduct.AddStock");
+        app.Run("call ApplicationManager.LogOut", "set FirebaseAuthentication.Email owner@sharma.in", "set FirebaseAuthentication.Password secret1",
+            "call FirebaseAuthentication.SignIn", "call BusinessesButton.SetUserId");
+        Assert.Contains("Basmati Rice", app.Show("InventoryManager.ChildHolder"));
+        Assert.Equal("5Nos", app.Show(Row(0) + "QuantityUsed"));          // 0 opening + 10 in the batch - 5 used
+        Assert.Equal("600", app.Show("AddProduct.TotalStockCost"));       // those 5 at the retail price
+        app.Run("call AddProduct.GetStockDetails");
+        Assert.Equal("600", app.Show("AddProduct.TotalStockCost"));       // not added again
+    }
 }
