@@ -131,7 +131,7 @@ namespace Player
             if (m.Success) { name = m.Groups[1].Value; index = int.Parse(m.Groups[2].Value); }
             var type = FindType(name) ?? throw new UnknownName(name);
             if (!typeof(Component).IsAssignableFrom(type)) return type;
-            var all = Engine.AllComponents().Where(type.IsInstanceOfType).ToList();
+            var all = Engine.AllComponents().Where(type.IsInstanceOfType).OrderBy(c => c.gameObject.activeInHierarchy ? 0 : 1).ToList(); // prefabs (inactive) last
             if (all.Count == 0) return Engine.FindOrCreate(type);
             return index < all.Count ? all[index] : throw new UnknownName(name + "[" + index + "]");
         }

@@ -1,6 +1,8 @@
 // The inspector values the jobs need, in their plainest form (what the editor's scene would hold).
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
+using TMPro;
 
 namespace Player
 {
@@ -8,6 +10,82 @@ namespace Player
     {
         public static void Apply()
         {
+            Billing();
+        }
+
+        // ---- billing (C): the seven bill pages with their tab bars and bill prefabs, tax rates, units, states ----
+        static void Billing()
+        {
+            var add = (AddProduct)Engine.FindOrCreate(typeof(AddProduct));
+            if (add.gstDetails.Length == 0)
+                add.gstDetails = new[] { 0f, 5f, 12f, 18f, 28f }.Select(r => new AddProduct.GSTDetails { DropDownString = "GST " + r + "%", GST = r, CGST = r / 2, SGST = r / 2, IGST = r }).ToArray();
+            if (add.quantityTypeList.Length == 0)
+                add.quantityTypeList = new[] { ("Pieces", "pcs"), ("Box", "box"), ("Kilogram", "kg"), ("Gram", "g"), ("Litre", "ltr"), ("Metre", "m"), ("Dozen", "dz") }
+                    .Select(q => new AddProduct.QuantityType { QuantityName = q.Item1, shortForm = q.Item2 }).ToArray();
+            var settings = (SettingsPage)Engine.FindOrCreate(typeof(SettingsPage));
+            if (settings.placeOfSupplyData.Length == 0)
+                settings.placeOfSupplyData = ("Jammu and Kashmir 01,Himachal Pradesh 02,Punjab 03,Chandigarh 04,Uttarakhand 05,Haryana 06,Delhi 07,Rajasthan 08,Uttar Pradesh 09,"
+                    + "Bihar 10,Sikkim 11,Arunachal Pradesh 12,Nagaland 13,Manipur 14,Mizoram 15,Tripura 16,Meghalaya 17,Assam 18,West Bengal 19,Jharkhand 20,Odisha 21,"
+                    + "Chhattisgarh 22,Madhya Pradesh 23,Gujarat 24,Dadra and Nagar Haveli and Daman and Diu 26,Maharashtra 27,Karnataka 29,Goa 30,Lakshadweep 31,Kerala 32,"
+                    + "Tamil Nadu 33,Puducherry 34,Andaman and Nicobar Islands 35,Telangana 36,Andhra Pradesh 37,Ladakh 38").Split(',')
+                    .Select(s => new SettingsPage.PlaceOfSupplyData { StateName = s[..s.LastIndexOf(' ')], code = s[(s.LastIndexOf(' ') + 1)..] }).ToArray();
+            if (settings.logoImageShow.Length == 0)
+            {
+                settings.logoImageShow = new[] { new GameObject("Logo").AddComponent<UnityEngine.UI.RawImage>() };
+                settings.logoImageShow[0].transform.SetParent(settings.transform);
+            }
+            if (string.IsNullOrEmpty(settings.defaultInvoiceSettings.placeOfSupply)) settings.defaultInvoiceSettings.placeOfSupply = "Maharashtra";
+
+            // Prefabs sit under an inactive holder, as assets outside the scene: nothing of theirs runs until instantiated.
+            var prefabs = new GameObject("Billing prefabs");
+            prefabs.SetActive(false);
+            var old = (OldInvoicePage)Engine.FindOrCreate(typeof(OldInvoicePage));
+            var sidebar = (ToolbarUI)Engine.FindOrCreate(typeof(ToolbarUI));
+            old.Sidebar = sidebar;
+            var pages = new System.Collections.Generic.List<GameObject>();
+            foreach (BillingManager.BillType type in System.Enum.GetValues(typeof(BillingManager.BillType)))
+            {
+                // The page → its content → the tab strip → the tab bar (OldInvoicePage opens transform.parent.parent.parent).
+                var page = new GameObject(type + " page");
+                var bar = new GameObject("Tabs");
+                bar.transform.SetParent(new GameObject("Tab strip").transform);
+                bar.transform.parent.SetParent(new GameObject("Content").transform);
+                bar.transform.parent.parent.SetParent(page.transform);
+                var panel = bar.AddComponent<MultipleBillingPanel>();
+                panel.BillPrefab = BillPrefab(type, prefabs.transform, false);
+                typeof(OldInvoicePage).GetField("Multi_" + type).SetValue(old, panel);
+                pages.Add(page);
+            }
+            sidebar.Pages = pages.ToArray();
+            var home = (HomePage)Engine.FindOrCreate(typeof(HomePage));
+            home.salesBill = BillPrefab(BillingManager.BillType.SalesInvoice, prefabs.transform, true);
+            home.CreditNote = BillPrefab(BillingManager.BillType.CreditNote, prefabs.transform, true);
+            home.BillQuotation = BillPrefab(BillingManager.BillType.Quotation, prefabs.transform, true);
+        }
+
+        // A bill of one kind: money comes in on sales-side bills and debit notes, goes out on credit notes and purchases.
+        static GameObject BillPrefab(BillingManager.BillType type, Transform holder, bool onChild)
+        {
+            var root = new GameObject(type + " bill");
+            root.transform.SetParent(holder);
+            var go = root;
+            if (onChild) { go = new GameObject("Bill"); go.transform.SetParent(root.transform); }
+            var bill = go.AddComponent<BillingManager>();
+            bill.billType = type;
+            bill.paymentRecievable = type is BillingManager.BillType.SalesInvoice or BillingManager.BillType.Quotation
+                or BillingManager.BillType.DeliveryChallan or BillingManager.BillType.DebitNote;
+            // Its own pop-up calendars, closed.
+            var popup = new GameObject("Calendars");
+            popup.transform.SetParent(go.transform);
+            popup.SetActive(false);
+            bill.calender = new GameObject("Calendar").AddComponent<iCalender>();
+            bill.calender.transform.SetParent(popup.transform);
+            foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) bill.calender.monthSelect.options.Add(new TMP_Dropdown.OptionData(m));
+            bill.DueDateInput = new GameObject("Due date").AddComponent<CalenderInput>();
+            bill.DueDateInput.transform.SetParent(popup.transform);
+            bill.DueDateInput.calender = bill.calender;
+            foreach (var s in new[] { "UPI", "NEFT/RTGS/IMPS", "Card", "Cheque" }) bill.paymentSourceDropdown.options.Add(new TMP_Dropdown.OptionData(s));
+            return root;
         }
     }
 }

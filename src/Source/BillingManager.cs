@@ -842,7 +842,7 @@ public class BillingManager : MonoBehaviour
                     TotalCess += billItems[i].CESSAmount * quantity;
                 }
             }
-            grandTotal = (int)totalAmount;
+            grandTotal = Math.Round(totalAmount, 2);
 
             CGST = TotalCGST;
             SGST = TotalSGST;
@@ -1043,7 +1043,7 @@ public class BillingManager : MonoBehaviour
         {
             transaction.bankAccountId = "Cash";
         }
-        transaction.billId = billSaveData.billID;
+        transaction.billId = billId;
         String transactionpath = DatabaseManager.instance.UserId +
             "/SoftwareDetails/Accounting/Transactions/" + transaction.TransactionID;
         String accountPath = DatabaseManager.instance.UserId + "/SoftwareDetails";
@@ -2332,6 +2332,12 @@ public class BillingManager : MonoBehaviour
                 if (jsondata != null && jsondata != "null")
                 {
                     customerDetails = JsonConvert.DeserializeObject<PhoneNumberData>(jsondata);
+                }
+                else
+                {
+                    // A new customer: nothing to fill in yet
+                    customerDetails.PersonalDetails = new CustomerPersonalDetails { Name = customerName.text };
+                    customerDetails.Bills = new Dictionary<string, string>();
                 }
             }
         }
