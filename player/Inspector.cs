@@ -34,7 +34,7 @@ namespace Player
                 settings.logoImageShow = new[] { new GameObject("Logo").AddComponent<UnityEngine.UI.RawImage>() };
                 settings.logoImageShow[0].transform.SetParent(settings.transform);
             }
-            if (string.IsNullOrEmpty(settings.defaultInvoiceSettings.placeOfSupply)) settings.defaultInvoiceSettings.placeOfSupply = "Maharashtra";
+            if (string.IsNullOrEmpty(settings.defaultInvoiceSettings.placeOfSupply)) settings.defaultInvoiceSettings.placeOfSupply = "Maharashtra, Code:27";
 
             // Prefabs sit under an inactive holder, as assets outside the scene: nothing of theirs runs until instantiated.
             var prefabs = new GameObject("Billing prefabs");
@@ -71,6 +71,7 @@ namespace Player
             var go = root;
             if (onChild) { go = new GameObject("Bill"); go.transform.SetParent(root.transform); }
             var bill = go.AddComponent<BillingManager>();
+            bill.currentBill = root;
             bill.billType = type;
             bill.paymentRecievable = type is BillingManager.BillType.SalesInvoice or BillingManager.BillType.Quotation
                 or BillingManager.BillType.DeliveryChallan or BillingManager.BillType.DebitNote;

@@ -24,7 +24,7 @@ public class MinimizedBill : MonoBehaviour
     }
     public void CloseBill()
     {
-        respectiveBill.GetComponent<BillingManager>().DiscardBill();
+        respectiveBill.GetComponentInChildren<BillingManager>().DiscardBill();
         billingTabBar.BillTabs.Remove(this.gameObject);
         billingTabBar.openDefaultBill();        
     }

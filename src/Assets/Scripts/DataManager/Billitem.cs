@@ -258,6 +258,7 @@ public class BillingItemUI : MonoBehaviour
         GST = product.gst;
         CGST = product.cgst;
         SGST = product.sgst;
+        IGST = product.igst;
         CESS = product.cess;
         CGSTAmount = calculateTax(tempCost, CGST);
         SGSTAmount = calculateTax(tempCost, SGST);
@@ -320,6 +321,7 @@ public class BillingItemUI : MonoBehaviour
         GST = item.product.gst;
         CGST = item.product.cgst;
         SGST = item.product.sgst;
+        IGST = item.product.igst;
         CESS = item.product.cess;
         CGSTAmount = calculateTax(tempCost, CGST);
         SGSTAmount = calculateTax(tempCost, SGST);
@@ -380,6 +382,7 @@ public class BillingItemUI : MonoBehaviour
         GST = item.product.gst;
         CGST = item.product.cgst;
         SGST = item.product.sgst;
+        IGST = item.product.igst;
         CESS = item.product.cess;
         CGSTAmount = calculateTax(tempCost, CGST);
         SGSTAmount = calculateTax(tempCost, SGST);
