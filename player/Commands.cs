@@ -158,8 +158,7 @@ namespace Player
             if (f != null) return f.GetValue(target);
             var p = type.GetProperty(member, Any);
             if (p != null && p.GetIndexParameters().Length == 0) return p.GetValue(target);
-            if (o is GameObject g) return (object)g.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.gameObject == g && c.GetType().Name == member) ?? g.transform.Find(member); // its component of that class, or child
-            if (o is Transform tr) return tr.Find(member);
+            if (((o as Transform)?.gameObject ?? o as GameObject) is GameObject g) return (object)g.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.gameObject == g && c.GetType().Name == member) ?? g.transform.Find(member); // its component of that class, or child
             throw new UnknownName(type.Name + "." + member);
         }
 

@@ -42,6 +42,9 @@ namespace Player
             var old = (OldInvoicePage)Engine.FindOrCreate(typeof(OldInvoicePage));
             var sidebar = (ToolbarUI)Engine.FindOrCreate(typeof(ToolbarUI));
             old.Sidebar = sidebar;
+            var none = new GameObject("No payments").AddComponent<TMPro.TextMeshProUGUI>();
+            none.text = "No payments on this bill";
+            none.transform.SetParent(old.TransactionHolder);
             var pages = new System.Collections.Generic.List<GameObject>();
             foreach (BillingManager.BillType type in System.Enum.GetValues(typeof(BillingManager.BillType)))
             {
@@ -72,6 +75,7 @@ namespace Player
             if (onChild) { go = new GameObject("Bill"); go.transform.SetParent(root.transform); }
             var bill = go.AddComponent<BillingManager>();
             bill.currentBill = root;
+            go.AddComponent<ProductSearchPage>().billingManager = bill;
             bill.billType = type;
             bill.paymentRecievable = type is BillingManager.BillType.SalesInvoice or BillingManager.BillType.Quotation
                 or BillingManager.BillType.DeliveryChallan or BillingManager.BillType.DebitNote;

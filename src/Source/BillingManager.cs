@@ -464,6 +464,7 @@ public class BillingManager : MonoBehaviour
             if (!data.billItems[i].customSerivce)
             {
                 item.productNumber = data.billItems[i].product.ProductNumber;
+                item.index = AddProduct.instance.products.FindIndex(p => p.ProductNumber == item.productNumber);
             }
             else
             {
@@ -495,6 +496,7 @@ public class BillingManager : MonoBehaviour
             if(!data.billItems[i].customSerivce)
             {
                 item.productNumber = data.billItems[i].product.ProductNumber;
+                item.index = AddProduct.instance.products.FindIndex(p => p.ProductNumber == item.productNumber);
             }
             else
             {
@@ -2240,7 +2242,7 @@ public class BillingManager : MonoBehaviour
     public void printBill()
     {
         BillData data = new BillData(this);
-        CustomerPersonalDetails details = new CustomerPersonalDetails();
+        CustomerPersonalDetails details = data.customerDetails;
         details.Name = customerName.text;
         details.Pannumber = PANNumber.text;
         details.phoneNumber = customerMobileNumber.text;

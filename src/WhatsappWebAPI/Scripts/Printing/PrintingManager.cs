@@ -775,7 +775,7 @@ public partial class PrintingManager : MonoBehaviour
 
         List<float> totalColumns = new List<float>();      
        
-        if(invoiceSettings.placeOfSupply == customerDetails.address.StateBilling)
+        if(invoiceSettings.placeOfSupply == customerDetails.address.StateShipping)
         {
             totalColumns.Add(1);
             totalColumns.Add(1);
@@ -873,7 +873,7 @@ public partial class PrintingManager : MonoBehaviour
             AddProduct.GSTDetails gstDetails = JsonConvert.DeserializeObject<AddProduct.GSTDetails>(pair.Key);
             List<float> dataColumns = new List<float>();
       
-            if (invoiceSettings.placeOfSupply == customerDetails.address.StateBilling)
+            if (invoiceSettings.placeOfSupply == customerDetails.address.StateShipping)
             {
                 dataColumns.Add(1);
                 dataColumns.Add(1);
@@ -896,7 +896,7 @@ public partial class PrintingManager : MonoBehaviour
             double CESS = (pair.Value * gstDetails.CESS) / 100;
             double totalTax = IGST + CESS;
             totalTaxApplied += totalTax;
-            if (invoiceSettings.placeOfSupply == customerDetails.address.StateBilling)
+            if (invoiceSettings.placeOfSupply == customerDetails.address.StateShipping)
             {
                 totalCell = new PdfPCell(GetFinalPhrase(ApplicationManager.instance.FormatCurrencyWithCommas(IGST/2) + " @" + gstDetails.CGST.ToString() + "%", 8, false, primary));
                 totalCell.Border = Rectangle.LEFT_BORDER | Rectangle.TOP_BORDER;
