@@ -65,6 +65,26 @@ namespace Player
             home.CreditNote = BillPrefab(BillingManager.BillType.CreditNote, prefabs.transform, true);
             home.BillQuotation = BillPrefab(BillingManager.BillType.Quotation, prefabs.transform, true);
 
+            // Bill history (today, this week, this month, a custom range) and the dashboard's recent bills.
+            var history = (BillHistoryPanel)Engine.FindOrCreate(typeof(BillHistoryPanel));
+            foreach (var o in new[] { "Today", "This week", "This month", "Custom" }) history.TimePeriodDropdown.options.Add(new TMP_Dropdown.OptionData(o));
+            foreach (var o in new[] { "All" }.Concat(System.Enum.GetNames(typeof(BillingManager.BillType)))) history.Filter.options.Add(new TMP_Dropdown.OptionData(o));
+            var closed = new GameObject("Calendars");
+            closed.transform.SetParent(history.transform);
+            closed.SetActive(false);
+            history.dateFrom = DateInput("From", history.transform, closed.transform);
+            history.dateTo = DateInput("To", history.transform, closed.transform);
+            var dashboard = (DashboardUI)Engine.FindOrCreate(typeof(DashboardUI));
+            if (dashboard.transactionFilterDropdown.options.Count == 0)
+                foreach (var o in new[] { "Today", "This week", "This month" }) dashboard.transactionFilterDropdown.options.Add(new TMP_Dropdown.OptionData(o));
+            if (dashboard.AlertDropdown.options.Count == 0)
+                foreach (var o in new[] { "Due payments", "Inventory", "Other" }) dashboard.AlertDropdown.options.Add(new TMP_Dropdown.OptionData(o));
+            if (dashboard.EquityChart.chartInfo.Count == 0)
+                dashboard.EquityChart.chartInfo.AddRange(new[] { new HorizontalChart.ChartElementInfo { name = "Assets", color = Color.green }, new HorizontalChart.ChartElementInfo { name = "Liabilities", color = Color.red } });
+
+            var search = (BillSearchPage)Engine.FindOrCreate(typeof(BillSearchPage));
+            foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) search.monthSelect.options.Add(new TMP_Dropdown.OptionData(m));
+
             // The printing helper the installer puts beside the app (stand-in: prints with CUPS's lp).
             string sumatra = System.IO.Path.Combine(Application.dataPath, "PrintingManager", "SumatraPDF.exe");
             if (!System.IO.File.Exists(sumatra))
@@ -76,6 +96,18 @@ namespace Player
             var printing = (PdfPrinting)Engine.FindOrCreate(typeof(PdfPrinting));
             printing.pageSizes = new[] { new PdfPrinting.PageSizes { sizeName = "A4", width = 595, height = 842 }, new PdfPrinting.PageSizes { sizeName = "A5", width = 420, height = 595 } };
             foreach (var s in new[] { "Fit", "Shrink", "No scale" }) printing.ScaleDropdown.options.Add(new TMP_Dropdown.OptionData(s));
+        }
+
+        // A date field with its own pop-up calendar (closed).
+        static CalenderInput DateInput(string name, Transform parent, Transform popup)
+        {
+            var input = new GameObject(name).AddComponent<CalenderInput>();
+            input.transform.SetParent(parent);
+            input.calender = new GameObject(name + " calendar").AddComponent<iCalender>();
+            input.calender.transform.SetParent(popup);
+            foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) input.calender.monthSelect.options.Add(new TMP_Dropdown.OptionData(m));
+            input.calender.date = System.DateTime.Now.Day; input.calender.month = System.DateTime.Now.Month; input.calender.year = System.DateTime.Now.Year;
+            return input;
         }
 
         // A bill of one kind: money comes in on sales-side bills and debit notes, goes out on credit notes and purchases.
@@ -98,9 +130,7 @@ namespace Player
             bill.calender = new GameObject("Calendar").AddComponent<iCalender>();
             bill.calender.transform.SetParent(popup.transform);
             foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) bill.calender.monthSelect.options.Add(new TMP_Dropdown.OptionData(m));
-            bill.DueDateInput = new GameObject("Due date").AddComponent<CalenderInput>();
-            bill.DueDateInput.transform.SetParent(popup.transform);
-            bill.DueDateInput.calender = bill.calender;
+            bill.DueDateInput = DateInput("Due date", go.transform, popup.transform);
             foreach (var s in new[] { "UPI", "NEFT/RTGS/IMPS", "Card", "Cheque" }) bill.paymentSourceDropdown.options.Add(new TMP_Dropdown.OptionData(s));
             return root;
         }

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -96,7 +97,7 @@ public class BillSearchPage : MonoBehaviour
             Destroy(billElementsHolder.GetChild(i).gameObject);
         }
 
-        StartCoroutine(ReadDatewiseBillsFromFirebase(DatabaseManager.instance.UserId + "/SoftwareDetails/DatewiseBills/Sales/SalesInvoice/" + dateToSearch + ".json"));
+        StartCoroutine(ReadDatewiseBillsFromFirebase(DatabaseManager.instance.UserId + "/SoftwareDetails/DatewiseBills/" + dateToSearch + ".json"));
     }
 
     public void SearchBills()
@@ -200,15 +201,15 @@ public class BillSearchPage : MonoBehaviour
                 }
                 else
                 {
-                    billIds = new string[billNumberHolder.Values.Count];
-
-                    billNumberHolder.Values.CopyTo(billIds, 0);
+                    // The day's index maps bill id -> bill type: the sales invoices of the day
+                    billIds = billNumberHolder.Where(pair => pair.Value == "SalesInvoice").Select(pair => pair.Key).ToArray();
 
                     for (int i = 0; i < billIds.Length; i++)
                     {
                         GameObject temp = Instantiate(BillSearchElement);
                         temp.transform.SetParent(billElementsHolder, false);
                         temp.GetComponent<SearchBillElement>().billNumber = billIds[i];
+                        temp.GetComponent<SearchBillElement>().billType = "SalesInvoice";
                         temp.GetComponent<SearchBillElement>().BillNumberShow.text = billIds[i];
                     }
 

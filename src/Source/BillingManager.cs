@@ -2134,7 +2134,7 @@ public class BillingManager : MonoBehaviour
                             if (item.productNumber != "-1")
                             {
                                 AddProduct.ProductUsage Usage = new AddProduct.ProductUsage();
-                                Usage.Quantity = float.Parse((item.Quantity * -1).ToString());
+                                Usage.Quantity = float.Parse((item.ActualQuantityUsed * -1).ToString());
                                 Usage.batch = item.batchId;
                                 Usage.id = billSaveData.billID;
                                 Usage.usageType = billSaveData.BillType;
@@ -2143,7 +2143,7 @@ public class BillingManager : MonoBehaviour
                                 {
                                     if (product.ProductNumber == item.productNumber)
                                     {
-                                        product.usage.Add(billSaveData.billID, Usage);
+                                        product.usage[billSaveData.billID + "_" + item.batchId] = Usage;
                                     }
                                 }
                             }
@@ -2158,7 +2158,7 @@ public class BillingManager : MonoBehaviour
                             if (item.productNumber != "-1")
                             {
                                 AddProduct.ProductUsage Usage = new AddProduct.ProductUsage();
-                                Usage.Quantity = float.Parse((item.Quantity).ToString());
+                                Usage.Quantity = float.Parse((item.ActualQuantityUsed).ToString());
                                 Usage.batch = item.batchId;
                                 Usage.id = billSaveData.billID;
                                 Usage.usageType = billSaveData.BillType;
@@ -2167,7 +2167,7 @@ public class BillingManager : MonoBehaviour
                                 {
                                     if (product.ProductNumber == item.productNumber)
                                     {
-                                        product.usage.Add(billSaveData.billID, Usage);
+                                        product.usage[billSaveData.billID + "_" + item.batchId] = Usage;
                                     }
                                 }
                             }

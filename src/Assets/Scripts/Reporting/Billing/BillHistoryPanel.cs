@@ -74,7 +74,7 @@ public class BillHistoryPanel : MonoBehaviour
 		if (TimePeriodDropdown.value == 3) {
 			System.DateTime from = new System.DateTime(dateFrom.year,dateFrom.month,dateFrom.day);
 			System.DateTime to = new System.DateTime(dateTo.year,dateTo.month,dateTo.day);
-			for (System.DateTime date = from; date != to;date = date.AddDays(1)) {
+			for (System.DateTime date = from; date <= to;date = date.AddDays(1)) {
 				addDatesTags.Add(date.Day.ToString() + date.Month.ToString() + date.Year.ToString());
 				if (date == to) {
 					break;
@@ -96,7 +96,7 @@ public class BillHistoryPanel : MonoBehaviour
                 if (tempFrom != lastDateFrom || tempTo != lastDateTo) {
                     System.DateTime fromDate = new System.DateTime(dateFrom.year, dateFrom.month, dateFrom.day);
                     System.DateTime toDate = new System.DateTime(dateTo.year,dateTo.month,dateTo.day);
-                    if (toDate > fromDate) {
+                    if (toDate >= fromDate) {
                     OnValueChanged();
 
                     }
