@@ -8,6 +8,7 @@ namespace Player
         {
             Integrations();
             Inventory();
+            Billing();
         }
     }
 }
