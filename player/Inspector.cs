@@ -1,6 +1,7 @@
 // The inspector values the jobs need, in their plainest form (what the editor's scene would hold).
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -8,6 +9,44 @@ namespace Player
     {
         public static void Apply()
         {
+            Dues();
+        }
+
+        // ---- D. Customers and dues ----
+        static void Dues()
+        {
+            T Of<T>() where T : Component => (T)Engine.FindOrCreate(typeof(T));
+            GameObject Under(Transform parent, string name) { var g = new GameObject(name); g.transform.SetParent(parent); return g; }
+            var settings = Of<SettingsPage>();
+            if (settings.logoImageShow.Length == 0) settings.logoImageShow = new[] { Under(settings.transform, "Logo").AddComponent<RawImage>() };
+            if (settings.placeOfSupplyData.Length == 0)
+                settings.placeOfSupplyData = System.Array.ConvertAll(("01 Jammu and Kashmir,02 Himachal Pradesh,03 Punjab,04 Chandigarh,05 Uttarakhand,06 Haryana,07 Delhi,08 Rajasthan,"
+                    + "09 Uttar Pradesh,10 Bihar,11 Sikkim,12 Arunachal Pradesh,13 Nagaland,14 Manipur,15 Mizoram,16 Tripura,17 Meghalaya,18 Assam,19 West Bengal,20 Jharkhand,"
+                    + "21 Odisha,22 Chhattisgarh,23 Madhya Pradesh,24 Gujarat,26 Dadra and Nagar Haveli and Daman and Diu,27 Maharashtra,29 Karnataka,30 Goa,31 Lakshadweep,"
+                    + "32 Kerala,33 Tamil Nadu,34 Puducherry,35 Andaman and Nicobar Islands,36 Telangana,37 Andhra Pradesh,38 Ladakh,97 Other Territory").Split(','),
+                    s => new SettingsPage.PlaceOfSupplyData { code = s.Substring(0, 2), StateName = s.Substring(3) });
+            var products = Of<AddProduct>();
+            if (products.gstDetails.Length == 0)
+                products.gstDetails = System.Array.ConvertAll(new float[] { 0, 5, 12, 18, 28 },
+                    r => new AddProduct.GSTDetails { DropDownString = "GST " + r + "%", GST = r, CGST = r / 2, SGST = r / 2, IGST = r });
+            if (products.quantityTypeList.Length == 0)
+                products.quantityTypeList = new[] { new AddProduct.QuantityType { QuantityName = "Numbers", shortForm = "Nos" }, new AddProduct.QuantityType { QuantityName = "Kilograms", shortForm = "Kg" } };
+            var calendar = Of<iCalender>();
+            if (calendar.monthSelect.options.Count == 0)
+                foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) calendar.monthSelect.options.Add(new TMPro.TMP_Dropdown.OptionData(m));
+            var app = Of<ApplicationManager>();
+            if (app.currencyShow == "") app.currencyShow = "₹";
+            // The customers page: the search page's list (three levels down, as DatabaseManager reads it) and the
+            // customer page beside it, whose bill holder is the details holder the list rows open.
+            var search = Of<CustomerSearchPage>();
+            var page = Of<CustomerPageManager>();
+            var db = Of<DatabaseManager>();
+            var list = Under(Under(Under(search.transform, "Scroll").transform, "Viewport").transform, "Content").transform;
+            search.childholder = list.gameObject;
+            db.SearchChild = list;
+            page.CustomerListHolder = (RectTransform)list;
+            page.CusttomerManager = search.gameObject;
+            db.CustomerDetailsHolder = page.childholder;
         }
     }
 }
