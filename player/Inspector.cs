@@ -47,6 +47,22 @@ namespace Player
             page.CustomerListHolder = (RectTransform)list;
             page.CusttomerManager = search.gameObject;
             db.CustomerDetailsHolder = page.childholder;
+            // The due list and the payment-alerts page (closed until opened), each with its row prefab;
+            // prefabs are kept under an inactive holder, as assets that never run in the scene.
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            foreach (var alerts in new[] { false, true })
+            {
+                var duesPage = new GameObject(alerts ? "PaymentAlertsPage" : "CustomerDuesPage");
+                duesPage.SetActive(false);
+                var row = Under(prefabs.transform, "CustomerDueElement");
+                if (alerts) row.AddComponent<CustomerDueElemnt>().onAlertPage = true;
+                duesPage.AddComponent<CustomerDuesPage>().customerDueElement = row;
+            }
+            // The default payment reminder template (type 0) with the variables it offers.
+            if (string.IsNullOrEmpty(settings.messageSettings.reminderMessageData.message))
+                settings.messageSettings.reminderMessageData = new MessageTemplateData { type = 0, variables = new[] { "CustomerName", "Amount", "DueDate", "DaysPast", "InvoiceNumber", "BusinessName" },
+                    message = "Dear {CustomerName}, your payment of Rs. {Amount} to {BusinessName} is due ({DueDate}). Please pay at the earliest." };
         }
     }
 }

@@ -222,6 +222,8 @@ sealed class CloudFunctions
         {
             JToken value = u.Value;
             if (value.Type == JTokenType.String) try { value = JToken.Parse((string)value); } catch (Newtonsoft.Json.JsonException) { }
+            // A customer's DueBills lists only bills with a due (as saveBill writes it): one cleared to 0 leaves it.
+            if (Database.Split(u.Name) is var seg && seg.Length > 1 && seg[^2] == "DueBills" && double.TryParse(value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var left) && left == 0) { db.Delete(u.Name); continue; }
             db.Set(u.Name, value);
             if (value is JObject bill && Str(bill, "billID") is string id)
             {

@@ -613,7 +613,7 @@ public class DatabaseManager : MonoBehaviour
         if (request.result == UnityWebRequest.Result.Success)
         {
             string responseText = request.downloadHandler.text;
-            Dictionary<string, PhoneNumberData> data = JsonConvert.DeserializeObject<Dictionary<string, PhoneNumberData>>(responseText);
+            Dictionary<string, PhoneNumberData> data = JsonConvert.DeserializeObject<Dictionary<string, PhoneNumberData>>(responseText) ?? new Dictionary<string, PhoneNumberData>();
 
             for (int i = 0; i < SearchChild.childCount; i++)
             {
@@ -679,7 +679,7 @@ public class DatabaseManager : MonoBehaviour
         {
             Debug.Log("Data successfully retrieved from Firebase");
             string jsonResponse = request.downloadHandler.text;
-            Dictionary<string,PhoneNumberData> data = JsonConvert.DeserializeObject<Dictionary<string,PhoneNumberData>>(jsonResponse);
+            Dictionary<string,PhoneNumberData> data = JsonConvert.DeserializeObject<Dictionary<string,PhoneNumberData>>(jsonResponse) ?? new Dictionary<string,PhoneNumberData>();
 
             for (int i = 0; i < SearchChild.childCount; i++)
             {

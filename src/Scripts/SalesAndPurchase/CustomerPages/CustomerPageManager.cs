@@ -580,7 +580,7 @@ public class CustomerPageManager : MonoBehaviour
         CustomerPersonalDetails details = new CustomerPersonalDetails();
         details.Name = CustomerNameInput.text;
         details.phoneNumber = CustomerPhoneInput.text;
-        details.Pannumber = CustomerAddressInput.text;
+        details.Pannumber = string.Empty;
         details.Gstin = CustomerGSTINinput.text;
         CustomerAddress address = default(CustomerAddress);
         address.BillingAddressLine1 = CustomerAddressInput.text;
