@@ -119,6 +119,7 @@ public class DuesTests
         Assert.Equal(1200, (double)account["AccountDetails"]["OpeningBalance"]);
         Assert.Equal("Ravi Kumar", (string)account["Transactions"].First.First["partyName"]);
         Assert.Equal("₹300", app.Show("CustomerPageManager.netDuesShow"));
+        Assert.Contains("Ravi Kumar\n  ₹1,200", app.Show("CustomerPageManager.TransactionHistoryContentHolder"));
 
         app.Run("set CustomerPageManager.DueBillsToggle true");
         Assert.DoesNotContain(first, app.Show("CustomerPageManager.childholder"));
@@ -165,6 +166,7 @@ public class DuesTests
         using var app = Business();
         SaveBill(app, Ravi, "Ravi Kumar", 1000, -20);
         SaveBill(app, Sita, "Sita Devi", 700, 5);
+        SaveBill(app, "12345", "Walk In", 300, -1);
         app.Run("call CustomerDuesPage.gameObject.SetActive true", "call CustomerDueElemnt[1].Remind");
         var one = Outbox(app).Single();
         Assert.Equal("919876543210", (string)one["to"]);
@@ -172,6 +174,7 @@ public class DuesTests
 
         app.Run("call CustomerDuesPage.RemindAll");
         Assert.Equal(new[] { "919876543210", "919876543210", "919123456780" }, Outbox(app).Select(m => (string)m["to"]));
+        Assert.Equal("True", app.Show("CustomerDueElemnt[3].Reminded"));
 
         app.Run("call DatabaseManager.ReadCustomerData", "call CustomerPageManager.SendWhatsappReminder",
             "set CustomerMessagingPanel.details.Customername Sita Devi", "set CustomerMessagingPanel.details.CustomerMobilenumber " + Sita,
