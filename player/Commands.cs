@@ -131,7 +131,7 @@ namespace Player
             if (m.Success) { name = m.Groups[1].Value; index = int.Parse(m.Groups[2].Value); }
             var type = FindType(name) ?? throw new UnknownName(name);
             if (!typeof(Component).IsAssignableFrom(type)) return type;
-            var all = Engine.AllComponents().Where(type.IsInstanceOfType).ToList();
+            var all = Engine.AllComponents().Where(type.IsInstanceOfType).OrderBy(c => c.gameObject.activeInHierarchy ? 0 : 1).ToList(); // prefabs (inactive) last
             if (all.Count == 0) return Engine.FindOrCreate(type);
             return index < all.Count ? all[index] : throw new UnknownName(name + "[" + index + "]");
         }
@@ -158,8 +158,7 @@ namespace Player
             if (f != null) return f.GetValue(target);
             var p = type.GetProperty(member, Any);
             if (p != null && p.GetIndexParameters().Length == 0) return p.GetValue(target);
-            if (o is GameObject g) return g.transform.Find(member);
-            if (o is Transform tr) return tr.Find(member);
+            if (((o as Transform)?.gameObject ?? o as GameObject) is GameObject g) return (object)g.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.gameObject == g && c.GetType().Name == member) ?? g.transform.Find(member); // its component of that class, or child
             throw new UnknownName(type.Name + "." + member);
         }
 

@@ -21,7 +21,9 @@ public class DuesTests
     static string SaveBill(App app, string phone, string name, int amount, int days = 0, string type = "SalesInvoice")
     {
         var d = DateTime.Today.AddDays(days);
-        app.Run($"set iCalender.monthSelect {d.Month - 1}", $"call iCalender.SelectDate {d.Day} {d.Month} {d.Year}", $"set BillingManager.billType {type}",
+        app.Run($"set BillingManager.calender.monthSelect {d.Month - 1}", $"call BillingManager.calender.SelectDate {d.Day} {d.Month} {d.Year}",
+            $"set BillingManager.DueDateInput.day {d.Day}", $"set BillingManager.DueDateInput.month {d.Month}", $"set BillingManager.DueDateInput.year {d.Year}",
+            $"set BillingManager.billType {type}",
             $"set BillingManager.customerMobileNumber {phone}", $"set BillingManager.customerName {name}", "set BillingManager.customServiceName Service",
             $"set BillingManager.customServicePricing {amount}", $"set BillingManager.customePurchasePrice {amount}",
             "call BillingManager.AddCustomService", "call BillingManager.saveBill");
@@ -167,14 +169,14 @@ public class DuesTests
         SaveBill(app, Ravi, "Ravi Kumar", 1000, -20);
         SaveBill(app, Sita, "Sita Devi", 700, 5);
         SaveBill(app, "12345", "Walk In", 300, -1);
-        app.Run("call CustomerDuesPage.gameObject.SetActive true", "call CustomerDueElemnt[1].Remind");
+        app.Run("call CustomerDuesPage.gameObject.SetActive true", "call CustomerDueElemnt.Remind");
         var one = Outbox(app).Single();
         Assert.Equal("919876543210", (string)one["to"]);
         Assert.Equal($"Dear Ravi Kumar, your payment of Rs. 1,000 to Sharma Traders is due ({DateTime.Today.AddDays(-20):dd/MM/yyyy}). Please pay at the earliest.", (string)one["text"]);
 
         app.Run("call CustomerDuesPage.RemindAll");
         Assert.Equal(new[] { "919876543210", "919876543210", "919123456780" }, Outbox(app).Select(m => (string)m["to"]));
-        Assert.Equal("True", app.Show("CustomerDueElemnt[3].Reminded"));
+        Assert.Equal("True", app.Show("CustomerDueElemnt[2].Reminded"));
 
         app.Run("call DatabaseManager.ReadCustomerData", "call CustomerPageManager.SendWhatsappReminder",
             "set CustomerMessagingPanel.details.Customername Sita Devi", "set CustomerMessagingPanel.details.CustomerMobilenumber " + Sita,
