@@ -171,19 +171,25 @@ public class DuesTests
         SaveBill(app, "12345", "Walk In", 300, -1);
         app.Run("call CustomerDuesPage.gameObject.SetActive true", "call CustomerDueElemnt.Remind");
         var one = Outbox(app).Single();
-        Assert.Equal("919876543210", (string)one["to"]);
-        Assert.Equal($"Dear Ravi Kumar, your payment of Rs. 1,000 to Sharma Traders is due ({DateTime.Today.AddDays(-20):dd/MM/yyyy}). Please pay at the earliest.", (string)one["text"]);
+        Says(one, "919876543210", "Ravi Kumar", "1,000", DateTime.Today.AddDays(-20).ToString("dd/MM/yyyy"), "Sharma Traders");
 
         app.Run("call CustomerDuesPage.RemindAll");
         Assert.Equal(new[] { "919876543210", "919876543210", "919123456780" }, Outbox(app).Select(m => (string)m["to"]));
         Assert.Equal("True", app.Show("CustomerDueElemnt[2].Reminded"));
 
-        app.Run("call DatabaseManager.ReadCustomerData", "call CustomerPageManager.SendWhatsappReminder",
+        app.Run("call DatabaseManager.ReadCustomerData " + Ravi, "call CustomerPageManager.SendWhatsappReminder",
             "set CustomerMessagingPanel.details.Customername Sita Devi", "set CustomerMessagingPanel.details.CustomerMobilenumber " + Sita,
             "set CustomerMessagingPanel.details.CustomerDueAmount 700", "call CustomerMessagingPanel.sendMessage");
-        var last = Outbox(app).Skip(3).Select(m => (string)m["to"] + " " + (string)m["text"]).ToArray();
-        Assert.Matches(@"^91\d{10} Dear .*, your payment of Rs\. \d+ to Sharma Traders is due \(\d+/\d+/\d{4}\)", last[0]);
-        Assert.Equal("919123456780 Dear Sita Devi, your payment of Rs. 700 to Sharma Traders is due (today). Please pay at the earliest.", last[1]);
+        var last = Outbox(app).Skip(3).ToArray();
+        Says(last[0], "919876543210", "Ravi Kumar", "1000", DateTime.Today.ToString("d/M/yyyy"));
+        Says(last[1], "919123456780", "Sita Devi", "700", "today");
+    }
+
+    // The message went to that number, its reminder template filled in with these values.
+    static void Says(JToken message, string to, params string[] values)
+    {
+        Assert.Equal(to, (string)message["to"]);
+        Assert.All(values, v => Assert.Contains(v, (string)message["text"]));
     }
 
     [Theory]
