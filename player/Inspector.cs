@@ -47,6 +47,11 @@ namespace Player
             page.CustomerListHolder = (RectTransform)list;
             page.CusttomerManager = search.gameObject;
             db.CustomerDetailsHolder = page.childholder;
+            foreach (var mode in new[] { "UPI", "RTGS/NEFT/IMPS", "Card", "Cheque" })
+            {
+                page.PaymentSourceDropdown.options.Add(new TMPro.TMP_Dropdown.OptionData(mode));
+                page.OPaymentSourceDropdown.options.Add(new TMPro.TMP_Dropdown.OptionData(mode));
+            }
             // The due list and the payment-alerts page (closed until opened), each with its row prefab;
             // prefabs are kept under an inactive holder, as assets that never run in the scene.
             var prefabs = new GameObject("Prefabs");
@@ -59,6 +64,10 @@ namespace Player
                 if (alerts) row.AddComponent<CustomerDueElemnt>().onAlertPage = true;
                 duesPage.AddComponent<CustomerDuesPage>().customerDueElement = row;
             }
+            // The customer page's payment row, with an icon per payment mode.
+            var payment = Under(prefabs.transform, "TransactionElement").AddComponent<TransactionElement>();
+            payment.paymentTypeIcon = System.Array.ConvertAll(payment.modes, m => Under(payment.transform, m + " icon"));
+            page.TransactionShowPrefab = payment.gameObject;
             // The default payment reminder template (type 0) with the variables it offers.
             if (string.IsNullOrEmpty(settings.messageSettings.reminderMessageData.message))
                 settings.messageSettings.reminderMessageData = new MessageTemplateData { type = 0, variables = new[] { "CustomerName", "Amount", "DueDate", "DaysPast", "InvoiceNumber", "BusinessName" },

@@ -112,16 +112,17 @@ public class DuesTests
         string second = SaveBill(app, Ravi, "Ravi Kumar", 500);
         app.Run("set BankingPage.AccountNameInput HDFC Current", "set BankingPage.OpeningBalanceInput 0", "call BankingPage.SaveAccount",
             "call DatabaseManager.ReadCustomerData", "set CustomerPageManager.DuePaymentInput 1200",
-            "set CustomerPageManager.BankaccountListDuePayment HDFC Current", "call CustomerPageManager.clearDues");
+            "set CustomerPageManager.BankaccountListDuePayment HDFC Current", "set CustomerPageManager.PaymentSourceDropdown Cheque", "call CustomerPageManager.clearDues");
         Assert.Equal(0, (double)Bill(app, first, "SalesInvoice")["netDue"]);
         Assert.Equal(300, (double)Bill(app, second, "SalesInvoice")["netDue"]);
         Assert.Equal(new JObject { [second] = "300" }, app.Db(Customer(app, Ravi) + "/DueBills"));
         Assert.Null(app.Db(Soft(app) + "/DuePayments/" + first));
         var account = ((JObject)app.Db(Soft(app) + "/Accounting/BankAccounts")).Properties().Single().Value;
         Assert.Equal(1200, (double)account["AccountDetails"]["OpeningBalance"]);
-        Assert.Equal("Ravi Kumar", (string)account["Transactions"].First.First["partyName"]);
+        var payment = account["Transactions"].First.First;
+        Assert.Equal(("Ravi Kumar", 3), ((string)payment["partyName"], (int)payment["source"]));
         Assert.Equal("₹300", app.Show("CustomerPageManager.netDuesShow"));
-        Assert.Contains("Ravi Kumar\n  ₹1,200", app.Show("CustomerPageManager.TransactionHistoryContentHolder"));
+        Assert.Contains("Ravi Kumar\n  ₹1,200\n  " + DateTime.Today.ToString("dd/MM/yyyy") + "\n  HDFC Current\n  Cheque", app.Show("CustomerPageManager.TransactionHistoryContentHolder"));
 
         app.Run("set CustomerPageManager.DueBillsToggle true");
         Assert.DoesNotContain(first, app.Show("CustomerPageManager.childholder"));
