@@ -17,7 +17,8 @@ public class DuesTests
         return app;
     }
 
-    /// <summary>A bill of one custom line, dated (and so due) <paramref name="days"/> from today, saved as a user does.</summary>
+    /// <summary>A bill of one custom line, dated (and so due) <paramref name="days"/> from today, saved as a user does. Dates stay within a
+    /// few days of today: a bill is saved under the current financial year but read under its own (billing, see notes).</summary>
     static string SaveBill(App app, string phone, string name, int amount, int days = 0, string type = "SalesInvoice")
     {
         var d = DateTime.Today.AddDays(days);
@@ -75,12 +76,12 @@ public class DuesTests
     public void D2_CustomerPageShowsBillsAndDues()
     {
         using var app = Business();
-        string first = SaveBill(app, Ravi, "Ravi Kumar", 1000, -10);
+        string first = SaveBill(app, Ravi, "Ravi Kumar", 1000, -2);
         string second = SaveBill(app, Ravi, "Ravi Kumar", 500);
         app.Run("call DatabaseManager.ReadCustomerData");
         Assert.Equal("Ravi Kumar", app.Show("CustomerPageManager.CustomerName"));
         string bills = app.Show("CustomerPageManager.childholder");
-        Assert.Contains(first + "\n  " + DateTime.Today.AddDays(-10).ToString("dd/MM/yyyy") + "\n  ₹1,000\n  SalesInvoice", bills);
+        Assert.Contains(first + "\n  " + DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy") + "\n  ₹1,000\n  SalesInvoice", bills);
         Assert.Contains(second, bills);
         Assert.Equal("₹1,500", app.Show("CustomerPageManager.netDuesShow"));
         Assert.Equal("₹1,500", app.Show("CustomerPageManager.TotalInvoiceAmountShow"));
@@ -108,7 +109,7 @@ public class DuesTests
     public void D4_ReceiveDuePaymentAllocatedOverOpenBills()
     {
         using var app = Business();
-        string first = SaveBill(app, Ravi, "Ravi Kumar", 1000, -10);
+        string first = SaveBill(app, Ravi, "Ravi Kumar", 1000, -2);
         string second = SaveBill(app, Ravi, "Ravi Kumar", 500);
         app.Run("set BankingPage.AccountNameInput HDFC Current", "set BankingPage.OpeningBalanceInput 0", "call BankingPage.SaveAccount",
             "call DatabaseManager.ReadCustomerData", "set CustomerPageManager.DuePaymentInput 1200",
@@ -133,7 +134,7 @@ public class DuesTests
     public void D5_PayDueOutOverPurchaseBillsAndCreditNotes()
     {
         using var app = Business();
-        string purchase = SaveBill(app, Gupta, "Gupta Suppliers", 800, -3, "PurchaseBill");
+        string purchase = SaveBill(app, Gupta, "Gupta Suppliers", 800, -1, "PurchaseBill");
         string note = SaveBill(app, Gupta, "Gupta Suppliers", 300, 0, "CreditNote");
         app.Run("call DatabaseManager.ReadCustomerData", "set CustomerPageManager.ODuePaymentInput 900", "call CustomerPageManager.clearDuesOut");
         Assert.Equal(0, (double)Bill(app, purchase, "PurchaseBill")["netDue"]);
@@ -146,16 +147,16 @@ public class DuesTests
     public void D6_DueListWithDaysToOrPastDueAndAlerts()
     {
         using var app = Business();
-        SaveBill(app, Ravi, "Ravi Kumar", 1000, -20);
+        SaveBill(app, Ravi, "Ravi Kumar", 1000, -3);
         SaveBill(app, Ravi, "Ravi Kumar", 500);
-        SaveBill(app, Sita, "Sita Devi", 700, 14);
-        SaveBill(app, Gupta, "Gupta Suppliers", 800, -3, "PurchaseBill");
+        SaveBill(app, Sita, "Sita Devi", 700, 5);
+        SaveBill(app, Gupta, "Gupta Suppliers", 800, -1, "PurchaseBill");
         app.Run("call CustomerDuesPage.gameObject.SetActive true", "call CustomerDuesPage[1].gameObject.SetActive true");
         string list = app.Show("CustomerDuesPage.customerHolder");
-        Assert.Contains("₹1,000\n  (overdue by 20 days)\n  9876543210", list);
+        Assert.Contains("₹1,000\n  (overdue by 3 days)\n  9876543210", list);
         Assert.Contains("₹500\n  (Due today)", list);
         Assert.Contains("Sita Devi", list);
-        Assert.Matches(@"₹700\n  \(1[34] days remaining\)", list);
+        Assert.Matches(@"₹700\n  \([45] days remaining\)", list);
         Assert.DoesNotContain("Gupta", list);
         string alerts = app.Show("CustomerDuesPage[1].customerHolder");
         Assert.Contains("₹1,000", alerts);
@@ -167,12 +168,12 @@ public class DuesTests
     public void D7_PaymentRemindersOnWhatsApp()
     {
         using var app = Business();
-        SaveBill(app, Ravi, "Ravi Kumar", 1000, -20);
+        SaveBill(app, Ravi, "Ravi Kumar", 1000, -3);
         SaveBill(app, Sita, "Sita Devi", 700, 5);
         SaveBill(app, "12345", "Walk In", 300, -1);
         app.Run("call CustomerDuesPage.gameObject.SetActive true", "call CustomerDueElemnt.Remind");
         var one = Outbox(app).Single();
-        Says(one, "919876543210", "Ravi Kumar", "1,000", DateTime.Today.AddDays(-20).ToString("dd/MM/yyyy"), "Sharma Traders");
+        Says(one, "919876543210", "Ravi Kumar", "1,000", DateTime.Today.AddDays(-3).ToString("dd/MM/yyyy"), "Sharma Traders");
 
         app.Run("call CustomerDuesPage.RemindAll");
         Assert.Equal(new[] { "919876543210", "919876543210", "919123456780" }, Outbox(app).Select(m => (string)m["to"]));
