@@ -9,6 +9,7 @@ namespace Player
             Integrations();
             Inventory();
             Billing();
+            Dues();
         }
     }
 }
