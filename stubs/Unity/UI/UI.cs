@@ -113,7 +113,8 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Navigation navigation { get; set; }
-        public Graphic targetGraphic { get; set; }
+        Graphic m_TargetGraphic; // the editor sets it to the object's own Image
+        public Graphic targetGraphic { get => m_TargetGraphic ?? (m_TargetGraphic = GetComponent<Image>()); set => m_TargetGraphic = value; }
         public Image image { get => targetGraphic as Image ?? GetComponent<Image>(); set => targetGraphic = value; }
         public virtual void Select() => EventSystem.current.SetSelectedGameObject(gameObject);
     }
