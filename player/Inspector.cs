@@ -25,6 +25,8 @@ namespace Player
             ((iCalender)Engine.FindOrCreate(typeof(iCalender))).gameObject.SetActive(false); // the calendar popup, closed
             var expenses = (ExpenseManager)Engine.FindOrCreate(typeof(ExpenseManager));
             var contra = (ContraVoucher)Engine.FindOrCreate(typeof(ContraVoucher));
+            Engine.FindOrCreate(typeof(BalanceSheet));
+            var journal = (JournalVoucher)Engine.FindOrCreate(typeof(JournalVoucher));
             expenses.ExpenseType.AddRange(new[] { "Rent", "Salary", "Electricity", "Travel", "Other" });
             Options(expenses.TimePeriodDropdown, "Today", "This week", "This month", "Custom");
             Options(expenses.PaymentSource, "UPI", "RTGS/NEFT/IMPS", "Card", "Cheque");
@@ -33,6 +35,11 @@ namespace Player
             var banking = (BankingPage)Engine.FindOrCreate(typeof(BankingPage));
             banking.cashAccount.isCash = true; // the cash row, first in the accounts list
             banking.cashAccount.transform.SetParent(banking.AccountsHolder);
+            Options(journal.OutSourceType, "Assets", "Liabilities", "Bank/Cash");
+            Options(journal.InSourceType, "Assets", "Liabilities", "Bank/Cash");
+            journal.OutSourceType.onValueChanged.AddListener(_ => journal.OnPaymentSourceChanged());
+            journal.InSourceType.onValueChanged.AddListener(_ => journal.OnReceiverSourceChanged());
+            Options(journal.TimePeriodDropdown, "Today", "This week", "This month", "Custom");
             var bank = (BankDetailsPage)Engine.FindOrCreate(typeof(BankDetailsPage));
             Options(bank.TimePeriodDropdown, "Select", "Today", "This week", "This month", "Custom");
             bank.TimePeriodDropdown.onValueChanged.AddListener(_ => bank.OnValueChanged());

@@ -818,7 +818,7 @@ public class BalanceSheet : MonoBehaviour
 
         InventoryValueShow.text = ApplicationManager.instance.currencyShow + ApplicationManager.instance.FormatCurrencyWithCommas(balanceSheetData.inventoryValue);
         yield return new WaitUntil(() => AddProduct.instance != null);
-        yield return new WaitUntil(() => AddProduct.instance.products != null && AddProduct.instance.products.Count > 0);
+        yield return new WaitUntil(() => AddProduct.instance.products != null && (AddProduct.instance.products.Count > 0 || DatabaseManager.instance.Read));
         for (int j = 0; j < AddProduct.instance.products.Count; j++)
         {
             var product = AddProduct.instance.products[j];

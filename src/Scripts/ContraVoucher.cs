@@ -126,7 +126,7 @@ public class ContraVoucher : MonoBehaviour
         transactionAccountTo.Date = TransferDateInput.DateDisplay.text;
         transactionAccountTo.Time = DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString();
         transactionAccountTo.selfTransfer = true;
-        transactionAccountTo.selfTransferAccountId = data.bankAccountToId;
+        transactionAccountTo.selfTransferAccountId = data.bankAccontFromId;
         transactionAccountTo.source = PaymentSourceDropdown.value;
         transactionAccountTo.remarks = RemarksInput.text;
         if (AccountToSelectDropdown.options[AccountToSelectDropdown.value].text != "Cash")

@@ -264,7 +264,7 @@ sealed class CloudFunctions
         string day = Str(r, "dateWiseDate") ?? DayKey(Str(journal, "date")) ?? throw Bad("Missing field 'dateWiseDate'");
         foreach (var side in new[] { "Out", "In" })
         {
-            if (Obj(r, "Ledger" + side) is JObject ledger)
+            if (Flag(r, "isLedger" + side) && Obj(r, "Ledger" + side) is JObject ledger) // LedgerData is a struct: always sent, the flag tells
             {
                 string at = Need(r, "ledger" + side + "Path");
                 Within(at, userPath);
