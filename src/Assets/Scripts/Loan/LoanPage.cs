@@ -314,7 +314,7 @@ public class LoanPage : MonoBehaviour
         transactionDetails.remarks = data.loanId;
         transactionDetails.TransactionID = ApplicationManager.instance.GetCurrentTimeStamp() + "Transaction";
         transactionDetails.amount = data.loanAmount * -1;
-        transactionDetails.Date = ApplicationManager.instance.GetDoubleDigitFromSingle(day.ToString()) + "/" + ApplicationManager.instance.GetDoubleDigitFromSingle(month.ToString()) + "/" + year.ToString();
+        transactionDetails.Date = ApplicationManager.instance.GetDoubleDigitFromSingle(data.loanDay.ToString()) + "/" + ApplicationManager.instance.GetDoubleDigitFromSingle(data.loanMonth.ToString()) + "/" + data.loanYear.ToString();
         transactionDetails.Time = System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString();
         transactionDetails.partyPhone = partyPhoneInput.text;
         transactionDetails.partyName = partyNameInput.text;

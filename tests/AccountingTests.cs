@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine.StandIn;
+using Xunit;
+
+// Area E, accounting: bank and cash accounts, transactions, contras, journals, expenses, balance sheet,
+// profit and loss, account statements, loans and the dashboard, run as the player runs them.
+public class AccountingTests
+{
+    static readonly string Today = $"{DateTime.Now.Day}{DateTime.Now.Month}{DateTime.Now.Year}";
+
+    static App Business()
+    {
+        var app = new App();
+        app.SignedInWithBusiness();
+        return app;
+    }
+
+    static string S(App app) => app.Show("DatabaseManager.UserId") + "/SoftwareDetails";
+
+    static void Account(App app, string name, string balance) => app.Run("call BankingPage.OpenEditAccountPage \"\"",
+        "set BankingPage.AccountNameInput " + name, "set BankingPage.AccountHolderNameInput Sharma Traders", "set BankingPage.AccountNumberInput 50100234",
+        "set BankingPage.IFSCCodeInput hdfc0001234", "set BankingPage.OpeningBalanceInput " + balance, "call BankingPage.SaveAccount");
+
+    static JObject Accounts(App app) => (JObject)app.Db(S(app) + "/Accounting/BankAccounts") ?? new JObject();
+    static string Id(App app, string name) => Accounts(app).Properties().First(p => (string)p.Value["AccountDetails"]["AccountName"] == name).Name;
+    static double Balance(App app, string id) => (double?)app.Db(S(app) + "/Accounting/BankAccounts/" + id + "/AccountDetails/OpeningBalance") ?? 0;
+    static JObject Transactions(App app) => (JObject)app.Db(S(app) + "/Accounting/Transactions") ?? new JObject();
+
+    static void Expense(App app, string party, string title, string amount, string account) => app.Run("set ExpenseManager.PartyName " + party,
+        "set ExpenseManager.ExpenseTitle " + title, "set ExpenseManager.AmountInput " + amount, "set ExpenseManager.Remarks " + title + " paid",
+        "set ExpenseManager.BankAccount " + account, "call ExpenseManager.SaveExpense");
+
+    static T Component<T>(Func<T, bool> which) where T : UnityEngine.Component => Engine.AllComponents().OfType<T>().First(which);
+    static void Click(UnityEngine.Component row) { row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); Engine.Settle(); }
+
+    // E2: accounts are created, edited and deleted; a wrong opening balance is refused; "record payment" opens the
+    // payment panel with the shown account chosen.
+    [Fact]
+    public void CreateEditDeleteAccountAndRecordPayment()
+    {
+        using var app = Business();
+        Account(app, "SBI", "5000");
+        Account(app, "HDFC", "abc");
+        Assert.Single(Accounts(app).Properties());
+        Account(app, "HDFC", "1000");
+        string sbi = Id(app, "SBI"), hdfc = Id(app, "HDFC");
+        Assert.Equal("HDFC0001234", (string)app.Db(S(app) + "/Accounting/BankAccounts/" + hdfc + "/AccountDetails/IFSCCode"));
+
+        app.Run("call BankingPage.OpenEditAccountPage " + sbi, "set BankingPage.AccountNameInput SBI Current", "call BankingPage.SaveAccount");
+        Assert.Equal("SBI Current", (string)app.Db(S(app) + "/Accounting/BankAccounts/" + sbi + "/AccountDetails/AccountName"));
+        Assert.Equal(5000, Balance(app, sbi));
+
+        Component<BankAccountUI>(u => u.account.AccountDetails.accountID == hdfc).OpenBankDetails();
+        app.Run("call BankDetailsPage.RecordNewPayment");
+        Assert.StartsWith("active", app.Show("CustomerPageManager.paymentInPage"));
+        Assert.Equal("1 HDFC", app.Show("CustomerPageManager.BankaccountListDuePayment"));
+
+        Component<BankAccountUI>(u => u.account.AccountDetails.accountID == hdfc).ConfirmDeleteAccount();
+        Engine.Settle();
+        Assert.Equal(new[] { sbi }, Accounts(app).Properties().Select(p => p.Name));
+        Assert.Single(app.Show("BankingPage.accounts").Split("accountID").Skip(1));
+    }
+
+    // E10, E11, E1: expenses from a bank account and from cash take the money out, are listed for today, and the
+    // bank page lists only its own account's transactions.
+    [Fact]
+    public void ExpensesAndAccountPage()
+    {
+        using var app = Business();
+        Account(app, "SBI", "5000");
+        string sbi = Id(app, "SBI");
+        Expense(app, "Raju", "Rent", "1200", "0");
+        Expense(app, "Chai", "Tea", "50", "Cash");
+        Assert.Equal(3800, Balance(app, sbi));
+        Assert.Equal(-50, Balance(app, "Cash"));
+        var expenses = (JObject)app.Db(S(app) + "/Expenses/" + Today);
+        Assert.Equal(new[] { "Rent", "Tea" }, expenses.Properties().Select(p => (string)p.Value["ExpenseTitle"]).OrderBy(t => t));
+        Assert.All(expenses.Properties(), p => Assert.NotNull(Transactions(app)[(string)p.Value["transactionId"]]));
+        Assert.Equal(2, ((JObject)app.Db(S(app) + "/Accounting/DateWiseTransactions/" + Today)).Count);
+
+        app.Run("set ExpenseManager.TimePeriodDropdown 2");
+        Engine.Settle();
+        string listed = app.Show("ExpenseManager.expenseTableContentHolder");
+        Assert.Contains("Rent", listed);
+        Assert.Contains("-1,200", listed);
+        Assert.Contains("Tea", listed);
+
+        Component<BankAccountUI>(u => u.account.AccountDetails.accountID == sbi).OpenBankDetails();
+        app.Run("set BankDetailsPage.TimePeriodDropdown 1");
+        Engine.Settle();
+        Assert.Equal("3,800", app.Show("BankDetailsPage.BalanceShow"));
+        string rows = app.Show("BankDetailsPage.TransactionHolder");
+        Assert.Contains("Raju", rows);
+        Assert.DoesNotContain("Chai", rows);
+    }
+
+    // E3, E4, E5: a transaction's details, its A6 slip, and its deletion, which restores the balance; a contra's side
+    // is not deleted.
+    [Fact]
+    public void TransactionDetailsSlipAndDelete()
+    {
+        using var app = Business();
+        Account(app, "SBI", "5000");
+        string sbi = Id(app, "SBI");
+        Expense(app, "Raju", "Rent", "1200", "0");
+        app.Run("set ContraVoucher.AccountFromSelectDropdown 0", "set ContraVoucher.AccountToSelectDropdown Cash",
+            "set ContraVoucher.AmountToTransferInput 700", "call ContraVoucher.SaveTransaction");
+        Component<BankAccountUI>(u => u.account.AccountDetails.accountID == sbi).OpenBankDetails();
+        app.Run("set BankDetailsPage.TimePeriodDropdown 1");
+        Engine.Settle();
+
+        Component<TransactionElement>(t => !t.transactionDetails.selfTransfer).onClick();
+        Assert.Equal("Raju", app.Show("TransactionDetailsPanel.partyNameShow"));
+        Assert.Equal("SBI", app.Show("TransactionDetailsPanel.AccountNameShow"));
+        Assert.Equal("-1,200", app.Show("TransactionDetailsPanel.AmountShow"));
+        Assert.StartsWith("active", app.Show("TransactionDetailsPanel.paymentOutImg"));
+
+        app.Run("call TransactionDetailsPanel.PrintTransaction");
+        string id = app.Show("TransactionDetailsPanel.transaction.TransactionID");
+        string slip = File.ReadAllText(Path.Combine(app.PersistentData, "Transactions", id + ".pdf"));
+        Assert.StartsWith("%PDF", slip);
+        Assert.Contains("298 420", slip);
+
+        app.Run("call TransactionDetailsPanel.DeleteTransaction");
+        Assert.Null(Transactions(app)[id]);
+        Assert.Null(app.Db(S(app) + "/Accounting/DateWiseTransactions/" + Today + "/" + id));
+        Assert.Equal(4300, Balance(app, sbi));
+
+        Component<TransactionElement>(t => t.transactionDetails.selfTransfer).onClick();
+        app.Run("call TransactionDetailsPanel.DeleteTransaction");
+        Assert.Equal(2, Transactions(app).Count);
+        Assert.Equal(4300, Balance(app, sbi));
+    }
+}
