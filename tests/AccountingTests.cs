@@ -134,4 +134,66 @@ public class AccountingTests
         Assert.Equal(2, Transactions(app).Count);
         Assert.Equal(4300, Balance(app, sbi));
     }
+
+    // E6, E7: a contra moves money from the bank to cash, both sides pointing to each other; a zero transfer is refused.
+    [Fact]
+    public void ContraTransferAndList()
+    {
+        using var app = Business();
+        Account(app, "SBI", "5000");
+        string sbi = Id(app, "SBI");
+        app.Run("set ContraVoucher.AccountFromSelectDropdown 0", "set ContraVoucher.AccountToSelectDropdown Cash",
+            "set ContraVoucher.AmountToTransferInput 700", "set ContraVoucher.RemarksInput Petty cash", "call ContraVoucher.SaveTransaction",
+            "set ContraVoucher.AccountFromSelectDropdown Cash", "set ContraVoucher.AccountToSelectDropdown 0",
+            "set ContraVoucher.AmountToTransferInput 0", "call ContraVoucher.SaveTransaction");
+        Assert.Equal(4300, Balance(app, sbi));
+        Assert.Equal(700, Balance(app, "Cash"));
+        var contra = (JObject)((JObject)app.Db(S(app) + "/Accounting/Vouchers/Contra/ContraData")).Properties().Single().Value;
+        var outgoing = Transactions(app)[(string)contra["transactionIdOut"]];
+        var incoming = Transactions(app)[(string)contra["transactionIdIn"]];
+        Assert.Equal((-700.0, sbi, "Cash"), ((double)outgoing["amount"], (string)outgoing["bankAccountId"], (string)outgoing["selfTransferAccountId"]));
+        Assert.Equal((700.0, "Cash", sbi), ((double)incoming["amount"], (string)incoming["bankAccountId"], (string)incoming["selfTransferAccountId"]));
+
+        app.Run("set ContraVoucher.TimePeriodDropdown 2", "call ContraVoucher.OnValueChanged");
+        string listed = app.Show("ContraVoucher.tableContentHolder");
+        Assert.Contains("SBI : Sharma Traders", listed);
+        Assert.Contains("Petty cash", listed);
+    }
+
+    // E12, E13, E8, E9: balance-sheet entries are added (a name used twice is refused) and deleted; a journal from the
+    // bank into a fixed asset adds a ledger to it, one from capital into cash adds to both, and both are listed.
+    [Fact]
+    public void BalanceSheetEntriesAndJournals()
+    {
+        using var app = Business();
+        app.Run("set DatabaseManager.Read true"); // the products are loaded (none)
+        Account(app, "SBI", "5000");
+        app.Run("call BalanceSheet.newEntry FixedAssets", "set BalanceSheet.LedgerNameInput Van", "set BalanceSheet.LedgerAmountInput 300000", "call BalanceSheet.AddEntry",
+            "call BalanceSheet.newEntry Capital", "set BalanceSheet.LedgerNameInput Owner", "set BalanceSheet.LedgerAmountInput 250000", "call BalanceSheet.AddEntry",
+            "call BalanceSheet.newEntry Loans", "set BalanceSheet.LedgerNameInput Van", "set BalanceSheet.LedgerAmountInput 100", "call BalanceSheet.AddEntry",
+            "call BalanceSheet.newEntry Investments", "set BalanceSheet.LedgerNameInput Gold", "set BalanceSheet.LedgerAmountInput 9000", "call BalanceSheet.AddEntry");
+        Assert.Equal(300000, (double)app.Db(S(app) + "/Accounting/BalanceSheet/FixedAssets/Van/amount"));
+        Assert.Null(app.Db(S(app) + "/Accounting/BalanceSheet/Loans"));
+
+        app.Run("set JournalVoucher.OutSourceType 2", "set JournalVoucher.paymentSource 0", "set JournalVoucher.InSourceType 0", "set JournalVoucher.ReceiverSource Van : FixedAssets",
+            "set JournalVoucher.AmountInput 20000", "set JournalVoucher.Remarks Body work", "call JournalVoucher.SaveJournalVoucher",
+            "set JournalVoucher.OutSourceType 1", "set JournalVoucher.paymentSource Owner : Capital", "set JournalVoucher.InSourceType 2", "set JournalVoucher.ReceiverSource Cash",
+            "set JournalVoucher.AmountInput 5000", "set JournalVoucher.Remarks Capital in", "call JournalVoucher.SaveJournalVoucher");
+        Assert.Equal(-15000, Balance(app, Id(app, "SBI")));
+        Assert.Equal(5000, Balance(app, "Cash"));
+        var vanLedger = ((JObject)app.Db(S(app) + "/Accounting/BalanceSheet/FixedAssets/Van/Ledgers")).Properties().Single().Value;
+        Assert.Equal(20000, (double)vanLedger["amount"]);
+        Assert.Equal(-5000, (double)((JObject)app.Db(S(app) + "/Accounting/BalanceSheet/Capital/Owner/Ledgers")).Properties().Single().Value["amount"]);
+        Assert.Equal("320,000", app.Show("BalanceSheet.FixedAssetsShow"));
+        Assert.Equal("255,000", app.Show("BalanceSheet.capitalShow"));
+
+        app.Run("set JournalVoucher.TimePeriodDropdown 2", "call JournalVoucher.OnValueChanged");
+        string listed = app.Show("JournalVoucher.tableContentHolder");
+        Assert.Contains("Van (FixedAssets)", listed);
+        Assert.Contains("Owner (Capital)", listed);
+
+        app.Run("call BalanceSheet.ShowEntryInfoPanel Investments {\"entryName\":\"Gold\"}", "call BalanceSheet.DeleteCurrentEntry");
+        Assert.Null(app.Db(S(app) + "/Accounting/BalanceSheet/Investments/Gold"));
+        Assert.Equal("{}", app.Show("BalanceSheet.balanceSheetData.Investments"));
+    }
 }
