@@ -33,6 +33,19 @@ public class AccountingTests
         "set ExpenseManager.ExpenseTitle " + title, "set ExpenseManager.AmountInput " + amount, "set ExpenseManager.Remarks " + title + " paid",
         "set ExpenseManager.BankAccount " + account, "call ExpenseManager.SaveExpense");
 
+    // A saved bill, as BillingManager.saveBill posts it to the bill-saving function (the billing area's job C2).
+    static void Bill(App app, string id, string type, double total, double spending, double tax, double due)
+    {
+        var bill = new JObject { ["billID"] = id, ["BillType"] = type, ["Date"] = DateTime.Now.ToString("dd/MM/yyyy"), ["TotalAmount"] = total, ["spending"] = spending,
+            ["CGST"] = tax / 2, ["SGST"] = tax / 2, ["netDue"] = due, ["customerDetails"] = new JObject { ["Name"] = "Mehta Stores" }, ["billItems"] = new JArray(new JObject { ["Quantity"] = 1 }) };
+        string fy = int.Parse(id.Substring(4, 2)) > 3 ? $"{id[..4]}-{int.Parse(id[..4]) + 1 - 2000}" : $"{int.Parse(id[..4]) - 1}-{id[2..4]}";
+        var body = new JObject { ["BillData"] = bill, ["path"] = $"{S(app)}/BillingData/{fy}/Sales/{type}/{id}", ["date"] = Today, ["userPath"] = S(app), ["doNothingWithStock"] = true };
+        using var http = new System.Net.Http.HttpClient();
+        var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, Player.Scene.Server.BaseUrl + "/saveBillFunction") { Content = new System.Net.Http.StringContent(body.ToString()) };
+        request.Headers.Add("X-Forwarded-Host", "cloud-functions.example");
+        http.Send(request).EnsureSuccessStatusCode();
+    }
+
     static T Component<T>(Func<T, bool> which) where T : UnityEngine.Component => Engine.AllComponents().OfType<T>().First(which);
     static void Click(UnityEngine.Component row) { row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); Engine.Settle(); }
 
@@ -195,5 +208,51 @@ public class AccountingTests
         app.Run("call BalanceSheet.ShowEntryInfoPanel Investments {\"entryName\":\"Gold\"}", "call BalanceSheet.DeleteCurrentEntry");
         Assert.Null(app.Db(S(app) + "/Accounting/BalanceSheet/Investments/Gold"));
         Assert.Equal("{}", app.Show("BalanceSheet.balanceSheetData.Investments"));
+    }
+
+    // E14, E15: profit and loss over today's bills (a credit note taking away) and expenses; then the CSV.
+    [Fact]
+    public void ProfitLossAndCsv()
+    {
+        using var app = Business();
+        Account(app, "SBI", "5000");
+        string stamp = DateTime.Now.ToString("yyyyMMddHHmmss");
+        Bill(app, stamp + "001", "SalesInvoice", 11800, 7000, 1800, 0);
+        Bill(app, stamp + "002", "SalesInvoice", 5900, 3000, 900, 5900);
+        Bill(app, stamp + "003", "CreditNote", 1180, 700, 180, 0);
+        Bill(app, stamp + "004", "Quotation", 99999, 0, 0, 0);
+        Expense(app, "Raju", "Rent", "1200", "0");
+
+        app.Run("set ProfitLossStatement.TimePeriodDropdown 2");
+        Engine.Settle();
+        app.Run("frames 2");
+        Assert.Equal(new[] { "16,520", "9,300", "2,520", "4,700", "1,200", "3,500", "5,900" }, new[] { "totalInvoiceAmountShow", "totalPurchaseCostShow",
+            "totalTaxShow", "totalNetProfitShow", "totalExpensesShow", "finalNetRevenueShow", "totalAmountDueShow" }.Select(f => app.Show("ProfitLossStatement." + f)));
+        Assert.Equal(3, app.Show("ProfitLossStatement.tableContentHolder").Split("Mehta Stores").Length - 1);
+
+        app.Run("call ProfitLossStatement.ExportToExcel");
+        string csv = File.ReadAllText(Path.Combine(app.PersistentData, "Downloads", "Profit Loss statement.csv"));
+        Assert.Contains("Mehta Stores,CreditNote,1180,700,180,-300", csv);
+        Assert.Contains("Total,,,16520,9300,2520,4700", csv);
+        Assert.Contains(",Rent,Rent paid,Rent,-1200", csv);
+        Assert.Contains("Net revenue,3500", csv);
+        Assert.Contains(app.Log, l => l.StartsWith("OpenURL: ") && l.EndsWith("Profit Loss statement.csv"));
+    }
+
+    // E23: the dashboard's figures come from the balance sheet: cash from the accounts, other assets and liabilities
+    // from its entries, equity their difference.
+    [Fact]
+    public void DashboardFigures()
+    {
+        using var app = Business();
+        app.Run("set DatabaseManager.Read true"); // the products are loaded (none)
+        Account(app, "SBI", "5000");
+        app.Run("call BalanceSheet.newEntry FixedAssets", "set BalanceSheet.LedgerNameInput Van", "set BalanceSheet.LedgerAmountInput 300000", "call BalanceSheet.AddEntry",
+            "call BalanceSheet.newEntry TaxPayable", "set BalanceSheet.LedgerNameInput GST", "set BalanceSheet.LedgerAmountInput 4000", "call BalanceSheet.AddEntry",
+            "call BalanceSheet.newEntry Loans", "set BalanceSheet.LedgerNameInput Bank loan", "set BalanceSheet.LedgerAmountInput 100000", "call BalanceSheet.AddEntry",
+            "call BalanceSheet.LoadBalanceSheet", "frames 2");
+        Assert.Equal(new[] { "5,000", "300,000", "4,000", "100,000", "305,000", "104,000", "201,000" }, new[] { "CashInHandShow", "OtherAssetsShow",
+            "TaxPayableShow", "OtherLiabilitiesShow", "TotalAssetsShow", "TotalLiabilitiesShow", "EquityShow" }.Select(f => app.Show("DashboardUI." + f)));
+        Assert.Equal("Due payments", app.Show("DashboardUI.AlertTitleShow"));
     }
 }
