@@ -25,7 +25,8 @@ namespace Player
             ((iCalender)Engine.FindOrCreate(typeof(iCalender))).gameObject.SetActive(false); // the calendar popup, closed
             var expenses = (ExpenseManager)Engine.FindOrCreate(typeof(ExpenseManager));
             var contra = (ContraVoucher)Engine.FindOrCreate(typeof(ContraVoucher));
-            Engine.FindOrCreate(typeof(BalanceSheet));
+            var balanceSheet = (BalanceSheet)Engine.FindOrCreate(typeof(BalanceSheet));
+            balanceSheet.liabilitiesChart = new GameObject("LiabilitiesChart").AddComponent<HorizontalChart>(); // a chart of its own beside the assets'
             var journal = (JournalVoucher)Engine.FindOrCreate(typeof(JournalVoucher));
             expenses.ExpenseType.AddRange(new[] { "Rent", "Salary", "Electricity", "Travel", "Other" });
             Options(expenses.TimePeriodDropdown, "Today", "This week", "This month", "Custom");

@@ -305,7 +305,7 @@ public class BalanceSheet : MonoBehaviour
 
 
         // CHart updation
-        assetsChart.chartElements[0].value = cashTotalAmount;
+        assetsChart.chartElements[0].value = balanceSheetData.cash;
         assetsChart.chartElements[1].value = balanceSheetData.inventoryValue;
         assetsChart.chartElements[2].value = accountsRecievableTotalAmount;
         assetsChart.chartElements[3].value = fixedAssetsTotalAmount;

@@ -254,5 +254,6 @@ public class AccountingTests
         Assert.Equal(new[] { "5,000", "300,000", "4,000", "100,000", "305,000", "104,000", "201,000" }, new[] { "CashInHandShow", "OtherAssetsShow",
             "TaxPayableShow", "OtherLiabilitiesShow", "TotalAssetsShow", "TotalLiabilitiesShow", "EquityShow" }.Select(f => app.Show("DashboardUI." + f)));
         Assert.Equal("Due payments", app.Show("DashboardUI.AlertTitleShow"));
+        Assert.Equal("5000", app.Show("BalanceSheet.assetsChart.chartElements[0].value")); // the balance sheet's cash slice
     }
 }
