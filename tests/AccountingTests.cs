@@ -256,4 +256,41 @@ public class AccountingTests
         Assert.Equal("Due payments", app.Show("DashboardUI.AlertTitleShow"));
         Assert.Equal("5000", app.Show("BalanceSheet.assetsChart.chartElements[0].value")); // the balance sheet's cash slice
     }
+
+    static string PdfText(string path)
+    {
+        var reader = new iTextSharp.text.pdf.PdfReader(path);
+        return string.Join("\n", Enumerable.Range(1, reader.NumberOfPages).Select(p => System.Text.Encoding.Latin1.GetString(reader.GetPageContent(p))));
+    }
+
+    // E16, E17: today's statement lists every account's transactions, the account filter keeps one account's, and the
+    // PDF (landscape A4) runs oldest first from the balance before the first of them.
+    [Fact]
+    public void AccountStatementAndPdf()
+    {
+        using var app = Business();
+        Account(app, "SBI", "5000");
+        Expense(app, "Raju", "Rent", "1200", "0");
+        Expense(app, "Chai", "Tea", "50", "Cash");
+        Expense(app, "Sharma", "Stationery", "300", "0");
+        app.Run("set AccoutStatement.TimePeriodDropdown 1");
+        Engine.Settle();
+        string all = app.Show("AccoutStatement.ContentHolder");
+        Assert.All(new[] { "Raju", "Chai", "Sharma" }, party => Assert.Contains(party, all));
+        app.Run("set AccoutStatement.AccountsListDropdown Cash");
+        Assert.DoesNotContain("Raju", app.Show("AccoutStatement.ContentHolder"));
+        app.Run("set AccoutStatement.AccountsListDropdown SBI");
+        string sbi = app.Show("AccoutStatement.ContentHolder");
+        Assert.Contains("UPI:SBI", sbi);
+        Assert.Contains("3,500", sbi);
+        Assert.DoesNotContain("Chai", sbi);
+
+        app.Run("call AccoutStatement.ExportToPdf");
+        string path = Path.Combine(app.PersistentData, "Downloads", "Statement.pdf");
+        Assert.Equal(842, new iTextSharp.text.pdf.PdfReader(path).GetPageSize(1).Width);
+        string pdf = PdfText(path);
+        Assert.Contains("(Opening balance : 5,000Cr)", pdf);
+        Assert.True(pdf.IndexOf("Raju") < pdf.IndexOf("Sharma"));
+        Assert.DoesNotContain("Chai", pdf);
+    }
 }

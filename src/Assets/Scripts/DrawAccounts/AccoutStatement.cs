@@ -94,7 +94,7 @@ public void OnDisable()
         DatesToSearch.Clear();
         if (TimePeriodDropdown.value == 0)
         {
-            for (int i = 1; i <= System.DateTime.Now.Day; i++)
+            for (int i = System.DateTime.Now.Day; i >= 1; i--) // newest first, as the other periods
             {
                 Date date;
                 date.year = System.DateTime.Now.Year;
@@ -298,6 +298,8 @@ public void OnDisable()
                 ErrorHandler.LogError("No transaction history");
                 return;
             }
+            foreach (var row in ContentHolder.GetComponentsInChildren<AccountStatementTableElement>(true).OrderBy(r => ApplicationManager.instance.parseDate(r.transactionData.Date)).ThenBy(r => r.transactionData.TransactionID).ToList())
+                row.transform.SetAsLastSibling(); // oldest first: the opening balance is the first row's
             AccountStatementData data = new AccountStatementData();
             var selectedOption = AccountsListDropdown.options[AccountsListDropdown.value].text;
 
