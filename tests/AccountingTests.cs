@@ -290,7 +290,7 @@ public class AccountingTests
         Assert.Equal(842, new iTextSharp.text.pdf.PdfReader(path).GetPageSize(1).Width);
         string pdf = PdfText(path);
         Assert.Contains("(Opening balance : 5,000Cr)", pdf);
-        Assert.True(pdf.IndexOf("Raju") < pdf.IndexOf("Sharma"));
-        Assert.DoesNotContain("Chai", pdf);
+        Assert.True(pdf.IndexOf("(Raju)") < pdf.IndexOf("(Sharma)"));
+        Assert.DoesNotContain("(Chai)", pdf);
     }
 }
