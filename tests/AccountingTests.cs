@@ -40,9 +40,14 @@ public class AccountingTests
             ["CGST"] = tax / 2, ["SGST"] = tax / 2, ["netDue"] = due, ["customerDetails"] = new JObject { ["Name"] = "Mehta Stores" }, ["billItems"] = new JArray(new JObject { ["Quantity"] = 1 }) };
         string fy = int.Parse(id.Substring(4, 2)) > 3 ? $"{id[..4]}-{int.Parse(id[..4]) + 1 - 2000}" : $"{int.Parse(id[..4]) - 1}-{id[2..4]}";
         var body = new JObject { ["BillData"] = bill, ["path"] = $"{S(app)}/BillingData/{fy}/Sales/{type}/{id}", ["date"] = Today, ["userPath"] = S(app), ["doNothingWithStock"] = true };
+        Send("POST", "cloud-functions.example", "saveBillFunction", body);
+    }
+
+    static void Send(string method, string host, string path, JToken body)
+    {
         using var http = new System.Net.Http.HttpClient();
-        var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, Player.Scene.Server.BaseUrl + "/saveBillFunction") { Content = new System.Net.Http.StringContent(body.ToString()) };
-        request.Headers.Add("X-Forwarded-Host", "cloud-functions.example");
+        var request = new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod(method), Player.Scene.Server.BaseUrl + "/" + path) { Content = new System.Net.Http.StringContent(body.ToString()) };
+        request.Headers.Add("X-Forwarded-Host", host);
         http.Send(request).EnsureSuccessStatusCode();
     }
 
@@ -292,5 +297,63 @@ public class AccountingTests
         Assert.Contains("(Opening balance : 5,000Cr)", pdf);
         Assert.True(pdf.IndexOf("(Raju)") < pdf.IndexOf("(Sharma)"));
         Assert.DoesNotContain("(Chai)", pdf);
+    }
+
+    static void LoanForm(App app, string amount, DateTime due) => app.Run("set LoanPage.partyPhoneInput 9876543210", "call LoanPage.searchParty",
+        "set LoanPage.partyNameInput Ramesh Kumar", "set LoanPage.partyAddressInput 12 MG Road Pune", "set LoanPage.middleManNameInput Suresh",
+        "set LoanPage.loanAmountInput " + amount, "set LoanPage.interestRateInput 12", "set LoanPage.repaymentIntervalDropdown 0", "set LoanPage.BankAccountFrom 0",
+        "set LoanPage.calender.year " + due.Year, "set LoanPage.calender.month " + due.Month, "set LoanPage.calender.date " + due.Day, "frames 2");
+
+    // E18-E22: a loan given from the bank (one with no tenure is refused), listed and searched; its details a month on
+    // (tenure, interest, repayment due); a repayment into cash and its history; closing it; the loans PDF.
+    [Fact]
+    public void LoanGivenRepaidClosedAndReported()
+    {
+        using var app = Business();
+        Account(app, "SBI", "50000");
+        string sbi = Id(app, "SBI"), loans = S(app) + "/Accounting/Loans/Active";
+        LoanForm(app, "5000", DateTime.Today);
+        app.Run("call LoanPage.SaveLoanInfo");
+        Assert.Null(app.Db(loans));
+        DateTime given = new DateTime(DateTime.Today.AddMonths(-1).Year, DateTime.Today.AddMonths(-1).Month, 1), due = given.AddDays(365);
+        LoanForm(app, "12000", due);
+        app.Run("call LoanPage.SaveLoanInfo");
+        var (id, loan) = ((JObject)app.Db(loans)).Properties().Select(p => (p.Name, (JObject)p.Value)).Single();
+        Assert.Equal((12000.0, "Ramesh Kumar", sbi), ((double)loan["loanAmount"], (string)loan["partyName"], (string)loan["bankAccuntId"]));
+        Assert.Equal(38000, Balance(app, sbi));
+        Assert.Equal(DateTime.Today.ToString("dd/MM/yyyy"), (string)Transactions(app)[(string)loan["transactionDetails"]["TransactionID"]]["Date"]);
+        Assert.Equal("Ramesh Kumar", (string)app.Db(S(app) + "/CustomerData/9876543210/PersonalDetails/Name"));
+
+        // given a month ago (the day it was given, moved back as time would)
+        foreach (var (f, v) in new[] { ("loanDay", given.Day), ("loanMonth", given.Month), ("loanYear", given.Year) }) Send("PUT", "records-store.example", $"{loans}/{id}/{f}.json", v);
+        app.Run("call LoanShowPage.LoadActiveLoans", "set LoanShowPage.SearchBar mg road", "call LoanShowPage.SearchLoan");
+        Assert.Contains("Ramesh Kumar", app.Show("LoanShowPage.LoanTableContentHolder"));
+        app.Run("set LoanShowPage.SearchBar Mehta", "call LoanShowPage.SearchLoan");
+        Assert.DoesNotContain("Ramesh Kumar", app.Show("LoanShowPage.LoanTableContentHolder"));
+        Click(Component<LoanTableElement>(r => r.LoanId == id));
+        int days = (DateTime.Now - given).Days;
+        double interest = 12000.0 * days / (DateTime.IsLeapYear(DateTime.Now.Year) ? 366 : 365) * 12 / 100, principal = 12000.0 * days / 365;
+        Assert.Equal("365 days", app.Show("LoanShowPage.LoanTenureShow"));
+        Assert.Equal(interest.ToString("#,##0.##"), app.Show("LoanShowPage.InterestShow"));
+        Assert.Equal((principal + interest).ToString("#,##0.##"), app.Show("LoanShowPage.RepaymentAmountShow"));
+
+        app.Run("call LoanShowPage.OpenRepaymentPage", "set LoanShowPage.PenaltyInput 100", "set LoanShowPage.BankAccountsList Cash",
+            "set LoanShowPage.ReceiversNameInput Owner", "frames 1", "call LoanShowPage.SaveRepayment");
+        double paid = (int)(principal + interest) + 100;
+        Assert.Equal(paid, Balance(app, "Cash"));
+        var repayment = (JObject)((JObject)app.Db($"{loans}/{id}/repayments")).Properties().Single().Value;
+        Assert.Equal((paid, 100.0, Math.Round(paid - interest - 100, 2)), ((double)repayment["repaymentAmount"], (double)repayment["Penalty"], Math.Round((double)repayment["principalPaid"], 2)));
+        Click(Component<LoanTableElement>(r => r.LoanId == id)); // reopened: the history row's account comes from its saved transaction
+        Assert.Contains("Cash", app.Show("LoanShowPage.RepaymentElementHolder"));
+        Assert.Equal((principal - (paid - interest - 100) + interest).ToString("#,##0.##"), app.Show("LoanShowPage.RepaymentAmountShow"));
+
+        app.Run("call LoanShowPage.OpenRepaymentPage", "frames 1", "call LoanShowPage.CloseLoan");
+        Assert.True((bool)app.Db($"{loans}/{id}/loanClosed"));
+        Assert.Equal(2, ((JObject)app.Db($"{loans}/{id}/repayments")).Count);
+
+        app.Run("call LoanShowPage.LoadActiveLoans", "call LoanShowPage.ExportLoanReportPDF");
+        string pdf = PdfText(Path.Combine(app.PersistentData, "Downloads", "Loans.pdf"));
+        Assert.Contains("Ramesh Kumar", pdf);
+        Assert.Contains(paid.ToString("#,##0.##"), pdf);
     }
 }

@@ -368,14 +368,14 @@ public class LoanShowPage : MonoBehaviour
             {
                 double interestPeriod = (double)days / (double)totalDaysInYear;
                 interest = data.loanAmount * interestPeriod * data.annualInterest / 100;
-                principalPaid = data.loanAmount * days / tenure;
+                principalPaid = data.loanAmount * days / tenure - (data.loanAmount - totalPrincipalPaid); // less what was repaid
                 repaymentAmount = principalPaid + interest;
             }
             if (data.interestType == 2)
             {
                 double interestPeriod = (double)days / (double)totalDaysInYear;
                 interest = totalPrincipalPaid * interestPeriod * data.annualInterest / 100;
-                principalPaid = data.loanAmount * days / tenure;
+                principalPaid = data.loanAmount * days / tenure - (data.loanAmount - totalPrincipalPaid); // less what was repaid
                 repaymentAmount = principalPaid + interest;
             }
         }

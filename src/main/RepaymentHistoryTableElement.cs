@@ -30,6 +30,7 @@ public class RepaymentHistoryTableElement : MonoBehaviour
                 if(data != null && data != string.Empty && data != "null" && data != "Null")
                 {
                     transactionDetails = JsonConvert.DeserializeObject<TransactionDetails>(data);
+                    BankAccount.text = transactionDetails.bankAccountId == "Cash" ? "Cash" : BankingPage.instance.accounts.Find(a => a.AccountDetails.accountID == transactionDetails.bankAccountId)?.AccountDetails.AccountName; // the id was only carried here
                 }
                 
             }
