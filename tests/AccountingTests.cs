@@ -113,6 +113,14 @@ public class AccountingTests
         string rows = app.Show("BankDetailsPage.TransactionHolder");
         Assert.Contains("Raju", rows);
         Assert.DoesNotContain("Chai", rows);
+
+        app.Run("set BankDetailsPage.TimePeriodDropdown 4"); // custom: today to today, then yesterday to yesterday
+        Engine.Settle();
+        Assert.Contains("Raju", app.Show("BankDetailsPage.TransactionHolder"));
+        var yesterday = DateTime.Today.AddDays(-1);
+        app.Run("set iCalender.year " + yesterday.Year, "set iCalender.month " + yesterday.Month, "set iCalender.date " + yesterday.Day, "frames 3");
+        Engine.Settle();
+        Assert.DoesNotContain("Raju", app.Show("BankDetailsPage.TransactionHolder"));
     }
 
     // E3, E4, E5: a transaction's details, its A6 slip, and its deletion, which restores the balance; a contra's side

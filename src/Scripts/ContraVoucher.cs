@@ -287,7 +287,7 @@ public class ContraVoucher : MonoBehaviour
                 {
                     DateTime dateFroms = new DateTime(year: dateFrom.year, month: dateFrom.month, day: dateFrom.day);
                     DateTime dateTos = new DateTime(year: dateTo.year, month: dateTo.month, day: dateTo.day);
-                    if (dateTos > dateFroms)
+                    if (dateTos >= dateFroms)
                     {
                         OnValueChanged();
                     }

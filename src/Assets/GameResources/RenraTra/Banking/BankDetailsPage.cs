@@ -244,7 +244,7 @@ public class BankDetailsPage : MonoBehaviour
                     DateTime dt1 = new DateTime(dateFrom.year, dateFrom.month, dateFrom.day);
                     DateTime dt2 = new DateTime(dateTo.year, dateTo.month, dateTo.day);
 
-                    if (dt2 > dt1)
+                    if (dt2 >= dt1)
                     {
                         OnValueChanged();
                     }
