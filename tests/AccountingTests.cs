@@ -364,4 +364,26 @@ public class AccountingTests
         Assert.Contains("Ramesh Kumar", pdf);
         Assert.Contains(paid.ToString("#,##0.##"), pdf);
     }
+
+    // The checks the money pages rest on: an account needs a name, an expense a number before it can be added, and a
+    // journal of nothing is refused; none of them writes anything.
+    [Fact]
+    public void MistakesWriteNothing()
+    {
+        using var app = Business();
+        Account(app, "SBI", "5000");
+        Account(app, "", "100");
+        Assert.Single(Accounts(app).Properties());
+
+        app.Run("set ExpenseManager.ExpenseTitle Rent", "set ExpenseManager.AmountInput 12a");
+        Assert.Equal("False", app.Show("ExpenseManager.addButton.interactable"));
+        app.Run("set ExpenseManager.AmountInput 120");
+        Assert.Equal("True", app.Show("ExpenseManager.addButton.interactable"));
+
+        app.Run("set JournalVoucher.OutSourceType 2", "set JournalVoucher.InSourceType 2", "set JournalVoucher.ReceiverSource Cash", "set JournalVoucher.AmountInput 0",
+            "call JournalVoucher.SaveJournalVoucher");
+        Assert.Null(app.Db(S(app) + "/Accounting/Vouchers"));
+        Assert.Empty(Transactions(app));
+        Assert.Equal(5000, Balance(app, Id(app, "SBI")));
+    }
 }
