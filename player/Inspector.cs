@@ -10,6 +10,7 @@ namespace Player
             Inventory();
             Billing();
             Dues();
+            Accounting();
         }
     }
 }

@@ -126,7 +126,7 @@ public class ContraVoucher : MonoBehaviour
         transactionAccountTo.Date = TransferDateInput.DateDisplay.text;
         transactionAccountTo.Time = DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString();
         transactionAccountTo.selfTransfer = true;
-        transactionAccountTo.selfTransferAccountId = data.bankAccountToId;
+        transactionAccountTo.selfTransferAccountId = data.bankAccontFromId;
         transactionAccountTo.source = PaymentSourceDropdown.value;
         transactionAccountTo.remarks = RemarksInput.text;
         if (AccountToSelectDropdown.options[AccountToSelectDropdown.value].text != "Cash")
@@ -287,7 +287,7 @@ public class ContraVoucher : MonoBehaviour
                 {
                     DateTime dateFroms = new DateTime(year: dateFrom.year, month: dateFrom.month, day: dateFrom.day);
                     DateTime dateTos = new DateTime(year: dateTo.year, month: dateTo.month, day: dateTo.day);
-                    if (dateTos > dateFroms)
+                    if (dateTos >= dateFroms)
                     {
                         OnValueChanged();
                     }
