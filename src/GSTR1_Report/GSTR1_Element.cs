@@ -83,11 +83,11 @@ public class GSTR1_Element : MonoBehaviour
         }
         if (OriginalInvoiceDate != null)
         {
-            OriginalInvoiceDate.text = "";
+            OriginalInvoiceDate.text = elementData.originalBill != null ? elementData.originalBill.Date : "";
         }
         if (OriginalGSTIN != null)
         {
-            OriginalGSTIN.text = elementData.GSTIN;
+            OriginalGSTIN.text = elementData.originalBill != null ? elementData.originalBill.customerDetails.Gstin : elementData.GSTIN;
         }
     }
 }

@@ -91,22 +91,22 @@ public class GSTR1_Report : MonoBehaviour
             if(DateTime.Now.DayOfWeek == DayOfWeek.Monday)
             {
                 DateStrings.Add(DateTime.Now.Day.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Year.ToString());
+                DateRange += ApplicationManager.instance.GetDateString(DateTime.Now) + " to " + ApplicationManager.instance.GetDateString(DateTime.Now);
             }
             else
             {
                 DateTime date = DateTime.Now;
-                while (date.DayOfWeek != DayOfWeek.Monday)
+                while (true)
                 {
                     DateStrings.Add(date.Day.ToString() + date.Month.ToString() + date.Year.ToString());
                     if (date.DayOfWeek == DayOfWeek.Monday)
                     {
-                        DateRange += ApplicationManager.instance.GetDateString(date);
+                        DateRange += ApplicationManager.instance.GetDateString(date) + " to " + ApplicationManager.instance.GetDateString(DateTime.Now);
                         break;
                     }
                     else
                     {
                         date = date.AddDays(-1);
-                        DateRange += " to " + ApplicationManager.instance.GetDateString(DateTime.Now);
                     }
                 }
             }
@@ -159,6 +159,14 @@ public class GSTR1_Report : MonoBehaviour
         for (int i = 0; i < OutwardSupplyToUnregisteredInterStateSupplyHolder.childCount; i++)
         {
             Destroy(OutwardSupplyToUnregisteredInterStateSupplyHolder.GetChild(i).gameObject);
+        }
+        for (int i = 0; i < AllOtherUnregisteredHolder.childCount; i++)
+        {
+            Destroy(AllOtherUnregisteredHolder.GetChild(i).gameObject);
+        }
+        for (int i = 0; i < CreditNotesHolder.childCount; i++)
+        {
+            Destroy(CreditNotesHolder.GetChild(i).gameObject);
         }
         bills.Clear();
         billIds.Clear();
@@ -367,7 +375,7 @@ public class GSTR1_Report : MonoBehaviour
         {
             if(dataPair.Value.GSTIN != string.Empty)
             {
-                if(dataPair.Value.POS == SettingsPage.instance.invoiceSettings.placeOfSupply)
+                if(dataPair.Value.POS == dataPair.Value.parseTallyQuantityType(SettingsPage.instance.invoiceSettings.placeOfSupply))
                 {
                     NilRatedIntraStateRegistered.nilRated += dataPair.Value.TaxableValue;
                 }
@@ -378,7 +386,7 @@ public class GSTR1_Report : MonoBehaviour
             }
             else
             {
-                if (dataPair.Value.POS == SettingsPage.instance.invoiceSettings.placeOfSupply)
+                if (dataPair.Value.POS == dataPair.Value.parseTallyQuantityType(SettingsPage.instance.invoiceSettings.placeOfSupply))
                 {
                     NilRatedIntraStateUnregistered.nilRated += dataPair.Value.TaxableValue;
                 }
@@ -573,6 +581,7 @@ public class GSTR1_Report : MonoBehaviour
             if (bill.BillType == "CreditNote")
             {
                 originalInvoiceNumber = bill.originalInvoiceNumber;
+                originalBill = GSTR1_Report.instance.bills.Find(b => b.BillType == "SalesInvoice" && b.invoiceNumber == bill.originalInvoiceNumber);
             }
         }
 

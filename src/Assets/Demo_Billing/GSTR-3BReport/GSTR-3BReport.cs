@@ -360,22 +360,22 @@ public class GSTR_3B_Report : MonoBehaviour
                             {
                                 if (item.customerDetails.address.StateShipping == SettingsPage.instance.invoiceSettings.placeOfSupply)
                                 {
-                                    CompositionSchemeGSTSupplies.interState += (data.taxableAmount * data.Quantity);
+                                    CompositionSchemeGSTSupplies.intraState += (data.taxableAmount * data.Quantity);
                                 }
                                 else
                                 {
-                                    CompositionSchemeGSTSupplies.intraState += (data.taxableAmount * data.Quantity);
+                                    CompositionSchemeGSTSupplies.interState += (data.taxableAmount * data.Quantity);
                                 }
                             }
                             else
                             {
                                 if (item.customerDetails.address.StateShipping == SettingsPage.instance.invoiceSettings.placeOfSupply)
                                 {
-                                    nonGSTInwardSupplies.interState += (data.taxableAmount * data.Quantity);
+                                    nonGSTInwardSupplies.intraState += (data.taxableAmount * data.Quantity);
                                 }
                                 else
                                 {
-                                    nonGSTInwardSupplies.intraState += (data.taxableAmount * data.Quantity);
+                                    nonGSTInwardSupplies.interState += (data.taxableAmount * data.Quantity);
                                 }
                             }
                         }
@@ -408,22 +408,22 @@ public class GSTR_3B_Report : MonoBehaviour
                             {
                                 if (item.customerDetails.address.StateShipping == SettingsPage.instance.invoiceSettings.placeOfSupply)
                                 {
-                                    CompositionSchemeGSTSupplies.interState -= (data.taxableAmount * data.Quantity);
+                                    CompositionSchemeGSTSupplies.intraState -= (data.taxableAmount * data.Quantity);
                                 }
                                 else
                                 {
-                                    CompositionSchemeGSTSupplies.intraState -= (data.taxableAmount * data.Quantity);
+                                    CompositionSchemeGSTSupplies.interState -= (data.taxableAmount * data.Quantity);
                                 }
                             }
                             else
                             {
                                 if (item.customerDetails.address.StateShipping == SettingsPage.instance.invoiceSettings.placeOfSupply)
                                 {
-                                    nonGSTInwardSupplies.interState -= (data.taxableAmount * data.Quantity);
+                                    nonGSTInwardSupplies.intraState -= (data.taxableAmount * data.Quantity);
                                 }
                                 else
                                 {
-                                    nonGSTInwardSupplies.intraState -= (data.taxableAmount * data.Quantity);
+                                    nonGSTInwardSupplies.interState -= (data.taxableAmount * data.Quantity);
                                 }
                             }
                         }
@@ -484,8 +484,8 @@ public class GSTR_3B_Report : MonoBehaviour
             sb.AppendLine("4. Details of Eligible Input Tax Credit");
             sb.AppendLine(" ");
             sb.AppendLine("Nature of supplies,Total taxable value,Integrated tax,Central tax,State/UI tax,CESS");
-            sb.AppendLine("Import of goods," + OutwardTaxableSupplies.taxableValue.ToString() + "," + OutwardTaxableSupplies.IGST.ToString() + "," + OutwardTaxableSupplies.CGST.ToString() + "," + OutwardTaxableSupplies.SGST.ToString() + "," + OutwardTaxableSupplies.CESS.ToString());
-            sb.AppendLine("Import of services," + ZeroRatedOutwardTaxableSupplies.taxableValue.ToString() + "," + ZeroRatedOutwardTaxableSupplies.IGST.ToString() + "," + ZeroRatedOutwardTaxableSupplies.CGST.ToString() + "," + ZeroRatedOutwardTaxableSupplies.SGST.ToString() + "," + ZeroRatedOutwardTaxableSupplies.CESS.ToString());
+            sb.AppendLine("Import of goods,0,0,0,0,0");
+            sb.AppendLine("Import of services,0,0,0,0,0");
             sb.AppendLine("Inward supplies liable for reverse charge (other than 1 & 2 above)");
             sb.AppendLine("Inward Supplies for ISD,0,0,0,0,0");
             sb.AppendLine("All Other ITC," + AllOtherITCs.taxableValue.ToString() + "," + AllOtherITCs.IGST.ToString() + "," + AllOtherITCs.CGST.ToString() + "," + AllOtherITCs.SGST.ToString() + "," + AllOtherITCs.CESS.ToString());
