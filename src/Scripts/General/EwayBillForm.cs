@@ -223,7 +223,7 @@ public class EwayBillForm : MonoBehaviour
                 ShippingCity.text = data.customerDetails.address.ShippingCity;
                 for (int i = 0; i < SupplierState.options.Count; i++)
                 {
-                    if (SupplierState.options[i].text == data.customerDetails.address.StateBilling)
+                    if (SupplierState.options[i].text == data.customerDetails.address.StateShipping)
                     {
                         ShippingState.value = i;
                         ShippingState.RefreshShownValue();
@@ -513,7 +513,7 @@ public class EwayBillForm : MonoBehaviour
                 ShippingCity.text = data.customerDetails.address.ShippingCity;
                 for (int i = 0; i < SupplierState.options.Count; i++)
                 {
-                    if (SupplierState.options[i].text == data.customerDetails.address.StateBilling)
+                    if (SupplierState.options[i].text == data.customerDetails.address.StateShipping)
                     {
                         ShippingState.value = i;
                         ShippingState.RefreshShownValue();
@@ -618,7 +618,7 @@ public class EwayBillForm : MonoBehaviour
                 ShippingCity.text = data.customerDetails.address.ShippingCity;
                 for (int i = 0; i < SupplierState.options.Count; i++)
                 {
-                    if (SupplierState.options[i].text == data.customerDetails.address.StateBilling)
+                    if (SupplierState.options[i].text == data.customerDetails.address.StateShipping)
                     {
                         ShippingState.value = i;
                         ShippingState.RefreshShownValue();
@@ -792,6 +792,7 @@ public class EwayBillForm : MonoBehaviour
         AssessableValue.text = assessableValue.ToString();
         TotoalDiscount.text = totalDiscount.ToString();
 
+        TotalCgst.text = TotalSgst.text = TotalIgst.text = string.Empty;
         if (data.customerDetails.address.StateShipping == SettingsPage.instance.invoiceSettings.placeOfSupply)
         {
             TotalCgst.text = round(data.CGST).ToString();
@@ -858,7 +859,13 @@ public class EwayBillForm : MonoBehaviour
 
         if (SupplierPincode.text != string.Empty)
         {
-            string pincodeState = ExternalDataHolder.instance.FindPincode(SupplierPincode.text)[0].state;
+            ExternalDataHolder.PincodeData[] pincodes = ExternalDataHolder.instance.FindPincode(SupplierPincode.text);
+            if (pincodes.Length == 0)
+            {
+                ErrorHandler.LogError("Supplier pincode " + SupplierPincode.text + " not found");
+                return;
+            }
+            string pincodeState = pincodes[0].state;
             if (!SupplierState.options[SupplierState.value].text.Contains(pincodeState,StringComparison.OrdinalIgnoreCase))
             {
                 ErrorHandler.LogError("Supplier Pincode does not match with the state code");
@@ -868,7 +875,13 @@ public class EwayBillForm : MonoBehaviour
 
         if (BuyerPincode.text != string.Empty)
         {
-            string pincodeState = ExternalDataHolder.instance.FindPincode(BuyerPincode.text)[0].state;
+            ExternalDataHolder.PincodeData[] pincodes = ExternalDataHolder.instance.FindPincode(BuyerPincode.text);
+            if (pincodes.Length == 0)
+            {
+                ErrorHandler.LogError("Buyer pincode " + BuyerPincode.text + " not found");
+                return;
+            }
+            string pincodeState = pincodes[0].state;
             Debug.Log(pincodeState);
             if (!BuyerState.options[BuyerState.value].text.Contains(pincodeState,StringComparison.OrdinalIgnoreCase))
             {
@@ -1046,22 +1059,22 @@ public class EwayBillForm : MonoBehaviour
             
             GenerateEwayBill.Item item = new GenerateEwayBill.Item();
             item.productName = data.billItems[i].productName;
-            item.quantity = int.Parse(Math.Round(data.billItems[i].Quantity, 2).ToString());
+            item.quantity = Math.Round(data.billItems[i].Quantity, 2);
             item.productDesc = data.billItems[i].product.Description;
             int unit = int.Parse(Regex.Replace(data.billItems[i].QuantityType??"", "[^\\d]", ""));
             item.qtyUnit = UnitMapping[unit];
-            item.cessRate = int.Parse(Math.Round(data.billItems[i].CESS, 2, MidpointRounding.AwayFromZero).ToString());
+            item.cessRate = Math.Round(data.billItems[i].CESS, 2, MidpointRounding.AwayFromZero);
             if (payload.actFromStateCode == payload.actToStateCode)
             {
-                item.sgstRate = int.Parse(Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero).ToString());
-                item.cgstRate = int.Parse(Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero).ToString());
+                item.sgstRate = Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero);
+                item.cgstRate = Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero);
                 item.igstRate = 0;
             }
             else
             {
                 item.sgstRate = 0;
                 item.cgstRate = 0;
-                item.igstRate = int.Parse(Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero).ToString()) + int.Parse(Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero).ToString());
+                item.igstRate = Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero) + Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero);
             }
 
             item.hsnCode = int.Parse(data.billItems[i].HSNCode);
@@ -1128,7 +1141,7 @@ public class EwayBillForm : MonoBehaviour
 
         payload.transporterName = TransporterName.text;
         payload.transDocNo = DocNo.text;
-        payload.transDocDate = "";
+        payload.transDocDate = DocDate.text;
         payload.vehicleNo = VehicleNumber.text;
         if (VehicleType.value == 0)
         {
@@ -1164,6 +1177,7 @@ public class EwayBillForm : MonoBehaviour
         }
         
         Debug.Log(payload);
+        payload.transporterId = TransportId.text == string.Empty ? null : TransportId.text;
         string payloadTransporterString = JsonConvert.SerializeObject(payload, Formatting.Indented,
             new JsonSerializerSettings
             {
