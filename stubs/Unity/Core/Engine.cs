@@ -42,7 +42,7 @@ namespace UnityEngine.StandIn
         public static void Clear()
         {
             foreach (var g in roots.ToList()) DestroyNow(g);
-            roots.Clear(); all.Clear(); toDestroy.Clear();
+            roots.Clear(); all.Clear(); toDestroy.Clear(); timedDestroy.Clear();
         }
 
         public static IEnumerable<Component> AllComponents() => all.Where(c => !c.destroyed).ToList();
@@ -106,6 +106,11 @@ namespace UnityEngine.StandIn
         static Action sceneLoad;
         internal static void QueueSceneLoad(Action load) => sceneLoad = load;
         internal static void QueueDestroy(Object o) { if (!toDestroy.Contains(o)) toDestroy.Add(o); }
+        // Destroy(o, t): destroyed once t seconds of frame time have passed, not counting the quiet frames
+        // Settle runs only to make sure all has settled (so a toast can still be read after a call).
+        static readonly List<(Object o, float due)> timedDestroy = new List<(Object, float)>();
+        static float settleIdleTime;
+        internal static void QueueDestroy(Object o, float t) => timedDestroy.Add((o, Time.time - settleIdleTime + t));
         internal static void DestroyNow(Object o)
         {
             if (o.destroyed) return;
@@ -147,6 +152,7 @@ namespace UnityEngine.StandIn
             foreach (var b in live) if (Live(b)) Call(b, "LateUpdate");
             foreach (var o in toDestroy.ToList()) DestroyNow(o);
             toDestroy.Clear();
+            foreach (var d in timedDestroy.Where(d => d.due <= Time.time - settleIdleTime).ToList()) { timedDestroy.Remove(d); DestroyNow(d.o); }
             if (sceneLoad != null) { var load = sceneLoad; sceneLoad = null; load(); }
             frameCount++;
             Time.time += FrameTime;
@@ -174,6 +180,7 @@ namespace UnityEngine.StandIn
                 Frame();
                 if (pendingRequests > 0) requestDone.WaitOne(5);
                 quiet = busy ? 0 : quiet + 1;
+                if (!busy) settleIdleTime += FrameTime;
             }
         }
 

@@ -28,7 +28,7 @@ namespace UnityEngine
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name + " (" + GetType().Name + ")";
 
-        public static void Destroy(Object o, float t = 0) { if (o) Engine.QueueDestroy(o); }
+        public static void Destroy(Object o, float t = 0) { if (o) { if (t > 0) Engine.QueueDestroy(o, t); else Engine.QueueDestroy(o); } }
         public static void DestroyImmediate(Object o) { if (o) Engine.DestroyNow(o); }
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object =>

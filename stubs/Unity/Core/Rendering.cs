@@ -68,7 +68,7 @@ namespace UnityEngine
 
         public bool LoadImage(byte[] data)
         {
-            using var bmp = data == null ? null : SKBitmap.Decode(data);
+            using var bmp = data == null || data.Length == 0 ? null : SKBitmap.Decode(data);
             if (bmp == null) return false;
             Reinitialize(bmp.Width, bmp.Height);
             for (int y = 0; y < height; y++)
