@@ -39,8 +39,8 @@ namespace Player
             {
                 switch (verb)
                 {
-                    case "set": return Set(rest);
-                    case "call": return Call(rest);
+                    case "set": Engine.UserActed(); return Set(rest);
+                    case "call": Engine.UserActed(); return Call(rest);
                     case "show": return Show(rest);
                     case "frames": Engine.Frames(int.Parse(rest)); return null;
                     default: return "unknown command: " + verb;

@@ -12,6 +12,15 @@ namespace Player
             Shell();
         }
 
+        // The self-updater scene (area shell): where it reads DownloadInfo {DownloadUrl32, DownloadUrl64, version}.
+        public static void Updater(DownloadHandler handler)
+        {
+            handler.DatabaseUrl = "https://updates.example/LedgerFlo/DownloadInfo.json";
+            handler.DownloadProgressShow.SetActive(false);
+            handler.UnzippingProgressShow.SetActive(false);
+            handler.SuccefulPop.SetActive(false);
+        }
+
         static T Get<T>() where T : Component => (T)Engine.FindOrCreate(typeof(T));
 
         // ---- A. shell, settings (area shell) ----
@@ -43,6 +52,15 @@ namespace Player
             settings.defaultInvoiceSettings.PrimaryFontColor = ColorJson.returnColorJson(Color.black);
             settings.defaultInvoiceSettings.SecondaryFontColor = ColorJson.returnColorJson(Color.Lerp(theme, Color.black, 0.5f));
             settings.defaultInvoiceSettings.placeOfSupply = "Maharashtra, Code:27";
+            // The sample bill the invoice design preview prints.
+            settings.DefaultBillData = Newtonsoft.Json.JsonConvert.DeserializeObject<BillData>(@"{""billID"": ""20250401103000000"", ""invoiceNumber"": ""1"",
+                ""Date"": ""01/04/2025"", ""BillTime"": ""10:30"", ""BillType"": ""SalesInvoice"", ""TotalAmount"": 1180, ""CGST"": 90, ""SGST"": 90, ""originalInvoiceNumber"": """",
+                ""additionalFields"": [], ""customerDetails"": {""Name"": ""Sample Customer"", ""phoneNumber"": ""9876543210"", ""Gstin"": """",
+                    ""address"": {""BillingAddressLine1"": ""1 Station Road"", ""StateBilling"": ""Maharashtra, Code:27"", ""pincodeBilling"": ""411001"", ""BillingCity"": ""Pune"", ""ShippingSameAsBilling"": true}},
+                ""billItems"": [{""productNumber"": ""1"", ""productName"": ""Sample Item"", ""HSNCode"": ""1006"", ""Quantity"": 2, ""price"": 354, ""totalPrice"": 708, ""taxableAmount"": 300, ""QuantityType"": ""0"", ""GST"": 18, ""CGST"": 9, ""SGST"": 9,
+                        ""product"": {""ProductNumber"": ""1"", ""Name"": ""Sample Item"", ""Description"": ""Basmati rice 1 kg"", ""HSNCode"": ""1006"", ""gst"": 18, ""cgst"": 9, ""sgst"": 9}},
+                    {""productNumber"": ""2"", ""productName"": ""Sample Service"", ""HSNCode"": ""9983"", ""Quantity"": 1, ""price"": 472, ""totalPrice"": 472, ""taxableAmount"": 400, ""QuantityType"": ""0"", ""GST"": 18, ""CGST"": 9, ""SGST"": 9, ""customSerivce"": true,
+                        ""product"": {""ProductNumber"": ""2"", ""Name"": ""Sample Service"", ""Description"": ""Delivery"", ""HSNCode"": ""9983"", ""gst"": 18, ""cgst"": 9, ""sgst"": 9}}]}");
             settings.messageSettings.reminderMessageData = new MessageTemplateData { type = 0, variables = new[] { "CustomerName", "BusinessName", "InvoiceNumber", "Amount", "DueDate", "DaysPast" },
                 message = "Dear {CustomerName}, your payment of {Amount} for invoice {InvoiceNumber} was due on {DueDate}. - {BusinessName}" };
             settings.messageSettings.documentMessageData = new MessageTemplateData { type = 1, variables = new[] { "CustomerName", "BusinessName", "InvoiceNumber", "Amount", "Date", "BillType" },

@@ -32,8 +32,19 @@ namespace Player
                 servicesUrl = Server.BaseUrl;
             }
             Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", servicesUrl);
+            LayOutUpdater();
             Engine.Init();
             SceneManager.sceneBuilder = Build;
+        }
+
+        // The install folder's updater launcher, Updater/LedgerFlo.exe under the data path (what
+        // ApplicationManager.UpdateApplication starts): runs this player's updater scene.
+        static void LayOutUpdater()
+        {
+            string dir = Path.Combine(Environment.GetEnvironmentVariable("UNITY_DATA_PATH"), "Updater"), exe = Path.Combine(dir, "LedgerFlo.exe");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(exe, "#!/bin/sh\nexec \"${DOTNET_HOST_PATH:-dotnet}\" \"" + typeof(Scene).Assembly.Location + "\" updater < /dev/null\n");
+            File.SetUnixFileMode(exe, (UnixFileMode)0b111_101_101);
         }
 
         static void Default(string name, string value)
@@ -53,7 +64,7 @@ namespace Player
         {
             if (scene.name == "Updater")
             {
-                new GameObject("DownloadHandler").AddComponent<DownloadHandler>();
+                Inspector.Updater(new GameObject("DownloadHandler").AddComponent<DownloadHandler>());
                 return;
             }
             foreach (var type in Managers()) Engine.FindOrCreate(type);

@@ -200,6 +200,7 @@ public class AppLock : MonoBehaviour
         {
             File.Delete(Application.persistentDataPath + "/applock.infix");
         }
+        passwordExists = false;
         ChangePasswordPage.SetActive(false);
         PasswordPage.SetActive(false);
     }

@@ -67,7 +67,7 @@ public class DownloadHandler : MonoBehaviour
             {
                 File.WriteAllBytes(tempDownloadPath, webRequest.downloadHandler.data);
                 DownloadProgressShow.SetActive(false);
-                UnzipFile(tempDownloadPath, Path.GetDirectoryName(SoftwarePath));
+                UnzipFile(tempDownloadPath, SoftwarePath);
                 UnzippingProgressShow.SetActive(false);
                 SuccefulPop.SetActive(true);
             }

@@ -135,6 +135,9 @@ namespace UnityEngine.StandIn
 
         // ---- frames ----
         public static int frameCount { get; private set; }
+        internal static int userActionFrame = -1;
+        /// <summary>A user's command (set/call) was given: input is seen in the next frame.</summary>
+        public static void UserActed() => userActionFrame = frameCount;
         public const float FrameTime = 0.05f;
 
         public static void Frame()

@@ -94,7 +94,8 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    // No keyboard, mouse or touch here: the player's commands call handlers directly.
+    // No keyboard, mouse or touch here: the player's commands call handlers directly; a key counts as
+    // held in the frame that follows a user's command (Engine.UserActed), as typing or clicking would.
     public static class Input
     {
         public static bool GetKey(KeyCode key) => false;
@@ -102,7 +103,7 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static float GetAxis(string axisName) => 0;
-        public static bool anyKey => false;
+        public static bool anyKey => Time.frameCount == Engine.userActionFrame;
         public static bool anyKeyDown => false;
         public static string inputString => "";
         public static Vector3 mousePosition => Vector3.zero;
