@@ -11,6 +11,7 @@ namespace Player
             Billing();
             Dues();
             Accounting();
+            Gst();
         }
     }
 }
