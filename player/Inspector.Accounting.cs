@@ -54,13 +54,6 @@ namespace Player
             bank.TimePeriodDropdown.onValueChanged.AddListener(_ => bank.OnValueChanged());
             expenses.TimePeriodDropdown.onValueChanged.AddListener(_ => expenses.OnValueChanged());
             var settings = (SettingsPage)Engine.FindOrCreate(typeof(SettingsPage)); // its logo preview (the slips read the settings)
-            if (settings.logoImageShow.Length == 0) settings.logoImageShow = new[] { new GameObject("Logo").AddComponent<UnityEngine.UI.RawImage>() };
-            if (settings.placeOfSupplyData.Length == 0) // the states (the loan page's party state)
-                settings.placeOfSupplyData = System.Array.ConvertAll(("01 Jammu and Kashmir,02 Himachal Pradesh,03 Punjab,04 Chandigarh,05 Uttarakhand,06 Haryana,07 Delhi,08 Rajasthan,"
-                    + "09 Uttar Pradesh,10 Bihar,11 Sikkim,12 Arunachal Pradesh,13 Nagaland,14 Manipur,15 Mizoram,16 Tripura,17 Meghalaya,18 Assam,19 West Bengal,20 Jharkhand,"
-                    + "21 Odisha,22 Chhattisgarh,23 Madhya Pradesh,24 Gujarat,26 Dadra and Nagar Haveli and Daman and Diu,27 Maharashtra,29 Karnataka,30 Goa,31 Lakshadweep,"
-                    + "32 Kerala,33 Tamil Nadu,34 Puducherry,35 Andaman and Nicobar Islands,36 Telangana,37 Andhra Pradesh,38 Ladakh,97 Other Territory").Split(','),
-                    s => new SettingsPage.PlaceOfSupplyData { code = s.Substring(0, 2), StateName = s.Substring(3) });
             var loans = (LoanShowPage)Engine.FindOrCreate(typeof(LoanShowPage));
             loans.RepaymentPage.SetActive(false); // the repayment popup, closed
             var customer = (CustomerPageManager)Engine.FindOrCreate(typeof(CustomerPageManager));

@@ -18,17 +18,6 @@ namespace Player
                 add.quantityTypeList = new[] { ("Pieces", "pcs"), ("Box", "box"), ("Kilogram", "kg"), ("Gram", "g"), ("Litre", "ltr"), ("Metre", "m"), ("Dozen", "dz") }
                     .Select(q => new AddProduct.QuantityType { QuantityName = q.Item1, shortForm = q.Item2 }).ToArray();
             var settings = (SettingsPage)Engine.FindOrCreate(typeof(SettingsPage));
-            if (settings.placeOfSupplyData.Length == 0)
-                settings.placeOfSupplyData = ("Jammu and Kashmir 01,Himachal Pradesh 02,Punjab 03,Chandigarh 04,Uttarakhand 05,Haryana 06,Delhi 07,Rajasthan 08,Uttar Pradesh 09,"
-                    + "Bihar 10,Sikkim 11,Arunachal Pradesh 12,Nagaland 13,Manipur 14,Mizoram 15,Tripura 16,Meghalaya 17,Assam 18,West Bengal 19,Jharkhand 20,Odisha 21,"
-                    + "Chhattisgarh 22,Madhya Pradesh 23,Gujarat 24,Dadra and Nagar Haveli and Daman and Diu 26,Maharashtra 27,Karnataka 29,Goa 30,Lakshadweep 31,Kerala 32,"
-                    + "Tamil Nadu 33,Puducherry 34,Andaman and Nicobar Islands 35,Telangana 36,Andhra Pradesh 37,Ladakh 38").Split(',')
-                    .Select(s => new SettingsPage.PlaceOfSupplyData { StateName = s[..s.LastIndexOf(' ')], code = s[(s.LastIndexOf(' ') + 1)..] }).ToArray();
-            if (settings.logoImageShow.Length == 0)
-            {
-                settings.logoImageShow = new[] { new GameObject("Logo").AddComponent<UnityEngine.UI.RawImage>() };
-                settings.logoImageShow[0].transform.SetParent(settings.transform);
-            }
             if (string.IsNullOrEmpty(settings.defaultInvoiceSettings.placeOfSupply)) settings.defaultInvoiceSettings.placeOfSupply = "Maharashtra, Code:27";
 
             // Prefabs sit under an inactive holder, as assets outside the scene: nothing of theirs runs until instantiated.

@@ -13,13 +13,6 @@ namespace Player
             T Of<T>() where T : Component => (T)Engine.FindOrCreate(typeof(T));
             GameObject Under(Transform parent, string name) { var g = new GameObject(name); g.transform.SetParent(parent); return g; }
             var settings = Of<SettingsPage>();
-            if (settings.logoImageShow.Length == 0) settings.logoImageShow = new[] { Under(settings.transform, "Logo").AddComponent<RawImage>() };
-            if (settings.placeOfSupplyData.Length == 0)
-                settings.placeOfSupplyData = System.Array.ConvertAll(("01 Jammu and Kashmir,02 Himachal Pradesh,03 Punjab,04 Chandigarh,05 Uttarakhand,06 Haryana,07 Delhi,08 Rajasthan,"
-                    + "09 Uttar Pradesh,10 Bihar,11 Sikkim,12 Arunachal Pradesh,13 Nagaland,14 Manipur,15 Mizoram,16 Tripura,17 Meghalaya,18 Assam,19 West Bengal,20 Jharkhand,"
-                    + "21 Odisha,22 Chhattisgarh,23 Madhya Pradesh,24 Gujarat,26 Dadra and Nagar Haveli and Daman and Diu,27 Maharashtra,29 Karnataka,30 Goa,31 Lakshadweep,"
-                    + "32 Kerala,33 Tamil Nadu,34 Puducherry,35 Andaman and Nicobar Islands,36 Telangana,37 Andhra Pradesh,38 Ladakh,97 Other Territory").Split(','),
-                    s => new SettingsPage.PlaceOfSupplyData { code = s.Substring(0, 2), StateName = s.Substring(3) });
             var products = Of<AddProduct>();
             if (products.gstDetails.Length == 0)
                 products.gstDetails = System.Array.ConvertAll(new float[] { 0, 5, 12, 18, 28 },

@@ -19,17 +19,7 @@ namespace Player
             // integrations: what SettingsPage.Start reads before it sets SettingsPage.instance and loads the settings
             // (the imported bills take their terms and state from it)
             var settings = (SettingsPage)Engine.FindOrCreate(typeof(SettingsPage));
-            if (settings.logoImageShow.Length == 0) settings.logoImageShow = new[] { new GameObject("LogoImage").AddComponent<UnityEngine.UI.RawImage>() };
-            if (settings.placeOfSupplyData.Length == 0)
-                settings.placeOfSupplyData = States.Split(',').Select(s => s.Split(':')).Select(p => new SettingsPage.PlaceOfSupplyData { StateName = p[1], code = p[0] }).ToArray();
         }
-
-        // integrations: the states and union territories with their GST state codes
-        const string States = "01:Jammu and Kashmir,02:Himachal Pradesh,03:Punjab,04:Chandigarh,05:Uttarakhand,06:Haryana,07:Delhi,08:Rajasthan," +
-            "09:Uttar Pradesh,10:Bihar,11:Sikkim,12:Arunachal Pradesh,13:Nagaland,14:Manipur,15:Mizoram,16:Tripura,17:Meghalaya,18:Assam," +
-            "19:West Bengal,20:Jharkhand,21:Odisha,22:Chhattisgarh,23:Madhya Pradesh,24:Gujarat,26:Dadra and Nagar Haveli and Daman and Diu," +
-            "27:Maharashtra,29:Karnataka,30:Goa,31:Lakshadweep,32:Kerala,33:Tamil Nadu,34:Puducherry,35:Andaman and Nicobar Islands," +
-            "36:Telangana,37:Andhra Pradesh,38:Ladakh,97:Other Territory";
 
         // integrations: a date input with its own calendar popup (on a GameObject of its own, as SelectDate hides it)
         static CalenderInput DateInput(string name)

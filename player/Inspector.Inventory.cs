@@ -28,8 +28,6 @@ namespace Player
             // The settings page's start, which the godowns wait for, needs its logo image, and the godown form its states
             // (the shell area sets both in full; these stand only where it has not).
             var settings = (SettingsPage)Engine.FindOrCreate(typeof(SettingsPage));
-            if (settings.logoImageShow.Length == 0) settings.logoImageShow = new[] { new GameObject("LogoImage").AddComponent<UnityEngine.UI.RawImage>() };
-            if (settings.placeOfSupplyData.Length == 0) settings.placeOfSupplyData = new[] { new SettingsPage.PlaceOfSupplyData { StateName = "Maharashtra", code = "27" }, new SettingsPage.PlaceOfSupplyData { StateName = "Karnataka", code = "29" } };
             var batch = (AddNewBatchPanel)Engine.FindOrCreate(typeof(AddNewBatchPanel));
             TaxFlag(batch.purchasePriceTaxInfo);
             TaxFlag(batch.sellPriceTaxInfo);

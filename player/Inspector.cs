@@ -6,6 +6,7 @@ namespace Player
     {
         public static void Apply()
         {
+            Shell();
             Integrations();
             Inventory();
             Billing();
