@@ -43,6 +43,8 @@ namespace Player
             app.UICanvases = new[] { new GameObject("MainCanvas").AddComponent<Canvas>() };
             app.UIScaleInput.text = "100";
 
+            Get<BusinessManager>().AddBusinessPanel.SetActive(false);
+
             var settings = Get<SettingsPage>();
             settings.placeOfSupplyData = System.Array.ConvertAll(States, s => new SettingsPage.PlaceOfSupplyData { StateName = s.state, code = s.code });
             settings.logoImageShow = new[] { new GameObject("LogoImage").AddComponent<RawImage>() };

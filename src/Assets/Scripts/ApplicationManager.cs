@@ -534,7 +534,7 @@ public class ApplicationManager : MonoBehaviour, IPointerEnterHandler, IPointerE
         ProcessStartInfo psi = new ProcessStartInfo
         {
             FileName = arguments,
-            Verb = "runas",
+            Verb = OperatingSystem.IsWindows() ? "runas" : "", // elevation is Windows-only: .NET refuses any other verb elsewhere
             UseShellExecute = true,
             CreateNoWindow = false,
             WindowStyle = ProcessWindowStyle.Normal,

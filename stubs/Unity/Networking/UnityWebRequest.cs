@@ -146,9 +146,10 @@ namespace UnityEngine.Networking
                 {
                     if (downloadHandler != null) downloadHandler.isDone = true;
                     done = true;
+                    // Posted before the request stops counting, so Settle never sees a quiet gap between them.
+                    if (context != null) context.Post(_ => op.Complete(), null); else op.Complete();
                     Interlocked.Decrement(ref Engine.pendingRequests);
                     Engine.requestDone.Set();
-                    if (context != null) context.Post(_ => op.Complete(), null); else op.Complete();
                 }
             });
             return op;

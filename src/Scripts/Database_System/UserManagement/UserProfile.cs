@@ -23,39 +23,15 @@ public class UserProfile : MonoBehaviour
 
     public void SetPermissions()
     {
-        if (permissions.InventoryManagement == "True")
-        {
-            InventoryToggle.isOn = true ;
-        }
+        InventoryToggle.isOn = permissions.InventoryManagement == "True";
 
-        if (permissions.Employees == "True")
-        {
-            EmployeeToggle.isOn = true;
-        }
-        if (permissions.ManageParty == "True")
-        {
-            CustomerToggle.isOn = true;
-        }
-        if (permissions.Billing == "True")
-        {
-            SalesToggle.isOn = true;
-        }
-        if (permissions.Accounting == "True")
-        {
-            AccountingToggle.isOn = true;
-        }
-        if (permissions.Settings == "True")
-        {
-            SettingsToggle.isOn = true;
-        }
-        if (permissions.User == "True")
-        {
-            UserToggle.isOn = true;
-        }
-        if (permissions.Messaging == "True")
-        {
-            MessagingToggle.isOn = true;
-        }
+        EmployeeToggle.isOn = permissions.Employees == "True";
+        CustomerToggle.isOn = permissions.ManageParty == "True";
+        SalesToggle.isOn = permissions.Billing == "True";
+        AccountingToggle.isOn = permissions.Accounting == "True";
+        SettingsToggle.isOn = permissions.Settings == "True";
+        UserToggle.isOn = permissions.User == "True";
+        MessagingToggle.isOn = permissions.Messaging == "True";
     }
 
     public IEnumerator FetchUsername()
