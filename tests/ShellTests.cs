@@ -169,7 +169,7 @@ public class ShellTests
         Assert.Equal("True", app.Show("SettingsPage.SettingsLoaded"));
         Assert.Equal(Biz, app.Show("SettingsPage.ProfileNameShow"));
         Assert.Equal("Pune", app.Show("SettingsPage.CityInput"));
-        Assert.Equal("Gujarat, Code:24", app.Show("SettingsPage.placeOfSupplyDropdown").Substring(3));
+        Assert.EndsWith(" Gujarat, Code:24", app.Show("SettingsPage.placeOfSupplyDropdown"));
         Assert.Equal("ST-", app.Show("SettingsPage.InvoicePrefixInput"));
         Assert.Equal("40", app.Show("SettingsPage.ProfilePictureShow.texture.width"));
         Assert.Equal("True", app.Show("SettingsPage.EnableGodownsToggle"));
