@@ -29,8 +29,6 @@ namespace Player
             var calendar = Of<iCalender>();
             if (calendar.monthSelect.options.Count == 0)
                 foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) calendar.monthSelect.options.Add(new TMPro.TMP_Dropdown.OptionData(m));
-            var app = Of<ApplicationManager>();
-            if (app.currencyShow == "") app.currencyShow = "₹";
             // The customers page: the search page's list (three levels down, as DatabaseManager reads it) and the
             // customer page beside it, whose bill holder is the details holder the list rows open.
             var search = Of<CustomerSearchPage>();

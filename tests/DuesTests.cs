@@ -56,12 +56,12 @@ public class DuesTests
         app.Run("set CustomerPageManager.CustomerNameInput Mohan Lal", "set CustomerPageManager.CustomerPhoneInput 9000000001", "call CustomerPageManager.AddCustomer",
             "call DatabaseManager.ReadCustomerData");
         string all = app.Show("CustomerSearchPage.childholder");
-        Assert.Contains("Ravi Kumar\n  9876543210\n  Dues:₹1,000", all);
-        Assert.Contains("Sita Devi\n  9123456780\n  Dues:₹700", all);
+        Assert.Contains("Ravi Kumar\n  9876543210\n  Dues:1,000", all);
+        Assert.Contains("Sita Devi\n  9123456780\n  Dues:700", all);
         Assert.Contains("Mohan Lal", all);
 
         app.Run("set CustomerSearchPage.SearchText sita", "call DatabaseManager.SearchCustomerBillsFunction");
-        Assert.Equal("active\n  Sita Devi\n  9123456780\n  Dues:₹700", app.Show("CustomerSearchPage.childholder"));
+        Assert.Equal("active\n  Sita Devi\n  9123456780\n  Dues:700", app.Show("CustomerSearchPage.childholder"));
         app.Run("set CustomerSearchPage.SearchText 98765", "call DatabaseManager.SearchCustomerBillsFunction");
         Assert.DoesNotContain("Sita", app.Show("CustomerSearchPage.childholder"));
 
@@ -81,10 +81,10 @@ public class DuesTests
         app.Run("call DatabaseManager.ReadCustomerData");
         Assert.Equal("Ravi Kumar", app.Show("CustomerPageManager.CustomerName"));
         string bills = app.Show("CustomerPageManager.childholder");
-        Assert.Contains(first + "\n  " + DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy") + "\n  ₹1,000\n  SalesInvoice", bills);
+        Assert.Contains(first + "\n  " + DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy") + "\n  1,000\n  SalesInvoice", bills);
         Assert.Contains(second, bills);
-        Assert.Equal("₹1,500", app.Show("CustomerPageManager.netDuesShow"));
-        Assert.Equal("₹1,500", app.Show("CustomerPageManager.TotalInvoiceAmountShow"));
+        Assert.Equal("1,500", app.Show("CustomerPageManager.netDuesShow"));
+        Assert.Equal("1,500", app.Show("CustomerPageManager.TotalInvoiceAmountShow"));
     }
 
     [Fact]
@@ -122,8 +122,8 @@ public class DuesTests
         Assert.Equal(1200, (double)account["AccountDetails"]["OpeningBalance"]);
         var payment = account["Transactions"].First.First;
         Assert.Equal(("Ravi Kumar", 3), ((string)payment["partyName"], (int)payment["source"]));
-        Assert.Equal("₹300", app.Show("CustomerPageManager.netDuesShow"));
-        Assert.Contains("Ravi Kumar\n  ₹1,200\n  " + DateTime.Today.ToString("dd/MM/yyyy") + "\n  HDFC Current\n  Cheque", app.Show("CustomerPageManager.TransactionHistoryContentHolder"));
+        Assert.Equal("300", app.Show("CustomerPageManager.netDuesShow"));
+        Assert.Contains("Ravi Kumar\n  1,200\n  " + DateTime.Today.ToString("dd/MM/yyyy") + "\n  HDFC Current\n  Cheque", app.Show("CustomerPageManager.TransactionHistoryContentHolder"));
 
         app.Run("set CustomerPageManager.DueBillsToggle true");
         Assert.DoesNotContain(first, app.Show("CustomerPageManager.childholder"));
@@ -140,7 +140,7 @@ public class DuesTests
         Assert.Equal(0, (double)Bill(app, purchase, "PurchaseBill")["netDue"]);
         Assert.Equal(-200, (double)Bill(app, note, "CreditNote")["netDue"]);
         Assert.Equal(-900, (double)app.Db(Soft(app) + "/Accounting/BankAccounts/Cash/AccountDetails/OpeningBalance"));
-        Assert.Equal("₹-200", app.Show("CustomerPageManager.netDuesShow"));
+        Assert.Equal("-200", app.Show("CustomerPageManager.netDuesShow"));
     }
 
     [Fact]
@@ -153,14 +153,14 @@ public class DuesTests
         SaveBill(app, Gupta, "Gupta Suppliers", 800, -1, "PurchaseBill");
         app.Run("call CustomerDuesPage.gameObject.SetActive true", "call CustomerDuesPage[1].gameObject.SetActive true");
         string list = app.Show("CustomerDuesPage.customerHolder");
-        Assert.Contains("₹1,000\n  (overdue by 3 days)\n  9876543210", list);
-        Assert.Contains("₹500\n  (Due today)", list);
+        Assert.Contains("1,000\n  (overdue by 3 days)\n  9876543210", list);
+        Assert.Contains("500\n  (Due today)", list);
         Assert.Contains("Sita Devi", list);
-        Assert.Matches(@"₹700\n  \([45] days remaining\)", list);
+        Assert.Matches(@"700\n  \([45] days remaining\)", list);
         Assert.DoesNotContain("Gupta", list);
         string alerts = app.Show("CustomerDuesPage[1].customerHolder");
-        Assert.Contains("₹1,000", alerts);
-        Assert.Contains("₹500", alerts);
+        Assert.Contains("\n  1,000\n", alerts);
+        Assert.Contains("\n  500\n", alerts);
         Assert.DoesNotContain("Sita Devi", alerts);
     }
 
