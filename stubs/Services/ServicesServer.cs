@@ -98,8 +98,8 @@ public sealed class ServicesServer : IDisposable
             string named = c.Request.Headers["X-Forwarded-Host"].FirstOrDefault() ?? c.Request.Host.Value ?? "";
             named = named.Split(',')[0].Trim().ToLowerInvariant();
             string bare = named.Contains(':') ? named.Substring(0, named.LastIndexOf(':')) : named;
-            var route = routes.FirstOrDefault(r => r.host(named)).handle ?? routes.FirstOrDefault(r => r.host(bare)).handle;
-            if (route == null && c.Request.Path == "/chat" && c.WebSockets.IsWebSocketRequest) route = chat.Handle;
+            var route = c.Request.Path == "/chat" && c.WebSockets.IsWebSocketRequest ? chat.Handle
+                : routes.FirstOrDefault(r => r.host(named)).handle ?? routes.FirstOrDefault(r => r.host(bare)).handle;
             if (route == null) { await Http.Text(c, $"No service here for host '{named}' and path '{c.Request.Path}'", 404); return; }
             await route(c);
         }
