@@ -762,7 +762,12 @@ public class AddEmployee : MonoBehaviour
 
                 employeepredefinedtaskdictionary = JsonConvert.DeserializeObject<
                     Dictionary<string, EmployeeJobs.EmployeePredefinedTasks>
-                >(json);
+                >(json) ?? new Dictionary<string, EmployeeJobs.EmployeePredefinedTasks>();
+
+                for (int i = 0; i < TaskChildholder.childCount; i++)
+                {
+                    Destroy(TaskChildholder.GetChild(i).gameObject);
+                }
 
                 foreach (var item in employeepredefinedtaskdictionary)
                 {

@@ -66,7 +66,9 @@ sealed class Database
         bool array = props.Count > 0 && props.Select(p => p.Name).OrderBy(n => n.Length).ThenBy(n => n, StringComparer.Ordinal)
             .Select((n, i) => n == i.ToString()).All(x => x);
         if (array) return new JArray(props.OrderBy(p => int.Parse(p.Name)).Select(p => ToRead(p.Value)));
-        return new JObject(props.Select(p => new JProperty(p.Name, ToRead(p.Value))));
+        // Firebase answers keys in its order: 32-bit integer keys by value first, then the rest as strings.
+        return new JObject(props.OrderBy(p => int.TryParse(p.Name, out _) ? 0 : 1).ThenBy(p => int.TryParse(p.Name, out var i) ? i : 0)
+            .ThenBy(p => p.Name, StringComparer.Ordinal).Select(p => new JProperty(p.Name, ToRead(p.Value))));
     }
 
     JToken Node(string[] segs)

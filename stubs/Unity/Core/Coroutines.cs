@@ -163,6 +163,13 @@ namespace UnityEngine.StandIn
                 foreach (var e in l) r.Add(Remap(e, null, map));
                 return r;
             }
+            // A [Serializable] class of the app's is copied by value, as Unity's serialization copies it.
+            if (v != null && !(v is Object) && v.GetType().IsClass && Engine.IsAppType(v.GetType()) && v.GetType().IsDefined(typeof(SerializableAttribute), false))
+            {
+                var r = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(v.GetType());
+                foreach (var f in Fields(v.GetType())) f.SetValue(r, Remap(f.GetValue(v), f.FieldType, map));
+                return r;
+            }
             return v;
         }
     }
