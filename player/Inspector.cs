@@ -27,7 +27,12 @@ namespace Player
             employee.OpeningBalnceType.AddOptions(new List<string> { "To Pay", "To Collect" });
             employee.DefatultAttendenceDropdown.AddOptions(new List<string> { "P", "A" });
             employee.MonthDropdown.AddOptions(months);
-            employee.DatesShow.AddComponent<AttendenceType>().dropdown.AddOptions(new List<string> { "X", "P", "A", "OT", "PL", "UPL", "OFF" });
+                        var attendanceTypes = new List<string> { "X", "P", "A", "OT", "PL", "UPL", "OFF" };
+            employee.MobileEmployeeAttendencePrefab.AddComponent<EmployeeMobileAttendence>().AttendenceDropdown.AddOptions(attendanceTypes);
+            Scene<DateSettings>().AttendenceChildHolder = employee.EmployeeAttendenceChildHolderMobile;
+            foreach (var name in new[] { "P", "A", "PL", "OFF", "UPL" })
+                Scene<PieChart>().chartInfo.Add(new HorizontalChart.ChartElementInfo { name = name });
+            employee.DatesShow.AddComponent<AttendenceType>().dropdown.AddOptions(attendanceTypes);
             var role = Scene<AddRole>();
             role.Salarytype.AddOptions(salaryTypes);
             role.SalaryDate.AddOptions(days);

@@ -1224,7 +1224,7 @@ public class AddEmployee : MonoBehaviour
 
                 attendencecount++;
 
-                if (attendencecount == Attendencetobesend.Count)
+                if (attendencecount == Attendencetobesend.Count + AttendencetobesendMobile.Count)
                 {
                     Attendencetobesend.Clear();
 

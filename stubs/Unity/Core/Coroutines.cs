@@ -124,7 +124,8 @@ namespace UnityEngine.StandIn
             {
                 var src = (Component)p.Key; var dst = (Component)p.Value;
                 var fields = Engine.IsAppType(src.GetType()) ? Engine.SerializedFields(src.GetType()) : Fields(src.GetType()).Where(f => f.DeclaringType.Assembly == typeof(Object).Assembly && f.DeclaringType != typeof(Component) && f.DeclaringType != typeof(Behaviour) && f.DeclaringType != typeof(MonoBehaviour));
-                foreach (var f in fields) f.SetValue(dst, Remap(f.GetValue(src), f.FieldType, map));
+                // Unity does not serialize dictionaries: a copy keeps its own field initializer's value.
+                foreach (var f in fields.Where(f => !typeof(IDictionary).IsAssignableFrom(f.FieldType))) f.SetValue(dst, Remap(f.GetValue(src), f.FieldType, map));
             }
             foreach (var p in pairs) Engine.Added((Component)p.Value);
             return copy;
@@ -166,8 +167,8 @@ namespace UnityEngine.StandIn
             // A [Serializable] class of the app's is copied by value, as Unity's serialization copies it.
             if (v != null && !(v is Object) && v.GetType().IsClass && Engine.IsAppType(v.GetType()) && v.GetType().IsDefined(typeof(SerializableAttribute), false))
             {
-                var r = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(v.GetType());
-                foreach (var f in Fields(v.GetType())) f.SetValue(r, Remap(f.GetValue(v), f.FieldType, map));
+                var r = v.GetType().GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(v.GetType()) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(v.GetType());
+                foreach (var f in Fields(v.GetType()).Where(f => !typeof(IDictionary).IsAssignableFrom(f.FieldType))) f.SetValue(r, Remap(f.GetValue(v), f.FieldType, map));
                 return r;
             }
             return v;
