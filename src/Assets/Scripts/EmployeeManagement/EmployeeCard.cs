@@ -14,7 +14,7 @@ public class EmployeeCard : MonoBehaviour
         Debug.Log(permissions.Billing);
         PermissionPanel.SetActive(true);
         EmployeePermissionSender.UserId = UserId;
-        if (permissions.Billing=="false")
+        if (!string.Equals(permissions.Billing, "True", System.StringComparison.OrdinalIgnoreCase))
         {
             EmployeePermissionSender.BillingToggle.isOn = false;
         }        
@@ -22,7 +22,7 @@ public class EmployeeCard : MonoBehaviour
         {
             EmployeePermissionSender.BillingToggle.isOn = true;
         }
-        if (permissions.CustomerManagement == "false")
+        if (!string.Equals(permissions.CustomerManagement, "True", System.StringComparison.OrdinalIgnoreCase))
         {
             EmployeePermissionSender.CustomerToggle.isOn = false;
         }
@@ -30,7 +30,15 @@ public class EmployeeCard : MonoBehaviour
         {
             EmployeePermissionSender.CustomerToggle.isOn = true;
         }
-        if (permissions.WhatsappMessaging == "false")
+        if (!string.Equals(permissions.InventoryManagement, "True", System.StringComparison.OrdinalIgnoreCase))
+        {
+            EmployeePermissionSender.InventoryToggle.isOn = false;
+        }
+        else
+        {
+            EmployeePermissionSender.InventoryToggle.isOn = true;
+        }
+        if (!string.Equals(permissions.WhatsappMessaging, "True", System.StringComparison.OrdinalIgnoreCase))
         {
             EmployeePermissionSender.MessagingToggle.isOn = false;
         }
