@@ -37,6 +37,21 @@ namespace Player
             role.Salarytype.AddOptions(salaryTypes);
             role.SalaryDate.AddOptions(days);
             Scene<EmployeeUIPanel>().month.AddOptions(months);
+            var settings = Scene<SettingsPage>();
+            if (settings.placeOfSupplyData.Length == 0) // the job form's party state (CreateJobs.LoadStates)
+                settings.placeOfSupplyData = new[] { ("Delhi", "07"), ("Gujarat", "24"), ("Maharashtra", "27"), ("Karnataka", "29") }
+                    .Select(s => new SettingsPage.PlaceOfSupplyData { StateName = s.Item1, code = s.Item2 }).ToArray();
+            if (settings.logoImageShow.Length == 0) // SettingsPage.Start sizes the logo before it sets its instance
+            {
+                settings.logoImageShow = new[] { new GameObject("Logo").AddComponent<UnityEngine.UI.RawImage>() };
+                settings.logoImageShow[0].transform.SetParent(settings.transform);
+            }
+            var jobs = Scene<CreateJobs>();
+            jobs.JobUrgency.AddOptions(new List<string> { "Normal", "Moderate", "Urgent", "Not Fixed" });
+            jobs.AddSubTaskPanel.AddComponent<AddSubTaskPanelManager>();
+            jobs.DateInput.AddOptions(new List<string> { "Today", "This Week", "This Month" });
+            // job images are read back from LedgerFloJobs (CloudImagesManager.DownloadImageFromFTP)
+            Scene<CloudImagesManager>().remoteFolder = "LedgerFloJobs";
             var card = employee.AttendanceCard.AddComponent<AttendenceCard>();
             var chart = new GameObject("Chart");
             chart.transform.SetParent(employee.AttendanceCard.transform);

@@ -394,7 +394,7 @@ public class AddEmployee : MonoBehaviour
 
         data.MobileNumber = MobileNumber.text;
 
-        data.Role = Role.options[Role.value].text;
+        data.Role = Role.options.Count > 0 ? Role.options[Role.value].text : "";
 
         int SalaryValue = SalaryType.value;
 

@@ -49,7 +49,7 @@ public class AddSubTaskPanelManager : MonoBehaviour
             Debug.Log("Data successfully retrieved from Firebase");
             string retrievedJson = request.downloadHandler.text;
 
-            PredefindTaskDictionary = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, PredefinedTasks>>(retrievedJson);
+            PredefindTaskDictionary = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, PredefinedTasks>>(retrievedJson) ?? new Dictionary<string, PredefinedTasks>();
 
             List<TMP_Dropdown.OptionData> fetcheddata = new List<TMP_Dropdown.OptionData>();
             fetcheddata.Add(new TMP_Dropdown.OptionData(""));
