@@ -47,6 +47,10 @@ public class EmployeeMobileAttendence : MonoBehaviour
    {
         if (employeedetails.Attendence != null)
         {
+            if (!employeedetails.Attendence.ContainsKey(datesettings.year))
+            {
+                StartCoroutine(WriteEveryDayAttendence());
+            }
             foreach (KeyValuePair<string, AddEmployee.YearAttendance> entry in employeedetails.Attendence)
             {
                 string monthName = datesettings.month;
@@ -441,7 +445,7 @@ public class EmployeeMobileAttendence : MonoBehaviour
             int daysInMonth = System.DateTime.DaysInMonth(System.DateTime.Now.Year, System.DateTime.Now.Month);
             for (int day = 1; day <= daysInMonth; day++)
             {
-                string key = day.ToString(); // Day of the month as key (e.g., "1", "2", "3")
+                string key = day.ToString("00") + "-" + System.DateTime.Now.Month + "-" + System.DateTime.Now.Year; // the day's key, as the lookups use it (dd-M-yyyy)
                 if (!monthAttendance.ContainsKey(key))
                 {
                     // If the entry does not exist, assign default status "P" (present)

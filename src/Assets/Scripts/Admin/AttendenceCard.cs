@@ -187,9 +187,10 @@ public class AttendenceCard : MonoBehaviour
 
                     break;
                 }
-                else
+                else if (!employeedetails.Attendence.ContainsKey(YearDropdown.options[YearDropdown.value].text))
                 {
                     StartCoroutine(WriteEveryDayyearAttendence());
+                    break;
                 }
             }
         }
@@ -407,6 +408,10 @@ public class AttendenceCard : MonoBehaviour
                     obj.GetComponent<AttendenceType>().date = date;
                     obj.GetComponent<AttendenceType>().AttendenceValue = "P";
                     obj.GetComponent<AttendenceType>().dropdown.value = 1;
+                    obj.GetComponent<AttendenceType>().dropdownvalue = obj.GetComponent<AttendenceType>().dropdown.value;
+                    obj.GetComponent<AttendenceType>().card = this;
+                    obj.GetComponent<AttendenceType>().chart = chart;
+                    obj.GetComponent<AttendenceType>().employeeDetails = employeedetails;
                     obj.GetComponent<AttendenceType>().dropdown.RefreshShownValue();
                     obj.GetComponent<AttendenceType>().PhoneNumber = MobileNumber;
                     obj.GetComponent<AttendenceType>().month = DateTime.Now.ToString("MMMM");
@@ -488,8 +493,12 @@ public class AttendenceCard : MonoBehaviour
                     GameObject obj = Instantiate(DatesShow, Vector3.zero, Quaternion.identity);
                     obj.transform.SetParent(DatesChildHolder.transform, false);
                     obj.GetComponent<AttendenceType>().date = date;
-                    obj.GetComponent<AttendenceType>().AttendenceValue = "P";
-                    obj.GetComponent<AttendenceType>().dropdown.value = 1;
+                    obj.GetComponent<AttendenceType>().AttendenceValue = dates[date];
+                    obj.GetComponent<AttendenceType>().dropdown.value = dates[date] == "A" ? 2 : 1;
+                    obj.GetComponent<AttendenceType>().dropdownvalue = obj.GetComponent<AttendenceType>().dropdown.value;
+                    obj.GetComponent<AttendenceType>().card = this;
+                    obj.GetComponent<AttendenceType>().chart = chart;
+                    obj.GetComponent<AttendenceType>().employeeDetails = employeedetails;
                     obj.GetComponent<AttendenceType>().dropdown.RefreshShownValue();
                     obj.GetComponent<AttendenceType>().PhoneNumber = MobileNumber;
                     obj.GetComponent<AttendenceType>().month = DateTime.Now.ToString("MMMM");
