@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
+using System.Net.Http;
 using Xunit;
 
 // Area G (HR): employees, roles, attendance, photos, employee accounts and service jobs, run as the player runs them.
@@ -52,6 +54,68 @@ public class HrTests
         var t = new UnityEngine.Texture2D(w, h);
         File.WriteAllBytes(path, t.EncodeToPNG());
         return path;
+    }
+
+    // What an earlier month or year left in the database (the clock cannot be turned back).
+    static void Put(string path, object value)
+    {
+        using var client = new HttpClient();
+        var request = new HttpRequestMessage(HttpMethod.Put, Player.Scene.Server.BaseUrl + "/" + path + ".json") { Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(value)) };
+        request.Headers.Add("X-Forwarded-Host", "records-store.example");
+        client.Send(request).EnsureSuccessStatusCode();
+    }
+
+    static object Month30(int month, int year) => Enumerable.Range(1, 28).ToDictionary(d => $"{d:00}-{month}-{year}", d => "P");
+
+    // Ravi joined last year and has marks this month; Sita joined last year; Mohan has another month of this year only.
+    static (App app, string s) EarlierEmployees()
+    {
+        var (app, s) = Business();
+        app.Run("call AddEmployee.GetEmployeeData");
+        AddEmployee(app, "Ravi Kumar", "9876543210");
+        AddEmployee(app, "Sita Devi", "9123456780");
+        AddEmployee(app, "Mohan Lal", "9000000002");
+        int last = DateTime.DaysInMonth(Today.Year, Today.Month), other = Today.Month == 1 ? 2 : 1;
+        Put(s + $"EmployeeData/9876543210/Attendence/{Today.Year}/{Month}/{Day(last)}", "A");
+        Put(s + $"EmployeeData/9876543210/Attendence/{Today.Year - 1}", new { December = Month30(12, Today.Year - 1) });
+        Put(s + "EmployeeData/9123456780/Attendence", new Dictionary<string, object> { [(Today.Year - 1).ToString()] = new { November = Month30(11, Today.Year - 1) } });
+        Put(s + "EmployeeData/9000000002/Attendence", new Dictionary<string, object> { [Today.Year.ToString()] = new Dictionary<string, object> { [new DateTime(2000, other, 1).ToString("MMMM")] = Month30(other, Today.Year) } });
+        return (app, s);
+    }
+
+    static int Row(App app, string mobile, string date)
+    {
+        for (int i = 1; ; i++)
+            if (app.Show($"AttendenceType[{i}].PhoneNumber") == mobile && app.Show($"AttendenceType[{i}].date") == date) return i;
+    }
+
+    [Fact]
+    public void DesktopAttendanceOfEarlierEmployees()
+    {
+        var (app, s) = EarlierEmployees();
+        using var _ = app;
+        app.Run("call AddEmployee.GetEmployeeData");
+        int last = DateTime.DaysInMonth(Today.Year, Today.Month);
+        string month = $"{Today.Year}/{Month}";
+        Assert.Equal("A", (string)app.Db(s + $"EmployeeData/9876543210/Attendence/{month}/{Day(last)}")); // other years do not overwrite this month
+        Assert.Equal(last, app.Db(s + $"EmployeeData/9123456780/Attendence/{month}").Count());
+        Assert.Equal(last, app.Db(s + $"EmployeeData/9000000002/Attendence/{month}").Count());
+        app.Run($"set AttendenceType[{Row(app, "9000000002", Day(last))}].dropdown OFF", $"set AttendenceType[{Row(app, "9876543210", Day(last))}].dropdown OT", "call AddEmployee.SendAttendence");
+        Assert.Equal(("OFF", "OT"), ((string)app.Db(s + $"EmployeeData/9000000002/Attendence/{month}/{Day(last)}"), (string)app.Db(s + $"EmployeeData/9876543210/Attendence/{month}/{Day(last)}")));
+    }
+
+    [Fact]
+    public void MobileAttendanceOfEarlierEmployees()
+    {
+        var (app, s) = EarlierEmployees();
+        using var _ = app;
+        app.Run("call AddEmployee.ReadEmployeeDataMobile", "call DateSettings.PrevDate", "call DateSettings.NextDate");
+        Assert.Equal("Mohan Lal", app.Show("EmployeeMobileAttendence[1].Employeename"));
+        Assert.Equal("1 P", app.Show("EmployeeMobileAttendence[1].AttendenceDropdown"));
+        Assert.Equal("1 P", app.Show("EmployeeMobileAttendence[2].AttendenceDropdown")); // Sita: this year created
+        app.Run("set EmployeeMobileAttendence[1].AttendenceDropdown A", "call AddEmployee.SendAttendenceMobile");
+        Assert.Equal("A", (string)app.Db(s + $"EmployeeData/9000000002/Attendence/{Today.Year}/{Month}/{Day(Today.Day)}"));
+        Assert.Equal(DateTime.DaysInMonth(Today.Year, Today.Month), app.Db(s + $"EmployeeData/9123456780/Attendence/{Today.Year}/{Month}").Count());
     }
 
     [Fact]
