@@ -314,6 +314,19 @@ public class HrTests
     }
 
     [Fact]
+    public void G12_CustomerLookupFillsTheJobForm()
+    {
+        var (app, s) = Business();
+        using var _ = app;
+        app.Run("set CustomerPageManager.CustomerNameInput Mehta Textiles", "set CustomerPageManager.CustomerPhoneInput 9811122233",
+            "set CustomerPageManager.CustomerAddressInput 12 MG Road, Pune", "set CustomerPageManager.PincodeInput 411001", "call CustomerPageManager.AddCustomer",
+            "call CreateJobs.LoadStates", "set CreateJobs.PartyPhoneNumber 9811122233", "call CreateJobs.LoadCustomerData");
+        Assert.Equal(("Mehta Textiles", "12 MG Road, Pune", "411001"), (app.Show("CreateJobs.PartyName"), app.Show("CreateJobs.BillingAddress"), app.Show("CreateJobs.Pincode")));
+        app.Run("set CreateJobs.JobTitle AC repair", "call CreateJobs.CreateJob", "call CreateJobs.FetchJobs", "call JobCardDetails[0].SendData");
+        Assert.Equal("12 MG Road, Pune", app.Show("JobUIData.PartyAddress"));
+    }
+
+    [Fact]
     public void G13_JobsListedByPeriod()
     {
         var (app, s) = Business();
@@ -372,7 +385,9 @@ public class HrTests
         AddEmployee(app, "Ravi Kumar", "9876543210");
         AddEmployee(app, "Sita Devi", "9123456780");
         string id = CreateJob(app);
-        app.Run("call CreateJobs.FetchJobs", "call JobCardDetails[0].SendData", "call TaskDetails[1].AddSubTaskAssign", "set AddSubTaskPanelManager.SubTaskName Leak test",
+        app.Run("call CreateJobs.FetchJobs", "call JobCardDetails[0].SendData", "call JobCardDetails[0].SendData");
+        Assert.Equal(new[] { "Ravi Kumar", "Sita Devi" }, app.Show("JobUIData.EmployeeDropdown.options").Split('"').Where(t => t.Contains(' ') && !t.Contains(':')));
+        app.Run("call TaskDetails[1].AddSubTaskAssign", "set AddSubTaskPanelManager.SubTaskName Leak test",
             "set AddSubTaskPanelManager.EstimatedTime 20", "set JobUIData.EmployeeDropdown Sita Devi", "set AddSubTaskPanelManager.TaskSaveToggle true", "call AddSubTaskPanelManager.CreateSubTask");
         string task = app.Show("AddSubTaskPanelManager.TaskId"), sub = app.Show("SubTaskDetails[0].SubTaskId");
         var saved = app.Db(s + $"Jobs/JobData/{id}/TaskDetails/{task}/SubTasks/{sub}");

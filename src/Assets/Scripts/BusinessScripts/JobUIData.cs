@@ -66,6 +66,7 @@ public class JobUIData : MonoBehaviour
     {
         Employees.Clear();
         EmployeedData.Clear();
+        EmployeeDropdown.options.Clear();
         StartCoroutine(LoadEmployees());
         StartCoroutine(GetImages());
     }

@@ -135,7 +135,7 @@ public class CreateJobs : MonoBehaviour
                     index++;
                 }
 
-                BillingAddress.text = personaldetails.address.StateBilling;
+                BillingAddress.text = personaldetails.address.BillingAddressLine1;
                 Pincode.text = personaldetails.address.pincodeBilling;
 
 
@@ -191,6 +191,7 @@ public class CreateJobs : MonoBehaviour
         jobdetails.PartyName = PartyName.text;
         jobdetails.PartyState = PartyState.options[PartyState.value].text;
         jobdetails.Pincode = Pincode.text;
+        jobdetails.BillingAddress = BillingAddress.text;
         jobdetails.JobTitle= JobTitle.text;
         jobdetails.JobDescription= JobDescription.text;
         jobdetails.Serviceitem= ServiceItem.text;
