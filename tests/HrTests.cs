@@ -397,8 +397,10 @@ public class HrTests
         Assert.Contains("Sita Devi", app.Show("TaskDetails[1].SubtaskChildHolder"));
 
         app.Run("set SubTaskDetails[0].StatusToggle true");
+        UnityEngine.StandIn.Engine.Settle(); // the toggle's PUT
         Assert.Equal("True", (string)app.Db(s + $"Jobs/JobData/{id}/TaskDetails/{task}/SubTasks/{sub}/SubTaskStatus"));
         app.Run("set SubTaskDetails[0].StatusToggle false");
+        UnityEngine.StandIn.Engine.Settle(); // the toggle's PUT
         Assert.Equal("False", (string)app.Db(s + $"Jobs/JobData/{id}/TaskDetails/{task}/SubTasks/{sub}/SubTaskStatus"));
     }
 
