@@ -298,6 +298,11 @@ public class AccountingTests
         Assert.Contains("3,500", sbi);
         Assert.DoesNotContain("Chai", sbi);
 
+        string today = $"{{\"year\":{DateTime.Today.Year},\"month\":{DateTime.Today.Month},\"day\":{DateTime.Today.Day}}}";
+        app.Run("set AccoutStatement.dateFrom " + today, "set AccoutStatement.dateTo " + today, "set AccoutStatement.TimePeriodDropdown 4"); // custom: today to today
+        Engine.Settle();
+        app.Run("set AccoutStatement.AccountsListDropdown Cash", "set AccoutStatement.AccountsListDropdown SBI");
+        Assert.Contains("Sharma", app.Show("AccoutStatement.ContentHolder"));
         app.Run("call AccoutStatement.ExportToPdf");
         string path = Path.Combine(app.PersistentData, "Downloads", "Statement.pdf");
         Assert.Equal(842, new iTextSharp.text.pdf.PdfReader(path).GetPageSize(1).Width);

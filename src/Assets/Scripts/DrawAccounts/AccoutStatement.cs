@@ -197,6 +197,17 @@ public void OnDisable()
                 }
             }
         }
+        if (TimePeriodDropdown.value == 4)
+        {
+            for (DateTime d = new DateTime(dateTo.year, dateTo.month, dateTo.day); d >= new DateTime(dateFrom.year, dateFrom.month, dateFrom.day); d = d.AddDays(-1))
+            {
+                Date date;
+                date.year = d.Year;
+                date.month = d.Month;
+                date.day = d.Day;
+                DatesToSearch.Add(date);
+            }
+        }
         StartCoroutine(GetDateWiseBillsAsync());
     }   
     public void AccountFilterChange()
