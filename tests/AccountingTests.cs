@@ -27,6 +27,7 @@ public class AccountingTests
     static JObject Accounts(App app) => (JObject)app.Db(S(app) + "/Accounting/BankAccounts") ?? new JObject();
     static string Id(App app, string name) => Accounts(app).Properties().First(p => (string)p.Value["AccountDetails"]["AccountName"] == name).Name;
     static double Balance(App app, string id) => (double?)app.Db(S(app) + "/Accounting/BankAccounts/" + id + "/AccountDetails/OpeningBalance") ?? 0;
+    static string Amount(App app, string path) => app.Show(path).Replace("\u20b9", ""); // without the currency sign
     static JObject Transactions(App app) => (JObject)app.Db(S(app) + "/Accounting/Transactions") ?? new JObject();
 
     static void Expense(App app, string party, string title, string amount, string account) => app.Run("set ExpenseManager.PartyName " + party,
@@ -51,7 +52,7 @@ public class AccountingTests
         http.Send(request).EnsureSuccessStatusCode();
     }
 
-    static T Component<T>(Func<T, bool> which) where T : UnityEngine.Component => Engine.AllComponents().OfType<T>().First(which);
+    static T Component<T>(Func<T, bool> which) where T : UnityEngine.Component => Engine.AllComponents().OfType<T>().First(c => c.gameObject.activeInHierarchy && which(c)); // not a prefab
     static void Click(UnityEngine.Component row) { row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); Engine.Settle(); }
 
     // E2: accounts are created, edited and deleted; a wrong opening balance is refused; "record payment" opens the
@@ -109,7 +110,7 @@ public class AccountingTests
         Component<BankAccountUI>(u => u.account.AccountDetails.accountID == sbi).OpenBankDetails();
         app.Run("set BankDetailsPage.TimePeriodDropdown 1");
         Engine.Settle();
-        Assert.Equal("3,800", app.Show("BankDetailsPage.BalanceShow"));
+        Assert.Equal("3,800", Amount(app, "BankDetailsPage.BalanceShow"));
         string rows = app.Show("BankDetailsPage.TransactionHolder");
         Assert.Contains("Raju", rows);
         Assert.DoesNotContain("Chai", rows);
@@ -118,7 +119,8 @@ public class AccountingTests
         Engine.Settle();
         Assert.Contains("Raju", app.Show("BankDetailsPage.TransactionHolder"));
         var yesterday = DateTime.Today.AddDays(-1);
-        app.Run("set iCalender.year " + yesterday.Year, "set iCalender.month " + yesterday.Month, "set iCalender.date " + yesterday.Day, "frames 3");
+        app.Run("set BankDetailsPage.dateFrom.calender.year " + yesterday.Year, "set BankDetailsPage.dateFrom.calender.month " + yesterday.Month,
+            "set BankDetailsPage.dateFrom.calender.date " + yesterday.Day, "frames 3");
         Engine.Settle();
         Assert.DoesNotContain("Raju", app.Show("BankDetailsPage.TransactionHolder"));
     }
@@ -141,7 +143,7 @@ public class AccountingTests
         Component<TransactionElement>(t => !t.transactionDetails.selfTransfer).onClick();
         Assert.Equal("Raju", app.Show("TransactionDetailsPanel.partyNameShow"));
         Assert.Equal("SBI", app.Show("TransactionDetailsPanel.AccountNameShow"));
-        Assert.Equal("-1,200", app.Show("TransactionDetailsPanel.AmountShow"));
+        Assert.Equal("-1,200", Amount(app, "TransactionDetailsPanel.AmountShow"));
         Assert.StartsWith("active", app.Show("TransactionDetailsPanel.paymentOutImg"));
 
         app.Run("call TransactionDetailsPanel.PrintTransaction");
@@ -192,7 +194,6 @@ public class AccountingTests
     public void BalanceSheetEntriesAndJournals()
     {
         using var app = Business();
-        app.Run("set DatabaseManager.Read true"); // the products are loaded (none)
         Account(app, "SBI", "5000");
         app.Run("call BalanceSheet.newEntry FixedAssets", "set BalanceSheet.LedgerNameInput Van", "set BalanceSheet.LedgerAmountInput 300000", "call BalanceSheet.AddEntry",
             "call BalanceSheet.newEntry Capital", "set BalanceSheet.LedgerNameInput Owner", "set BalanceSheet.LedgerAmountInput 250000", "call BalanceSheet.AddEntry",
@@ -210,8 +211,8 @@ public class AccountingTests
         var vanLedger = ((JObject)app.Db(S(app) + "/Accounting/BalanceSheet/FixedAssets/Van/Ledgers")).Properties().Single().Value;
         Assert.Equal(20000, (double)vanLedger["amount"]);
         Assert.Equal(-5000, (double)((JObject)app.Db(S(app) + "/Accounting/BalanceSheet/Capital/Owner/Ledgers")).Properties().Single().Value["amount"]);
-        Assert.Equal("320,000", app.Show("BalanceSheet.FixedAssetsShow"));
-        Assert.Equal("255,000", app.Show("BalanceSheet.capitalShow"));
+        Assert.Equal("320,000", Amount(app, "BalanceSheet.FixedAssetsShow"));
+        Assert.Equal("255,000", Amount(app, "BalanceSheet.capitalShow"));
 
         app.Run("set JournalVoucher.TimePeriodDropdown 2", "call JournalVoucher.OnValueChanged");
         string listed = app.Show("JournalVoucher.tableContentHolder");
@@ -240,7 +241,7 @@ public class AccountingTests
         Engine.Settle();
         app.Run("frames 2");
         Assert.Equal(new[] { "16,520", "9,300", "2,520", "4,700", "1,200", "3,500", "5,900" }, new[] { "totalInvoiceAmountShow", "totalPurchaseCostShow",
-            "totalTaxShow", "totalNetProfitShow", "totalExpensesShow", "finalNetRevenueShow", "totalAmountDueShow" }.Select(f => app.Show("ProfitLossStatement." + f)));
+            "totalTaxShow", "totalNetProfitShow", "totalExpensesShow", "finalNetRevenueShow", "totalAmountDueShow" }.Select(f => Amount(app, "ProfitLossStatement." + f)));
         Assert.Equal(3, app.Show("ProfitLossStatement.tableContentHolder").Split("Mehta Stores").Length - 1);
 
         app.Run("call ProfitLossStatement.ExportToExcel");
@@ -258,14 +259,13 @@ public class AccountingTests
     public void DashboardFigures()
     {
         using var app = Business();
-        app.Run("set DatabaseManager.Read true"); // the products are loaded (none)
         Account(app, "SBI", "5000");
         app.Run("call BalanceSheet.newEntry FixedAssets", "set BalanceSheet.LedgerNameInput Van", "set BalanceSheet.LedgerAmountInput 300000", "call BalanceSheet.AddEntry",
             "call BalanceSheet.newEntry TaxPayable", "set BalanceSheet.LedgerNameInput GST", "set BalanceSheet.LedgerAmountInput 4000", "call BalanceSheet.AddEntry",
             "call BalanceSheet.newEntry Loans", "set BalanceSheet.LedgerNameInput Bank loan", "set BalanceSheet.LedgerAmountInput 100000", "call BalanceSheet.AddEntry",
             "call BalanceSheet.LoadBalanceSheet", "frames 2");
         Assert.Equal(new[] { "5,000", "300,000", "4,000", "100,000", "305,000", "104,000", "201,000" }, new[] { "CashInHandShow", "OtherAssetsShow",
-            "TaxPayableShow", "OtherLiabilitiesShow", "TotalAssetsShow", "TotalLiabilitiesShow", "EquityShow" }.Select(f => app.Show("DashboardUI." + f)));
+            "TaxPayableShow", "OtherLiabilitiesShow", "TotalAssetsShow", "TotalLiabilitiesShow", "EquityShow" }.Select(f => Amount(app, "DashboardUI." + f)));
         Assert.Equal("Due payments", app.Show("DashboardUI.AlertTitleShow"));
         Assert.Equal("5000", app.Show("BalanceSheet.assetsChart.chartElements[0].value")); // the balance sheet's cash slice
     }
@@ -347,8 +347,8 @@ public class AccountingTests
         int days = (DateTime.Now - given).Days;
         double interest = 12000.0 * days / (DateTime.IsLeapYear(DateTime.Now.Year) ? 366 : 365) * 12 / 100, principal = 12000.0 * days / 365;
         Assert.Equal("365 days", app.Show("LoanShowPage.LoanTenureShow"));
-        Assert.Equal(interest.ToString("#,##0.##"), app.Show("LoanShowPage.InterestShow"));
-        Assert.Equal((principal + interest).ToString("#,##0.##"), app.Show("LoanShowPage.RepaymentAmountShow"));
+        Assert.Equal(interest.ToString("#,##0.##"), Amount(app, "LoanShowPage.InterestShow"));
+        Assert.Equal((principal + interest).ToString("#,##0.##"), Amount(app, "LoanShowPage.RepaymentAmountShow"));
 
         app.Run("call LoanShowPage.OpenRepaymentPage", "set LoanShowPage.PenaltyInput 100", "set LoanShowPage.BankAccountsList Cash",
             "set LoanShowPage.ReceiversNameInput Owner", "frames 1", "call LoanShowPage.SaveRepayment");
@@ -358,7 +358,7 @@ public class AccountingTests
         Assert.Equal((paid, 100.0, Math.Round(paid - interest - 100, 2)), ((double)repayment["repaymentAmount"], (double)repayment["Penalty"], Math.Round((double)repayment["principalPaid"], 2)));
         Click(Component<LoanTableElement>(r => r.LoanId == id)); // reopened: the history row's account comes from its saved transaction
         Assert.Contains("Cash", app.Show("LoanShowPage.RepaymentElementHolder"));
-        Assert.Equal((principal - (paid - interest - 100) + interest).ToString("#,##0.##"), app.Show("LoanShowPage.RepaymentAmountShow"));
+        Assert.Equal((principal - (paid - interest - 100) + interest).ToString("#,##0.##"), Amount(app, "LoanShowPage.RepaymentAmountShow"));
 
         app.Run("call LoanShowPage.OpenRepaymentPage", "frames 1", "call LoanShowPage.CloseLoan");
         Assert.True((bool)app.Db($"{loans}/{id}/loanClosed"));

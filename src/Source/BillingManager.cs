@@ -464,6 +464,7 @@ public class BillingManager : MonoBehaviour
             if (!data.billItems[i].customSerivce)
             {
                 item.productNumber = data.billItems[i].product.ProductNumber;
+                item.index = AddProduct.instance.products.FindIndex(p => p.ProductNumber == item.productNumber);
             }
             else
             {
@@ -495,6 +496,7 @@ public class BillingManager : MonoBehaviour
             if(!data.billItems[i].customSerivce)
             {
                 item.productNumber = data.billItems[i].product.ProductNumber;
+                item.index = AddProduct.instance.products.FindIndex(p => p.ProductNumber == item.productNumber);
             }
             else
             {
@@ -842,7 +844,7 @@ public class BillingManager : MonoBehaviour
                     TotalCess += billItems[i].CESSAmount * quantity;
                 }
             }
-            grandTotal = (int)totalAmount;
+            grandTotal = Math.Round(totalAmount, 2);
 
             CGST = TotalCGST;
             SGST = TotalSGST;
@@ -1043,7 +1045,7 @@ public class BillingManager : MonoBehaviour
         {
             transaction.bankAccountId = "Cash";
         }
-        transaction.billId = billSaveData.billID;
+        transaction.billId = billId;
         String transactionpath = DatabaseManager.instance.UserId +
             "/SoftwareDetails/Accounting/Transactions/" + transaction.TransactionID;
         String accountPath = DatabaseManager.instance.UserId + "/SoftwareDetails";
@@ -2132,7 +2134,7 @@ public class BillingManager : MonoBehaviour
                             if (item.productNumber != "-1")
                             {
                                 AddProduct.ProductUsage Usage = new AddProduct.ProductUsage();
-                                Usage.Quantity = float.Parse((item.Quantity * -1).ToString());
+                                Usage.Quantity = float.Parse((item.ActualQuantityUsed * -1).ToString());
                                 Usage.batch = item.batchId;
                                 Usage.id = billSaveData.billID;
                                 Usage.usageType = billSaveData.BillType;
@@ -2141,7 +2143,7 @@ public class BillingManager : MonoBehaviour
                                 {
                                     if (product.ProductNumber == item.productNumber)
                                     {
-                                        product.usage.Add(billSaveData.billID, Usage);
+                                        product.usage[billSaveData.billID + "_" + item.batchId] = Usage;
                                     }
                                 }
                             }
@@ -2156,7 +2158,7 @@ public class BillingManager : MonoBehaviour
                             if (item.productNumber != "-1")
                             {
                                 AddProduct.ProductUsage Usage = new AddProduct.ProductUsage();
-                                Usage.Quantity = float.Parse((item.Quantity).ToString());
+                                Usage.Quantity = float.Parse((item.ActualQuantityUsed).ToString());
                                 Usage.batch = item.batchId;
                                 Usage.id = billSaveData.billID;
                                 Usage.usageType = billSaveData.BillType;
@@ -2165,7 +2167,7 @@ public class BillingManager : MonoBehaviour
                                 {
                                     if (product.ProductNumber == item.productNumber)
                                     {
-                                        product.usage.Add(billSaveData.billID, Usage);
+                                        product.usage[billSaveData.billID + "_" + item.batchId] = Usage;
                                     }
                                 }
                             }
@@ -2240,7 +2242,7 @@ public class BillingManager : MonoBehaviour
     public void printBill()
     {
         BillData data = new BillData(this);
-        CustomerPersonalDetails details = new CustomerPersonalDetails();
+        CustomerPersonalDetails details = data.customerDetails;
         details.Name = customerName.text;
         details.Pannumber = PANNumber.text;
         details.phoneNumber = customerMobileNumber.text;
@@ -2332,6 +2334,12 @@ public class BillingManager : MonoBehaviour
                 if (jsondata != null && jsondata != "null")
                 {
                     customerDetails = JsonConvert.DeserializeObject<PhoneNumberData>(jsondata);
+                }
+                else
+                {
+                    // A new customer: nothing to fill in yet
+                    customerDetails.PersonalDetails = new CustomerPersonalDetails { Name = customerName.text };
+                    customerDetails.Bills = new Dictionary<string, string>();
                 }
             }
         }
