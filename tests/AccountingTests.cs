@@ -151,6 +151,8 @@ public class AccountingTests
         string slip = File.ReadAllText(Path.Combine(app.PersistentData, "Transactions", id + ".pdf"));
         Assert.StartsWith("%PDF", slip);
         Assert.Contains("298 420", slip);
+        Assert.Equal("True", app.Show("PdfPrinting.PrintingDialoue.activeSelf"));
+        Assert.Equal("2 A6", app.Show("PdfPrinting.PaperSizeDropdown"));
 
         app.Run("call TransactionDetailsPanel.DeleteTransaction");
         Assert.Null(Transactions(app)[id]);
