@@ -6,11 +6,13 @@ namespace Player
     {
         public static void Apply()
         {
+            Shell();
             Integrations();
             Inventory();
             Billing();
             Dues();
             Accounting();
+            Gst();
         }
     }
 }

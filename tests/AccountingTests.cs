@@ -345,6 +345,7 @@ public class AccountingTests
         Assert.Contains("Ramesh Kumar", app.Show("LoanShowPage.LoanTableContentHolder"));
         app.Run("set LoanShowPage.SearchBar Mehta", "call LoanShowPage.SearchLoan");
         Assert.DoesNotContain("Ramesh Kumar", app.Show("LoanShowPage.LoanTableContentHolder"));
+        app.Run("set LoanShowPage.SearchBar ", "call LoanShowPage.SearchLoan");
         Click(Component<LoanTableElement>(r => r.LoanId == id));
         int days = (DateTime.Now - given).Days;
         double interest = 12000.0 * days / (DateTime.IsLeapYear(DateTime.Now.Year) ? 366 : 365) * 12 / 100, principal = 12000.0 * days / 365;
