@@ -161,6 +161,7 @@ public class AccountingTests
 
         Component<TransactionElement>(t => t.transactionDetails.selfTransfer).onClick();
         app.Run("call TransactionDetailsPanel.DeleteTransaction");
+        Assert.Contains("Transaction is related to contra voucher", app.Show("ApplicationManager.ErrorPanel"));
         Assert.Equal(2, Transactions(app).Count);
         Assert.Equal(4300, Balance(app, sbi));
     }
@@ -382,6 +383,7 @@ public class AccountingTests
         Account(app, "SBI", "5000");
         Account(app, "", "100");
         Assert.Single(Accounts(app).Properties());
+        Assert.Contains("Enter the account name", app.Show("ApplicationManager.ErrorPanel"));
 
         app.Run("set ExpenseManager.ExpenseTitle Rent", "set ExpenseManager.AmountInput 12a");
         Assert.Equal("False", app.Show("ExpenseManager.addButton.interactable"));
