@@ -286,6 +286,10 @@ public class AccountingTests
     {
         using var app = Business();
         Account(app, "SBI", "5000");
+        var yesterday = DateTime.Today.AddDays(-1);
+        app.Run("set ExpenseManager.dateSelect.calender.year " + yesterday.Year, "set ExpenseManager.dateSelect.calender.month " + yesterday.Month, "set ExpenseManager.dateSelect.calender.date " + yesterday.Day);
+        Expense(app, "Milk", "Milk", "30", "Cash"); // yesterday: cash starts today at -30
+        app.Run("set ExpenseManager.dateSelect.calender.year " + DateTime.Today.Year, "set ExpenseManager.dateSelect.calender.month " + DateTime.Today.Month, "set ExpenseManager.dateSelect.calender.date " + DateTime.Today.Day);
         Expense(app, "Raju", "Rent", "1200", "0");
         Expense(app, "Chai", "Tea", "50", "Cash");
         Expense(app, "Sharma", "Stationery", "300", "0");
@@ -313,6 +317,8 @@ public class AccountingTests
         Assert.Contains("(Opening balance : 5,000Cr)", pdf);
         Assert.True(pdf.IndexOf("(Raju)") < pdf.IndexOf("(Sharma)"));
         Assert.DoesNotContain("(Chai)", pdf);
+        app.Run("set AccoutStatement.AccountsListDropdown Cash", "call AccoutStatement.ExportToPdf");
+        Assert.Contains("(Opening balance : 30Dr)", PdfText(path));
     }
 
     static void LoanForm(App app, string amount, DateTime due) => app.Run("set LoanPage.partyPhoneInput 9876543210", "call LoanPage.searchParty",

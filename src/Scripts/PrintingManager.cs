@@ -88,7 +88,7 @@ public partial class PrintingManager : MonoBehaviour
             document.Add(paragraph);
 
             paragraph = new Paragraph(new Phrase("Opening balance : ", tableFont));
-            paragraph.Add(new Phrase(ApplicationManager.instance.FormatCurrencyWithCommas(data.openingBalance) + "Cr", textFont));
+            paragraph.Add(new Phrase(ApplicationManager.instance.FormatCurrencyWithCommas(Math.Abs(data.openingBalance)) + (data.openingBalance < 0 ? "Dr" : "Cr"), textFont));
             document.Add(paragraph);
 
             paragraph = new Paragraph(" ", textFont);

@@ -309,8 +309,8 @@ public void OnDisable()
                 ErrorHandler.LogError("No transaction history");
                 return;
             }
-            foreach (var row in ContentHolder.GetComponentsInChildren<AccountStatementTableElement>(true).OrderBy(r => ApplicationManager.instance.parseDate(r.transactionData.Date)).ThenBy(r => r.transactionData.TransactionID).ToList())
-                row.transform.SetAsLastSibling(); // oldest first: the opening balance is the first row's
+            foreach (var row in ContentHolder.GetComponentsInChildren<AccountStatementTableElement>(true).OrderBy(r => !r.gameObject.activeSelf).ThenBy(r => ApplicationManager.instance.parseDate(r.transactionData.Date)).ThenBy(r => r.transactionData.TransactionID).ToList())
+                row.transform.SetAsLastSibling(); // shown rows, oldest first: the opening balance is the first row's
             AccountStatementData data = new AccountStatementData();
             var selectedOption = AccountsListDropdown.options[AccountsListDropdown.value].text;
 
