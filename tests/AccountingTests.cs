@@ -77,8 +77,8 @@ public class AccountingTests
         Assert.StartsWith("active", app.Show("CustomerPageManager.paymentInPage"));
         Assert.Equal("1 HDFC", app.Show("CustomerPageManager.BankaccountListDuePayment"));
 
-        Component<BankAccountUI>(u => u.account.AccountDetails.accountID == hdfc).ConfirmDeleteAccount();
-        Engine.Settle();
+        Component<BankAccountUI>(u => u.account.AccountDetails.accountID == hdfc).DeleteAccount();
+        app.Run("call ApplicationManager.ConfirmationButton.onClick.Invoke");
         Assert.Equal(new[] { sbi }, Accounts(app).Properties().Select(p => p.Name));
         Assert.Single(app.Show("BankingPage.accounts").Split("accountID").Skip(1));
     }
