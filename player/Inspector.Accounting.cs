@@ -48,7 +48,7 @@ namespace Player
             profitLoss.TimePeriodDropdown.onValueChanged.AddListener(_ => profitLoss.ShowStatement());
             var dashboard = (DashboardUI)Engine.FindOrCreate(typeof(DashboardUI));
             Options(dashboard.AlertDropdown, "Due payments", "Inventory", "Other");
-            dashboard.EquityChart.chartInfo.AddRange(new[] { new HorizontalChart.ChartElementInfo { name = "Assets" }, new HorizontalChart.ChartElementInfo { name = "Liabilities" } });
+            dashboard.EquityChart.chartInfo.AddRange(new[] { new HorizontalChart.ChartElementInfo { name = "Assets", color = Color.green }, new HorizontalChart.ChartElementInfo { name = "Liabilities", color = Color.red } });
             var bank = (BankDetailsPage)Engine.FindOrCreate(typeof(BankDetailsPage));
             Options(bank.TimePeriodDropdown, "Select", "Today", "This week", "This month", "Custom");
             bank.TimePeriodDropdown.onValueChanged.AddListener(_ => bank.OnValueChanged());

@@ -61,10 +61,6 @@ namespace Player
             var dashboard = (DashboardUI)Engine.FindOrCreate(typeof(DashboardUI));
             if (dashboard.transactionFilterDropdown.options.Count == 0)
                 foreach (var o in new[] { "Today", "This week", "This month" }) dashboard.transactionFilterDropdown.options.Add(new TMP_Dropdown.OptionData(o));
-            if (dashboard.AlertDropdown.options.Count == 0)
-                foreach (var o in new[] { "Due payments", "Inventory", "Other" }) dashboard.AlertDropdown.options.Add(new TMP_Dropdown.OptionData(o));
-            if (dashboard.EquityChart.chartInfo.Count == 0)
-                dashboard.EquityChart.chartInfo.AddRange(new[] { new HorizontalChart.ChartElementInfo { name = "Assets", color = Color.green }, new HorizontalChart.ChartElementInfo { name = "Liabilities", color = Color.red } });
 
             var search = (BillSearchPage)Engine.FindOrCreate(typeof(BillSearchPage));
             foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) search.monthSelect.options.Add(new TMP_Dropdown.OptionData(m));

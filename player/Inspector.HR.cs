@@ -25,8 +25,10 @@ namespace Player
                         var attendanceTypes = new List<string> { "X", "P", "A", "OT", "PL", "UPL", "OFF" };
             employee.MobileEmployeeAttendencePrefab.AddComponent<EmployeeMobileAttendence>().AttendenceDropdown.AddOptions(attendanceTypes);
             Scene<DateSettings>().AttendenceChildHolder = employee.EmployeeAttendenceChildHolderMobile;
+            var profile = Scene<AttendenceProfileMobile>();
+            profile.pieChart = new GameObject("PieChart").AddComponent<PieChart>(); // the profile's own chart (not the dashboard's)
             foreach (var name in new[] { "P", "A", "PL", "OFF", "UPL" })
-                Scene<PieChart>().chartInfo.Add(new HorizontalChart.ChartElementInfo { name = name });
+                profile.pieChart.chartInfo.Add(new HorizontalChart.ChartElementInfo { name = name });
             employee.DatesShow.AddComponent<AttendenceType>().dropdown.AddOptions(attendanceTypes);
             var role = Scene<AddRole>();
             role.Salarytype.AddOptions(salaryTypes);

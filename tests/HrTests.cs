@@ -242,7 +242,7 @@ public class HrTests
             "call AddEmployee.ReadEmployeeDataMobile", "call EmployeeMobileAttendence[1].SendInformation");
         int present = DateTime.DaysInMonth(Today.Year, Today.Month) - Today.Day;
         Assert.Equal(("Ravi Kumar", present.ToString(), "1"), (app.Show("AttendenceProfileMobile.EmployeeName"), app.Show("AttendenceProfileMobile.PresentNumberText"), app.Show("AttendenceProfileMobile.AbsentNumberText")));
-        Assert.Equal(present.ToString(), app.Show("PieChart.chartInfo[0].value"));
+        Assert.Equal(present.ToString(), app.Show("AttendenceProfileMobile.pieChart.chartInfo[0].value"));
     }
 
     [Fact]
