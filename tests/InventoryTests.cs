@@ -43,6 +43,7 @@ public class InventoryTests
         Assert.Equal(112.0, (double)((JProperty)p["batches"].First).Value["price"]);
         Assert.Equal("Grains", (string)app.Db(app.Show("DatabaseManager.UserId") + "/SoftwareDetails/Lists/ProductCatagories/Grains"));
         Assert.Contains("Basmati Rice", app.Show("InventoryManager.ChildHolder"));
+        Assert.Equal("10Nos", app.Show(Row(0) + "QuantityUsed"));  // the batch kept in memory after the form is cleared
     }
 
     [Fact]
@@ -134,6 +135,12 @@ public class InventoryTests
         Assert.Equal("LOT-7A", (string)batch.Value["batchName"]);
         Assert.Equal(140.0, (double)batch.Value["price"]);
         Assert.Equal(20.0, (double)batch.Value["Quantity"]);
+
+        app.Run("call ProductDetailsPage.EditPage", "call EdirProductDetails.GetBatchDetails", "set EdirProductDetails.BatchesGameObjects.[0].BatchEditPrefab.PriceShow 150",
+            "set EdirProductDetails.BatchesGameObjects.[0].BatchEditPrefab.Qty 25", "call EdirProductDetails.EditBatch");
+        batch = (JProperty)Product(app, "Basmati Rice")["batches"].First;
+        Assert.Equal(150.0, (double)batch.Value["price"]);
+        Assert.Equal("75", app.Show("ProductDetailsPage.StockShow"));
     }
 
     [Fact]

@@ -374,7 +374,7 @@ public void  RefreshProductCategories()
             if (enableBatchingToggle.isOn)
             {
                 if(batches.Count>0)
-                product.batches = batches;
+                product.batches = new Dictionary<string, BatchDetails>(batches);
             }
             databaseManager.WriteProductData(product.ProductNumber, product);
             i++;

@@ -350,6 +350,7 @@ public class EdirProductDetails : MonoBehaviour
 		else
 		{
 			ErrorHandler.Log("Product updated successfully");
+			product.batches = batchdetailsdictionary;
 			for (int i = 0; i < AddProduct.instance.products.Count; i++)
 			{
 				if (product.ProductNumber == AddProduct.instance.products[i].ProductNumber)
