@@ -299,7 +299,11 @@ public class InventoryTests
         var pdf = File.ReadAllBytes(Path.Combine(app.PersistentData, "Barcode.pdf"));
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
         Assert.Contains("/MediaBox[0 0 170.08 85.04]", System.Text.Encoding.ASCII.GetString(pdf));  // 60 mm wide
-        Assert.True(int.Parse(app.Show("Barcodeprinting.printPreview.texture.width")) > 0);
+        var preview = (UnityEngine.Texture2D)UnityEngine.StandIn.Engine.AllComponents().OfType<Barcodeprinting>().First().printPreview.texture;
+        var rgb = preview.GetPixels32().SelectMany(p => new[] { p.r, p.g, p.b }).ToArray();
+        var read = new ZXing.BarcodeReaderGeneric { Options = { PossibleFormats = new[] { ZXing.BarcodeFormat.CODE_128 }, TryHarder = true } }
+            .Decode(new ZXing.RGBLuminanceSource(rgb, preview.width, preview.height, ZXing.RGBLuminanceSource.BitmapFormat.RGB24));
+        Assert.Equal((string)Product(app, "Basmati Rice")["Barcode"], read?.Text);  // the label's barcode scans as the product's
 
         app.Run("set Barcodeprinting.NoOfCopiesInput 3", "set Barcodeprinting.PrinterListDropdown Office_Printer", "call Barcodeprinting.PrintLabel");
         string jobs = Path.Combine(System.Environment.GetEnvironmentVariable("UNITY_DATA_PATH"), "PrintingManager", "Printed", "jobs.txt");
