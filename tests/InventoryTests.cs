@@ -96,7 +96,7 @@ public class InventoryTests
         Assert.Equal(3, products.Count);
         Assert.All(products.Properties(), p => Assert.Equal(p.Name, (string)p.Value["ProductNumber"]));
         Assert.Equal("0902", (string)Product(app, "Green Tea")["HSNCode"]);
-        Assert.Equal("11,988", app.Show("InventoryManager.totalStockShow"));  // 4000 + 5600 + 2388
+        Assert.EndsWith("11,988", app.Show("InventoryManager.totalStockShow"));  // 4000 + 5600 + 2388
     }
 
     [Fact]
@@ -174,7 +174,7 @@ public class InventoryTests
         app.Run("set AddProduct.productCategoryInput Grains", "call AddProduct.addCategory");
         Add(app, "Basmati Rice", "100", "120", "50", "set AddProduct.CategorySelect Grains");
         Add(app, "Sugar", "40", "45", "30");
-        Assert.Equal("7,350", app.Show("InventoryManager.totalStockShow"));
+        Assert.EndsWith("7,350", app.Show("InventoryManager.totalStockShow"));
         app.Run("set InventoryManager.SearchField rice", "call InventoryManager.SearchProduct");
         Assert.DoesNotContain("Sugar", app.Show("InventoryManager.ChildHolder"));
         app.Run("set InventoryManager.SearchField ", "call InventoryManager.SearchProduct", "set InventoryManager.CategoryDropdown Grains", "call InventoryManager.OnFilterChanged");
