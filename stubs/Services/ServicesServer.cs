@@ -53,7 +53,6 @@ public sealed class ServicesServer : IDisposable
         Route(h => h == "imagehost.example" || h == "uploads.example" || h == "files.example" || h == "updates.example", Files.Handle);
         Route(h => h == "203.0.113.10:3000" || h == "203.0.113.10", razorpay.Handle);
         Route(h => h == "timeapi.io", TimeApi.Handle);
-        Route(h => h == "localhost" || h == "127.0.0.1", Printers.Handle);  // CUPS asking for the printers
 
         var builder = WebApplication.CreateEmptyBuilder(new WebApplicationOptions());
         builder.WebHost.UseKestrelCore().ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
@@ -100,6 +99,7 @@ public sealed class ServicesServer : IDisposable
             string bare = named.Contains(':') ? named.Substring(0, named.LastIndexOf(':')) : named;
             var route = routes.FirstOrDefault(r => r.host(named)).handle ?? routes.FirstOrDefault(r => r.host(bare)).handle;
             if (route == null && c.Request.Path == "/chat" && c.WebSockets.IsWebSocketRequest) route = chat.Handle;
+            if (route == null && c.Request.ContentType == "application/ipp") route = Printers.Handle;  // CUPS asking for the printers
             if (route == null) { await Http.Text(c, $"No service here for host '{named}' and path '{c.Request.Path}'", 404); return; }
             await route(c);
         }
