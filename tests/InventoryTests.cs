@@ -336,4 +336,18 @@ public class InventoryTests
         app.Run("call AddProduct.GetStockDetails");
         Assert.Equal("600", app.Show("AddProduct.TotalStockCost"));       // not added again
     }
+
+    [Fact]
+    public void ProductPageListsABillsUsageAndOpensTheBill()
+    {
+        using var app = Open();
+        Add(app, "Basmati Rice", "100", "120", "50");
+        app.Run("call ToolbarUI.OpenPage ToolbarUI.Pages[0]", "call OldInvoicePage.Multi_SalesInvoice.AddBill", "set BillingManager.customerMobileNumber 9876543210",
+            "call BillingManager.OnEndEdit", "set BillingManager.customerName Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill");
+        app.Run("call " + Row(0) + "ShowProductInformation");
+        Assert.Equal("49", app.Show("ProductDetailsPage.StockShow"));
+        Assert.Contains("SalesInvoice", app.Show("ProductDetailsPage.usageHolder"));  // dated from the bill it GETs
+        app.Run("call ProductDetailsPage.usageHolder.[0].gameObject.Button.onClick.Invoke");
+        Assert.Equal("Ramesh Kumar", app.Show("OldInvoicePage.billData.customerDetails.Name"));
+    }
 }
