@@ -13,6 +13,7 @@ namespace Player
             Dues();
             Accounting();
             Gst();
+            HR();
         }
     }
 }

@@ -394,7 +394,7 @@ public class AddEmployee : MonoBehaviour
 
         data.MobileNumber = MobileNumber.text;
 
-        data.Role = Role.options[Role.value].text;
+        data.Role = Role.options.Count > 0 ? Role.options[Role.value].text : "";
 
         int SalaryValue = SalaryType.value;
 
@@ -762,7 +762,12 @@ public class AddEmployee : MonoBehaviour
 
                 employeepredefinedtaskdictionary = JsonConvert.DeserializeObject<
                     Dictionary<string, EmployeeJobs.EmployeePredefinedTasks>
-                >(json);
+                >(json) ?? new Dictionary<string, EmployeeJobs.EmployeePredefinedTasks>();
+
+                for (int i = 0; i < TaskChildholder.childCount; i++)
+                {
+                    Destroy(TaskChildholder.GetChild(i).gameObject);
+                }
 
                 foreach (var item in employeepredefinedtaskdictionary)
                 {
@@ -1219,7 +1224,7 @@ public class AddEmployee : MonoBehaviour
 
                 attendencecount++;
 
-                if (attendencecount == Attendencetobesend.Count)
+                if (attendencecount == Attendencetobesend.Count + AttendencetobesendMobile.Count)
                 {
                     Attendencetobesend.Clear();
 
