@@ -172,6 +172,27 @@ public class BillingTests
         Assert.Equal(account, (string)app.Db($"{s}/Accounting/DateWiseTransactions/{Day}/{tx}"));
     }
 
+    [Theory]
+    [InlineData(false, 590, 410)]
+    [InlineData(true, 561.9, 438.1)]
+    public void C6_AdvanceLedgerPaysTheBill(bool reverseCharge, double covered, double left)
+    {
+        using var app = Shop();
+        app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill"));
+        using var http = new HttpClient();   // an advance of ₹1000 received earlier (the dues pages record it on the customer)
+        var put = new HttpRequestMessage(HttpMethod.Put, $"{Player.Scene.Server.BaseUrl}/{S(app)}/CustomerData/{Ramesh}/PersonalDetails/LedgerAmount.json") { Content = new StringContent("1000") };
+        put.Headers.Add("X-Forwarded-Host", "records-store.example");
+        http.Send(put).EnsureSuccessStatusCode();
+        app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", $"set BillingManager.ApplyReverseChargeToggle {reverseCharge}", "frames 2"));
+        Assert.Equal("True", app.Show("BillingManager.advanceAmountPrompt.activeSelf"));
+        app.Run("set BillingManager.useAdvanceAmountToggle true", "frames 2");
+        Assert.Equal("0", app.Show("BillingManager.AmountDue"));
+        app.Run("call BillingManager.saveBill");
+        Assert.Equal(0, (double)Saved(app)["netDue"]);
+        Assert.Equal(left, (double)app.Db($"{S(app)}/CustomerData/{Ramesh}/PersonalDetails/LedgerAmount"), 2);
+        Assert.Equal(covered, 1000 - left, 2);
+    }
+
     [Fact]
     public void C7_CreditNoteAgainstTheOriginalInvoice()
     {

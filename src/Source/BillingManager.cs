@@ -933,7 +933,7 @@ public class BillingManager : MonoBehaviour
                 }
                 else
                 {
-                    AmountPaid += grandTotal;
+                    AmountPaid += AmountPayeble;
                     remainingLedgerAmount = customerLedgerAmount - AmountPayeble;
                 }
             }
