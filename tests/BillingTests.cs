@@ -235,6 +235,18 @@ public class BillingTests
     }
 
     [Fact]
+    public void C8_ReopenedBillWithoutPhoneKeepsItsDate()
+    {
+        using var app = Shop();
+        var day = DateTime.Now.AddDays(-3);
+        app.Run("call OldInvoicePage.Multi_SalesInvoice.AddBill", $"call BillingManager.calender.SelectDate {day.Day} {day.Month} {day.Year}",
+            "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill", "call OldInvoicePage.EditInvoice", "call BillingManager.AddBillFromProductList 1 0", "call BillingManager.saveBill");
+        Assert.Equal(day.ToString("dd/MM/yyyy"), (string)Saved(app)["Date"]);
+        Assert.Equal(767, (double)Saved(app)["TotalAmount"]);
+        Assert.Equal("SalesInvoice", (string)app.Db($"{S(app)}/DatewiseBills/{day.Day}{day.Month}{day.Year}/{app.Show("OldInvoicePage.billData.billID")}"));
+    }
+
+    [Fact]
     public void C9_OldInvoicePageShowsTheBillItsPdfAndPayments()
     {
         using var app = Shop();

@@ -510,6 +510,11 @@ public class BillingManager : MonoBehaviour
         billingAddressInput.text = data.customerDetails.address.BillingAddressLine1;
         BillingPincodeInput.text = data.customerDetails.address.pincodeBilling;
         OnEndEdit();
+        if (customerMobileNumber.text.Length < 3)
+        {
+            // No customer to look up: load the bill's payments and date directly
+            StartCoroutine(LoadAllTranasactions(respectiveOldBill.transactionIds.Values.ToArray()));
+        }
     }
 
    public IEnumerator LoadAllTranasactions(string[] ids)
