@@ -151,6 +151,17 @@ public class BillingTests
         Assert.Equal(120, (double)lines[1]["price"]);
     }
 
+    [Theory]
+    [InlineData("SalesInvoice", 690.3)]
+    [InlineData("PurchaseBill", 468)]
+    public void C5_FinalDiscountIsAShareOfEachLinesPrice(string kind, double total)
+    {
+        using var app = Shop();
+        app.Run(Bill(kind, Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.AddBillFromProductList 1 0",
+            "set BillingManager.finalDiscountPercentInput 10", "call BillingManager.addFinalDiscountPercentage", "frames 2"));
+        Assert.Equal(total.ToString(System.Globalization.CultureInfo.InvariantCulture), app.Show("BillingManager.grandTotal"));
+    }
+
     [Fact]
     public void C6_PaymentsByBankAndCashOneRemoved()
     {

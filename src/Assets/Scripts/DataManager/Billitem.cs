@@ -212,7 +212,7 @@ public class BillingItemUI : MonoBehaviour
         {
             DiscountAmount.text = string.Empty;
         }
-        DiscountAmount.text = (product.RetailSellPrice * a / 100f).ToString();
+        DiscountAmount.text = ((purchase ? product.PurchasePrice : product.RetailSellPrice) * a / 100f).ToString();
         
     }
 
