@@ -174,10 +174,13 @@ public class BillingTests
         Assert.Equal("90", app.Show("BillingManager.AmountDue"));
         app.Run("call BillingManager.transactionDetails[1].RemoveItem", "frames 2");
         Assert.Equal("290", app.Show("BillingManager.AmountDue"));
-        app.Run("call BillingManager.saveBill");
+        var due = DateTime.Now.AddDays(15);
+        app.Run($"call BillingManager.DueDateInput.calender.SelectDate {due.Day} {due.Month} {due.Year}", "set BillingManager.GuarantorNameInput Suresh Kumar", "call BillingManager.saveBill");
         var bill = Saved(app);
         string s = S(app), account = app.Show("BankingPage.accounts[0].AccountDetails.accountID"), tx = ((JObject)bill["transactionIds"]).Properties().Single().Name;
         Assert.Equal(290, (double)bill["netDue"]);
+        Assert.Equal($"{due.Day}/{due.Month}/{due.Year}", $"{bill["dueDay"]}/{bill["dueMonth"]}/{bill["dueYear"]}");
+        Assert.Equal("Suresh Kumar", (string)bill["GuarantorName"]);
         Assert.Equal(10300, (double)app.Db($"{s}/Accounting/BankAccounts/{account}/AccountDetails/OpeningBalance"));
         Assert.Equal((string)bill["billID"], (string)app.Db($"{s}/Accounting/Transactions/{tx}/billId"));
         Assert.Equal(account, (string)app.Db($"{s}/Accounting/DateWiseTransactions/{Day}/{tx}"));
