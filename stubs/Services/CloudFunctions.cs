@@ -222,6 +222,8 @@ sealed class CloudFunctions
         {
             JToken value = u.Value;
             if (value.Type == JTokenType.String) try { value = JToken.Parse((string)value); } catch (Newtonsoft.Json.JsonException) { }
+            // A customer's DueBills lists only bills with a due (as saveBill writes it): one cleared to 0 leaves it.
+            if (Database.Split(u.Name) is var seg && seg.Length > 1 && seg[^2] == "DueBills" && double.TryParse(value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var left) && left == 0) { db.Delete(u.Name); continue; }
             db.Set(u.Name, value);
             if (value is JObject bill && Str(bill, "billID") is string id)
             {
@@ -264,7 +266,7 @@ sealed class CloudFunctions
         string day = Str(r, "dateWiseDate") ?? DayKey(Str(journal, "date")) ?? throw Bad("Missing field 'dateWiseDate'");
         foreach (var side in new[] { "Out", "In" })
         {
-            if (Obj(r, "Ledger" + side) is JObject ledger)
+            if (Flag(r, "isLedger" + side) && Obj(r, "Ledger" + side) is JObject ledger) // LedgerData is a struct: always sent, the flag tells
             {
                 string at = Need(r, "ledger" + side + "Path");
                 Within(at, userPath);

@@ -77,6 +77,9 @@ public class DatabaseManager : MonoBehaviour
     private IEnumerator CheckAuthAsync()
     {
         yield return new WaitUntil((() => UserId != string.Empty));
+        ReadProductData(UserId + "/SoftwareDetails/Products.json");
+        yield return new WaitUntil(() => Read);
+        InventoryManager.instance.LoadProducts();
     }
 
     public void WriteProductData(string ProductName, Product product)
@@ -100,7 +103,7 @@ public class DatabaseManager : MonoBehaviour
 
     public void WriteProductList(List<Product> products)
     {
-        string json = JsonConvert.SerializeObject(products);
+        string json = JsonConvert.SerializeObject(products.ToDictionary(p => p.ProductNumber));
         StartCoroutine(WriteWholeList(UserId +"/SoftwareDetails/Products.json", json));
     }
 
@@ -213,7 +216,7 @@ public class DatabaseManager : MonoBehaviour
             string responseText = request.downloadHandler.text;
             try
             {
-                products = JsonConvert.DeserializeObject<Dictionary<string, Product>>(responseText);
+                products = JsonConvert.DeserializeObject<Dictionary<string, Product>>(responseText) ?? new Dictionary<string, Product>();
             }
             catch (Exception ex)
             {
@@ -343,6 +346,7 @@ public class DatabaseManager : MonoBehaviour
 
         using (UnityWebRequest www = UnityWebRequest.Put(url, jsondata))
         {
+            www.method = "PATCH";
             www.SetRequestHeader("Content-Type", "application/json");
         
             byte[] jsonBytes = System.Text.Encoding.UTF8.GetBytes(jsondata); 
@@ -613,7 +617,7 @@ public class DatabaseManager : MonoBehaviour
         if (request.result == UnityWebRequest.Result.Success)
         {
             string responseText = request.downloadHandler.text;
-            Dictionary<string, PhoneNumberData> data = JsonConvert.DeserializeObject<Dictionary<string, PhoneNumberData>>(responseText);
+            Dictionary<string, PhoneNumberData> data = JsonConvert.DeserializeObject<Dictionary<string, PhoneNumberData>>(responseText) ?? new Dictionary<string, PhoneNumberData>();
 
             for (int i = 0; i < SearchChild.childCount; i++)
             {
@@ -679,7 +683,7 @@ public class DatabaseManager : MonoBehaviour
         {
             Debug.Log("Data successfully retrieved from Firebase");
             string jsonResponse = request.downloadHandler.text;
-            Dictionary<string,PhoneNumberData> data = JsonConvert.DeserializeObject<Dictionary<string,PhoneNumberData>>(jsonResponse);
+            Dictionary<string,PhoneNumberData> data = JsonConvert.DeserializeObject<Dictionary<string,PhoneNumberData>>(jsonResponse) ?? new Dictionary<string,PhoneNumberData>();
 
             for (int i = 0; i < SearchChild.childCount; i++)
             {
