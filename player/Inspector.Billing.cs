@@ -69,14 +69,6 @@ namespace Player
             var search = (BillSearchPage)Engine.FindOrCreate(typeof(BillSearchPage));
             foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) search.monthSelect.options.Add(new TMP_Dropdown.OptionData(m));
 
-            // The printing helper the installer puts beside the app (stand-in: prints with CUPS's lp).
-            string sumatra = System.IO.Path.Combine(Application.dataPath, "PrintingManager", "SumatraPDF.exe");
-            if (!System.IO.File.Exists(sumatra))
-            {
-                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(sumatra));
-                System.IO.File.Copy(System.IO.Path.Combine(System.AppContext.BaseDirectory, "PrintingManager", "SumatraPDF.exe"), sumatra);
-                System.IO.File.SetUnixFileMode(sumatra, (System.IO.UnixFileMode)0b111_101_101);
-            }
             var printing = (PdfPrinting)Engine.FindOrCreate(typeof(PdfPrinting));
             printing.pageSizes = new[] { new PdfPrinting.PageSizes { sizeName = "A4", width = 595, height = 842 }, new PdfPrinting.PageSizes { sizeName = "A5", width = 420, height = 595 } };
             foreach (var s in new[] { "Fit", "Shrink", "No scale" }) printing.ScaleDropdown.options.Add(new TMP_Dropdown.OptionData(s));

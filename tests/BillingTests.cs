@@ -336,13 +336,14 @@ public class BillingTests
         app.Run("set FileBrowser.nextPath " + copy, "call OldInvoicePage.downloadPDF", "call PDFViewer.OpenPDF " + copy);
         Assert.Equal(File.ReadAllBytes(app.Show("OldInvoicePage.pdfPath")), File.ReadAllBytes(copy));
         Assert.Equal("True", app.Show("PDFViewer.PDFViewerPage.activeSelf"));
-        Assert.Contains("PDF", app.Show("PdfPrinting.printers"));
+        Assert.Contains("Office_Printer", app.Show("PdfPrinting.printers"));
         app.Run("call PDFViewer.PrintPDF");
         Assert.Equal("True", app.Show("PdfPrinting.PrintingDialoue.activeSelf"));
         Assert.Equal("1", app.Show("PdfPrinting.pagesHolder.childCount"));
-        app.Run("set PdfPrinting.noOfCopiesInput 2", "frames 1", "call PdfPrinting.printPdf");
-        Assert.Contains(app.Log, l => l.Contains("-print-to \"PDF\" -print-settings \"2x\""));
-        Assert.Contains("PDF sent to printer via SumatraPDF.", app.Log);
+        app.Run("set PdfPrinting.PrinterListDropdown Office_Printer", "set PdfPrinting.noOfCopiesInput 2", "frames 1", "call PdfPrinting.printPdf");
+        string printed = System.IO.Path.Combine(UnityEngine.Application.dataPath, "PrintingManager", "Printed");
+        Assert.Equal("Office_Printer|2x|copy.pdf|job0.pdf", File.ReadAllLines(System.IO.Path.Combine(printed, "jobs.txt")).Single());
+        Assert.Equal(File.ReadAllBytes(copy), File.ReadAllBytes(System.IO.Path.Combine(printed, "job0.pdf")));
         Assert.Equal("False", app.Show("PdfPrinting.PrintingDialoue.activeSelf"));
     }
 
