@@ -340,9 +340,10 @@ public class BillingTests
         app.Run("call PDFViewer.PrintPDF");
         Assert.Equal("True", app.Show("PdfPrinting.PrintingDialoue.activeSelf"));
         Assert.Equal("1", app.Show("PdfPrinting.pagesHolder.childCount"));
-        app.Run("set PdfPrinting.PrinterListDropdown Office_Printer", "set PdfPrinting.noOfCopiesInput 2", "frames 1", "call PdfPrinting.printPdf");
+        app.Run("set PdfPrinting.PrinterListDropdown Office_Printer", "set PdfPrinting.noOfCopiesInput 2", "set PdfPrinting.PaperSizeDropdown A5",
+            "call PdfPrinting.changeOrientation false", "set PdfPrinting.colorDropdown Monochrome", "frames 1", "call PdfPrinting.printPdf");
         string printed = System.IO.Path.Combine(UnityEngine.Application.dataPath, "PrintingManager", "Printed");
-        Assert.Equal("Office_Printer|2x|copy.pdf|job0.pdf", File.ReadAllLines(System.IO.Path.Combine(printed, "jobs.txt")).Single());
+        Assert.Equal("Office_Printer|2x,paper=A5,landscape,fit,monochrome|copy.pdf|job0.pdf", File.ReadAllLines(System.IO.Path.Combine(printed, "jobs.txt")).Single());
         Assert.Equal(File.ReadAllBytes(copy), File.ReadAllBytes(System.IO.Path.Combine(printed, "job0.pdf")));
         Assert.Equal("False", app.Show("PdfPrinting.PrintingDialoue.activeSelf"));
     }

@@ -105,7 +105,7 @@ public class PdfPrinting : MonoBehaviour
             {
                 noOfCopiesInput.text = "1";
             }
-            printerSettingsArguments = noOfCopiesInput.text + "x";
+            printerSettingsArguments = noOfCopiesInput.text + "x,paper=" + pageSizes[PaperSizeDropdown.value].sizeName + "," + getOrientation(portraitOrientation) + "," + getScaleMode().ToString().ToLower() + "," + (colorDropdown.value == 0 ? "color" : "monochrome");
         }
 
     }
