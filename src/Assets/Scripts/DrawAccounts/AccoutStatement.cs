@@ -197,6 +197,17 @@ public void OnDisable()
                 }
             }
         }
+        if (TimePeriodDropdown.value == 4)
+        {
+            for (DateTime d = new DateTime(dateTo.year, dateTo.month, dateTo.day); d >= new DateTime(dateFrom.year, dateFrom.month, dateFrom.day); d = d.AddDays(-1))
+            {
+                Date date;
+                date.year = d.Year;
+                date.month = d.Month;
+                date.day = d.Day;
+                DatesToSearch.Add(date);
+            }
+        }
         StartCoroutine(GetDateWiseBillsAsync());
     }   
     public void AccountFilterChange()
@@ -298,8 +309,8 @@ public void OnDisable()
                 ErrorHandler.LogError("No transaction history");
                 return;
             }
-            foreach (var row in ContentHolder.GetComponentsInChildren<AccountStatementTableElement>(true).OrderBy(r => ApplicationManager.instance.parseDate(r.transactionData.Date)).ThenBy(r => r.transactionData.TransactionID).ToList())
-                row.transform.SetAsLastSibling(); // oldest first: the opening balance is the first row's
+            foreach (var row in ContentHolder.GetComponentsInChildren<AccountStatementTableElement>(true).OrderBy(r => !r.gameObject.activeSelf).ThenBy(r => ApplicationManager.instance.parseDate(r.transactionData.Date)).ThenBy(r => r.transactionData.TransactionID).ToList())
+                row.transform.SetAsLastSibling(); // shown rows, oldest first: the opening balance is the first row's
             AccountStatementData data = new AccountStatementData();
             var selectedOption = AccountsListDropdown.options[AccountsListDropdown.value].text;
 
