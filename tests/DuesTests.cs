@@ -176,7 +176,7 @@ public class DuesTests
         Says(one, "919876543210", "Ravi Kumar", "1,000", DateTime.Today.AddDays(-3).ToString("dd/MM/yyyy"), "Sharma Traders");
 
         app.Run("call CustomerDuesPage.RemindAll");
-        Assert.Equal(new[] { "919876543210", "919876543210", "919123456780" }, Outbox(app).Select(m => (string)m["to"]));
+        Assert.Equal(new[] { "919123456780", "919876543210", "919876543210" }, Outbox(app).Select(m => (string)m["to"]).Order()); // sent side by side: any order
         Assert.Equal("True", app.Show("CustomerDueElemnt[2].Reminded"));
 
         app.Run("call DatabaseManager.ReadCustomerData " + Ravi, "call CustomerPageManager.SendWhatsappReminder",
