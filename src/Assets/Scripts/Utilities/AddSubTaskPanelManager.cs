@@ -86,7 +86,7 @@ public class AddSubTaskPanelManager : MonoBehaviour
     IEnumerator PostSubTasks()
     {
         string uniquenumber = ApplicationManager.instance.GetCurrentTimeStamp();
-        string url = DatabaseManager.instance.databaseUrl + DatabaseManager.instance.UserId + "/SoftwareDetails/Jobs/JobData/" + JobDetails.JobId + "/TaskDetails/" + TaskId + "/SubTasks/" + ApplicationManager.instance.GetCurrentTimeStamp() + ".json";
+        string url = DatabaseManager.instance.databaseUrl + DatabaseManager.instance.UserId + "/SoftwareDetails/Jobs/JobData/" + JobDetails.JobId + "/TaskDetails/" + TaskId + "/SubTasks/" + uniquenumber + ".json";
 
         subtasks = new CreateJobs.SubTasks();
         subtasks.SubTaskName = SubTaskName.text;
