@@ -173,7 +173,7 @@ public class EinvoiceForm: MonoBehaviour {
 			ShippingCity.text = data.customerDetails.address.ShippingCity;
 			for(int i=0; i < SupplierState.options.Count;i++)
 			{
-				if(SupplierState.options[i].text == data.customerDetails.address.StateBilling)
+				if(SupplierState.options[i].text == data.customerDetails.address.StateShipping)
 				{
 					ShippingState.value = i;
 					ShippingState.RefreshShownValue();
@@ -265,7 +265,7 @@ public class EinvoiceForm: MonoBehaviour {
 			ShippingCity.text = data.customerDetails.address.ShippingCity;
 			for(int i=0; i < SupplierState.options.Count;i++)
 			{
-				if(SupplierState.options[i].text == data.customerDetails.address.StateBilling)
+				if(SupplierState.options[i].text == data.customerDetails.address.StateShipping)
 				{
 					ShippingState.value = i;
 					ShippingState.RefreshShownValue();
@@ -410,7 +410,7 @@ public class EinvoiceForm: MonoBehaviour {
 		requestBody.TranDtls.RegRev = "N";
 		requestBody.TranDtls.IgstOnIntra = "N";
 		requestBody.DocDtls = new DocDtls();
-		requestBody.DocDtls.Dt = DateSeperater(DocDate.text);
+		requestBody.DocDtls.Dt = DateSeperater(DocumentDate.text);
 		requestBody.DocDtls.No = DocumentNumber.text;
 		if(DocumentType.options[DocumentType.value].text=="Sales Invoice")
 		{requestBody.DocDtls.Typ="INV";}
@@ -615,7 +615,7 @@ public class EinvoiceForm: MonoBehaviour {
 	
 	public double round(double value)
 	{
-		double newValue = Mathf.Round((float)(value)*100);
+		double newValue = Math.Round(value*100);
 		Debug.Log(newValue/100);
 		return newValue/100;
 	}
