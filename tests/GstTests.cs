@@ -169,6 +169,24 @@ public class GstTests
         Assert.Contains("E-way bill generated: " + ewaybill["response"]["data"]["ewayBillNo"], app.Show("ApplicationManager.ErrorPanel"));
     }
 
+    [Fact]
+    public void F5_InwardEwayBillDispatchedFromTheSuppliersWarehouseByRail()
+    {
+        using var app = Shop();
+        Bill(app, "PurchaseBill", "9825000002", "Surat Computers", "24AAACS1234D1Z5", Gj, Add(2), "set BillingManager.billingAddressInput 5 Ring Road",
+            "set BillingManager.BillingPincodeInput 380001", "set BillingManager.BillingCityInput Ahmedabad", "set BillingManager.shippingAddressInput 9 Relief Road",
+            "set BillingManager.shippingPincodeInput 380001", "set BillingManager.shippingCityInput Ahmedabad", "set BillingManager.shippingNameInput Surat Computers Warehouse");
+        app.Run(EwayBillRoad[0], "call OldInvoicePage.EwayBill", "set EwayBillForm.Supplytype 1", "set EwayBillForm.TransactionType 2");
+        Assert.Equal(("24AAACS1234D1Z5", "27ABCDE1234F1Z5", "Surat Computers Warehouse"),
+            (app.Show("EwayBillForm.SupplierGstin"), app.Show("EwayBillForm.BuyerGstin"), app.Show("EwayBillForm.DispatchLegalName")));
+        app.Run("set EwayBillForm.DispatchGstin 24AAACS1234D1Z5", "set EwayBillForm.ModeOfTransport 1", "set EwayBillForm.DocNo RR-5521",
+            "set EwayBillForm.DocDate " + DateTime.Now.ToString("dd/MM/yyyy"), "set EwayBillForm.Distance 520", "call EwayBillForm.SendData");
+        var request = JObject.Parse(app.Show("OldInvoicePage.billData.Ewaybill.request"));
+        Assert.Equal(("I", 3, "2", "RR-5521", DateTime.Now.ToString("dd/MM/yyyy"), "Surat Computers Warehouse"), ((string)request["supplyType"], (int)request["transactionType"],
+            (string)request["transMode"], (string)request["transDocNo"], (string)request["transDocDate"], (string)request["dispatchFromTradeName"]));
+        Assert.NotNull(app.Db($"{app.Show("DatabaseManager.UserId")}/SoftwareDetails/BillingData/{app.Show("ApplicationManager.financialYear")}/Purchase/PurchaseBill/{app.Show("OldInvoicePage.billData.billID")}/Ewaybill/response"));
+    }
+
     [Theory]
     [InlineData("set EwayBillForm.VehicleNumber ", "No vehicle number entered")]
     [InlineData("set EwayBillForm.BuyerPincode 123456", "Buyer pincode 123456 not found")]
