@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Services;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -26,15 +27,35 @@ namespace Player
             Default("UNITY_PERSISTENT_DATA_PATH", Path.Combine(home, "PersistentData"));
             Default("UNITY_TEMPORARY_CACHE_PATH", Path.Combine(home, "Temp"));
             Default("UNITY_STREAMING_ASSETS_PATH", Path.Combine(AppContext.BaseDirectory, "StreamingAssets"));
+            Default("HSN_TABLE_FILE", Path.Combine(Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH"), "HSN.csv")); // the app's HSN table serves the GST lookup too
             if (servicesUrl == null)
             {
                 Server = ServicesServer.Start(0, dataFile);
                 servicesUrl = Server.BaseUrl;
             }
             Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", servicesUrl);
+            Printing(new Uri(servicesUrl).Authority);
             LayOutUpdater();
             Engine.Init();
             SceneManager.sceneBuilder = Build;
+        }
+
+        [DllImport("libcups.so.2")] static extern void cupsSetServer(string server);
+
+        // The printers: CUPS (which System.Drawing asks for the installed printers) is pointed at the services'
+        // printer stand-in, and the app's install folder gets the stand-in for its SumatraPDF plug-in, which
+        // "prints" a PDF by spooling it, with its job line, into the Printed folder beside it.
+        static void Printing(string cupsServer)
+        {
+            Environment.SetEnvironmentVariable("CUPS_SERVER", cupsServer);
+            try { cupsSetServer(cupsServer); } catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { }
+            string dir = Path.Combine(Application.dataPath, "PrintingManager"), sumatra = Path.Combine(dir, "SumatraPDF.exe");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(sumatra, "#!/bin/sh\n# Stand-in for SumatraPDF: -print-to <printer> -print-settings <settings> <file>\n" +
+                "while [ $# -gt 0 ]; do case \"$1\" in -print-to) p=\"$2\"; shift;; -print-settings) s=\"$2\"; shift;; *) f=\"$1\";; esac; shift; done\n" +
+                "d=\"$(dirname \"$0\")/Printed\"; mkdir -p \"$d\"; n=$(ls \"$d\" | grep -c pdf); cp \"$f\" \"$d/job$n.pdf\"\n" +
+                "echo \"$p|$s|$(basename \"$f\")|job$n.pdf\" >> \"$d/jobs.txt\"\n");
+            File.SetUnixFileMode(sumatra, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         }
 
         // The install folder's updater launcher, Updater/LedgerFlo.exe under the data path (what

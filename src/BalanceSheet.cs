@@ -305,7 +305,7 @@ public class BalanceSheet : MonoBehaviour
 
 
         // CHart updation
-        assetsChart.chartElements[0].value = cashTotalAmount;
+        assetsChart.chartElements[0].value = balanceSheetData.cash;
         assetsChart.chartElements[1].value = balanceSheetData.inventoryValue;
         assetsChart.chartElements[2].value = accountsRecievableTotalAmount;
         assetsChart.chartElements[3].value = fixedAssetsTotalAmount;
@@ -818,7 +818,7 @@ public class BalanceSheet : MonoBehaviour
 
         InventoryValueShow.text = ApplicationManager.instance.currencyShow + ApplicationManager.instance.FormatCurrencyWithCommas(balanceSheetData.inventoryValue);
         yield return new WaitUntil(() => AddProduct.instance != null);
-        yield return new WaitUntil(() => AddProduct.instance.products != null && AddProduct.instance.products.Count > 0);
+        yield return new WaitUntil(() => AddProduct.instance.products != null && (AddProduct.instance.products.Count > 0 || DatabaseManager.instance.Read));
         for (int j = 0; j < AddProduct.instance.products.Count; j++)
         {
             var product = AddProduct.instance.products[j];
