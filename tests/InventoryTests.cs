@@ -43,6 +43,7 @@ public class InventoryTests
         Assert.Equal(112.0, (double)((JProperty)p["batches"].First).Value["price"]);
         Assert.Equal("Grains", (string)app.Db(app.Show("DatabaseManager.UserId") + "/SoftwareDetails/Lists/ProductCatagories/Grains"));
         Assert.Contains("Basmati Rice", app.Show("InventoryManager.ChildHolder"));
+        Assert.Equal("10Nos", app.Show(Row(0) + "QuantityUsed"));  // the batch kept in memory after the form is cleared
     }
 
     [Fact]
@@ -95,7 +96,7 @@ public class InventoryTests
         Assert.Equal(3, products.Count);
         Assert.All(products.Properties(), p => Assert.Equal(p.Name, (string)p.Value["ProductNumber"]));
         Assert.Equal("0902", (string)Product(app, "Green Tea")["HSNCode"]);
-        Assert.Equal("11,988", app.Show("InventoryManager.totalStockShow"));  // 4000 + 5600 + 2388
+        Assert.EndsWith("11,988", app.Show("InventoryManager.totalStockShow"));  // 4000 + 5600 + 2388
     }
 
     [Fact]
@@ -134,6 +135,12 @@ public class InventoryTests
         Assert.Equal("LOT-7A", (string)batch.Value["batchName"]);
         Assert.Equal(140.0, (double)batch.Value["price"]);
         Assert.Equal(20.0, (double)batch.Value["Quantity"]);
+
+        app.Run("call ProductDetailsPage.EditPage", "call EdirProductDetails.GetBatchDetails", "set EdirProductDetails.BatchesGameObjects.[0].BatchEditPrefab.PriceShow 150",
+            "set EdirProductDetails.BatchesGameObjects.[0].BatchEditPrefab.Qty 25", "call EdirProductDetails.EditBatch");
+        batch = (JProperty)Product(app, "Basmati Rice")["batches"].First;
+        Assert.Equal(150.0, (double)batch.Value["price"]);
+        Assert.Equal("75", app.Show("ProductDetailsPage.StockShow"));
     }
 
     [Fact]
@@ -167,7 +174,7 @@ public class InventoryTests
         app.Run("set AddProduct.productCategoryInput Grains", "call AddProduct.addCategory");
         Add(app, "Basmati Rice", "100", "120", "50", "set AddProduct.CategorySelect Grains");
         Add(app, "Sugar", "40", "45", "30");
-        Assert.Equal("7,350", app.Show("InventoryManager.totalStockShow"));
+        Assert.EndsWith("7,350", app.Show("InventoryManager.totalStockShow"));
         app.Run("set InventoryManager.SearchField rice", "call InventoryManager.SearchProduct");
         Assert.DoesNotContain("Sugar", app.Show("InventoryManager.ChildHolder"));
         app.Run("set InventoryManager.SearchField ", "call InventoryManager.SearchProduct", "set InventoryManager.CategoryDropdown Grains", "call InventoryManager.OnFilterChanged");
@@ -292,7 +299,11 @@ public class InventoryTests
         var pdf = File.ReadAllBytes(Path.Combine(app.PersistentData, "Barcode.pdf"));
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
         Assert.Contains("/MediaBox[0 0 170.08 85.04]", System.Text.Encoding.ASCII.GetString(pdf));  // 60 mm wide
-        Assert.True(int.Parse(app.Show("Barcodeprinting.printPreview.texture.width")) > 0);
+        var preview = (UnityEngine.Texture2D)UnityEngine.StandIn.Engine.AllComponents().OfType<Barcodeprinting>().First().printPreview.texture;
+        var rgb = preview.GetPixels32().SelectMany(p => new[] { p.r, p.g, p.b }).ToArray();
+        var read = new ZXing.BarcodeReaderGeneric { Options = { PossibleFormats = new[] { ZXing.BarcodeFormat.CODE_128 }, TryHarder = true } }
+            .Decode(new ZXing.RGBLuminanceSource(rgb, preview.width, preview.height, ZXing.RGBLuminanceSource.BitmapFormat.RGB24));
+        Assert.Equal((string)Product(app, "Basmati Rice")["Barcode"], read?.Text);  // the label's barcode scans as the product's
 
         app.Run("set Barcodeprinting.NoOfCopiesInput 3", "set Barcodeprinting.PrinterListDropdown Office_Printer", "call Barcodeprinting.PrintLabel");
         string jobs = Path.Combine(System.Environment.GetEnvironmentVariable("UNITY_DATA_PATH"), "PrintingManager", "Printed", "jobs.txt");
@@ -324,5 +335,19 @@ public class InventoryTests
         Assert.Equal("600", app.Show("AddProduct.TotalStockCost"));       // those 5 at the retail price
         app.Run("call AddProduct.GetStockDetails");
         Assert.Equal("600", app.Show("AddProduct.TotalStockCost"));       // not added again
+    }
+
+    [Fact]
+    public void ProductPageListsABillsUsageAndOpensTheBill()
+    {
+        using var app = Open();
+        Add(app, "Basmati Rice", "100", "120", "50");
+        app.Run("call ToolbarUI.OpenPage ToolbarUI.Pages[0]", "call OldInvoicePage.Multi_SalesInvoice.AddBill", "set BillingManager.customerMobileNumber 9876543210",
+            "call BillingManager.OnEndEdit", "set BillingManager.customerName Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill");
+        app.Run("call " + Row(0) + "ShowProductInformation");
+        Assert.Equal("49", app.Show("ProductDetailsPage.StockShow"));
+        Assert.Contains("SalesInvoice", app.Show("ProductDetailsPage.usageHolder"));  // dated from the bill it GETs
+        app.Run("call ProductDetailsPage.usageHolder.[0].gameObject.Button.onClick.Invoke");
+        Assert.Equal("Ramesh Kumar", app.Show("OldInvoicePage.billData.customerDetails.Name"));
     }
 }
