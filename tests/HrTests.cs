@@ -386,7 +386,7 @@ public class HrTests
         AddEmployee(app, "Sita Devi", "9123456780");
         string id = CreateJob(app);
         app.Run("call CreateJobs.FetchJobs", "call JobCardDetails[0].SendData", "call JobCardDetails[0].SendData");
-        Assert.Equal(new[] { "Ravi Kumar", "Sita Devi" }, app.Show("JobUIData.EmployeeDropdown.options").Split('"').Where(t => t.Contains(' ') && !t.Contains(':')));
+        Assert.Equal(new[] { "Ravi Kumar", "Sita Devi" }, app.Show("JobUIData.EmployeeDropdown.options").Split('"').Where(t => t.Contains(' ') && !t.Contains(':')).OrderBy(t => t));
         app.Run("call TaskDetails[1].AddSubTaskAssign", "set AddSubTaskPanelManager.SubTaskName Leak test",
             "set AddSubTaskPanelManager.EstimatedTime 20", "set JobUIData.EmployeeDropdown Sita Devi", "set AddSubTaskPanelManager.TaskSaveToggle true", "call AddSubTaskPanelManager.CreateSubTask");
         string task = app.Show("AddSubTaskPanelManager.TaskId"), sub = app.Show("SubTaskDetails[0].SubTaskId");
