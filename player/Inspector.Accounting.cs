@@ -17,7 +17,6 @@ namespace Player
         // "record payment" panel, which is the customer page's payment-in panel and its account list.
         static void Accounting()
         {
-            ((iCalender)Engine.FindOrCreate(typeof(iCalender))).gameObject.SetActive(false); // the calendar popup, closed
             var expenses = (ExpenseManager)Engine.FindOrCreate(typeof(ExpenseManager));
             var contra = (ContraVoucher)Engine.FindOrCreate(typeof(ContraVoucher));
             var balanceSheet = (BalanceSheet)Engine.FindOrCreate(typeof(BalanceSheet));

@@ -53,11 +53,6 @@ namespace Player
             var history = (BillHistoryPanel)Engine.FindOrCreate(typeof(BillHistoryPanel));
             foreach (var o in new[] { "Today", "This week", "This month", "Custom" }) history.TimePeriodDropdown.options.Add(new TMP_Dropdown.OptionData(o));
             foreach (var o in new[] { "All" }.Concat(System.Enum.GetNames(typeof(BillingManager.BillType)))) history.Filter.options.Add(new TMP_Dropdown.OptionData(o));
-            var closed = new GameObject("Calendars");
-            closed.transform.SetParent(history.transform);
-            closed.SetActive(false);
-            history.dateFrom = DateInput("From", history.transform, closed.transform);
-            history.dateTo = DateInput("To", history.transform, closed.transform);
             var dashboard = (DashboardUI)Engine.FindOrCreate(typeof(DashboardUI));
             if (dashboard.transactionFilterDropdown.options.Count == 0)
                 foreach (var o in new[] { "Today", "This week", "This month" }) dashboard.transactionFilterDropdown.options.Add(new TMP_Dropdown.OptionData(o));
@@ -73,18 +68,6 @@ namespace Player
             printing.portraitOrientation = true;
         }
 
-        // A date field with its own pop-up calendar (closed).
-        static CalenderInput DateInput(string name, Transform parent, Transform popup)
-        {
-            var input = new GameObject(name).AddComponent<CalenderInput>();
-            input.transform.SetParent(parent);
-            input.calender = new GameObject(name + " calendar").AddComponent<iCalender>();
-            input.calender.transform.SetParent(popup);
-            foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) input.calender.monthSelect.options.Add(new TMP_Dropdown.OptionData(m));
-            input.calender.date = System.DateTime.Now.Day; input.calender.month = System.DateTime.Now.Month; input.calender.year = System.DateTime.Now.Year;
-            return input;
-        }
-
         // A bill of one kind: money comes in on sales-side bills and debit notes, goes out on credit notes and purchases.
         static GameObject BillPrefab(BillingManager.BillType type, Transform holder, bool onChild)
         {
@@ -98,14 +81,6 @@ namespace Player
             bill.billType = type;
             bill.paymentRecievable = type is BillingManager.BillType.SalesInvoice or BillingManager.BillType.Quotation
                 or BillingManager.BillType.DeliveryChallan or BillingManager.BillType.DebitNote;
-            // Its own pop-up calendars, closed.
-            var popup = new GameObject("Calendars");
-            popup.transform.SetParent(go.transform);
-            popup.SetActive(false);
-            bill.calender = new GameObject("Calendar").AddComponent<iCalender>();
-            bill.calender.transform.SetParent(popup.transform);
-            foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) bill.calender.monthSelect.options.Add(new TMP_Dropdown.OptionData(m));
-            bill.DueDateInput = DateInput("Due date", go.transform, popup.transform);
             foreach (var s in new[] { "UPI", "NEFT/RTGS/IMPS", "Card", "Cheque" }) bill.paymentSourceDropdown.options.Add(new TMP_Dropdown.OptionData(s));
             return root;
         }

@@ -19,9 +19,6 @@ namespace Player
                     r => new AddProduct.GSTDetails { DropDownString = "GST " + r + "%", GST = r, CGST = r / 2, SGST = r / 2, IGST = r });
             if (products.quantityTypeList.Length == 0)
                 products.quantityTypeList = new[] { new AddProduct.QuantityType { QuantityName = "Numbers", shortForm = "Nos" }, new AddProduct.QuantityType { QuantityName = "Kilograms", shortForm = "Kg" } };
-            var calendar = Of<iCalender>();
-            if (calendar.monthSelect.options.Count == 0)
-                foreach (var m in System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.MonthNames[..12]) calendar.monthSelect.options.Add(new TMPro.TMP_Dropdown.OptionData(m));
             // The customers page: the search page's list (three levels down, as DatabaseManager reads it) and the
             // customer page beside it, whose bill holder is the details holder the list rows open.
             var search = Of<CustomerSearchPage>();

@@ -18,25 +18,8 @@ namespace Player
             string[] periods = { "Today", "This week", "This month", "This financial year", "Custom" };
             var r1 = (GSTR1_Report)Engine.FindOrCreate(typeof(GSTR1_Report));
             var r3 = (GSTR_3B_Report)Engine.FindOrCreate(typeof(GSTR_3B_Report));
-            foreach (var (dropdown, from, to, owner) in new[] { (r1.TimePeriodDropdown, "dateFromInput", "dateToInput", (MonoBehaviour)r1), (r3.TimePeriodDropdown, "dateFromInput", "dateToInput", r3) })
-            {
+            foreach (var dropdown in new[] { r1.TimePeriodDropdown, r3.TimePeriodDropdown })
                 foreach (var p in periods) dropdown.options.Add(new TMP_Dropdown.OptionData(p));
-                foreach (var name in new[] { from, to })
-                {
-                    // Each date input with its own calendar popup, closed.
-                    var popup = new GameObject(name + " calendar");
-                    popup.transform.SetParent(owner.transform);
-                    popup.SetActive(false);
-                    var go = new GameObject(name);
-                    go.SetActive(false);
-                    var input = go.AddComponent<CalenderInput>();
-                    input.calender = new GameObject("Calendar").AddComponent<iCalender>();
-                    input.calender.transform.SetParent(popup.transform);
-                    go.transform.SetParent(owner.transform);
-                    go.SetActive(true);
-                    owner.GetType().GetField(name).SetValue(owner, input);
-                }
-            }
             var spare = new GameObject("Unused row texts");
             spare.transform.SetParent(prefabs.transform);
             r1.OutwardSupplyToRegisteredElement = Gstr1Row(prefabs.transform, spare.transform, "GSTINShow", "InvoiceNumber", "Date", "Value", "GSTRate", "HSNCode", "TaxableValue", "CGST", "SGST", "IGST", "CESS", "POS");

@@ -8,12 +8,12 @@ namespace Player
 {
     static partial class Inspector
     {
-        // Inventory (JOBS.md B): GST slabs, units, and the "without/with tax" dropdown beside each price.
+        // Inventory (area B): GST slabs, units, and the "without/with tax" dropdown beside each price.
         static void Inventory()
         {
             var add = (AddProduct)Engine.FindOrCreate(typeof(AddProduct));
             add.gstDetails = new[] { Slab("0%", 0, 0), Slab("5%", 5, 0), Slab("12%", 12, 0), Slab("18%", 18, 0), Slab("28%", 28, 0), Slab("28% + 12% Cess", 28, 12) };
-            add.quantityTypeList = new[] { Unit("Numbers", "Nos"), Unit("Kilograms", "Kg"), Unit("Litres", "Ltr"), Unit("Boxes", "Box"), Unit("Pieces", "Pcs") };
+            add.quantityTypeList = new[] { Unit("Numbers", "Nos"), Unit("Kilogram", "Kg"), Unit("Liter", "Ltr"), Unit("Box", "Box"), Unit("Piece", "Pcs") }; // the names Tally's units map to
             foreach (var price in new[] { add.PurchasePrice, add.RetailSellPrice, add.WholeSalePrice, add.MRPInput })
                 TaxFlag(price.transform.GetChild(0).GetComponent<TMP_Dropdown>());
             add.ProductTypeDropdown.AddOptions(new List<string> { "Regular", "Production" });
@@ -31,7 +31,6 @@ namespace Player
             var batch = (AddNewBatchPanel)Engine.FindOrCreate(typeof(AddNewBatchPanel));
             TaxFlag(batch.purchasePriceTaxInfo);
             TaxFlag(batch.sellPriceTaxInfo);
-            ((iCalender)Engine.FindOrCreate(typeof(iCalender))).gameObject.SetActive(false); // the calendar popup, closed (as in the accounting area)
             // Stock group prefabs, under an inactive holder as assets outside the scene.
             var prefabs = new GameObject("Inventory prefabs");
             prefabs.SetActive(false);
@@ -40,6 +39,11 @@ namespace Player
             group.VariationAttributeObject = Prefab<VariationAttribute>();
             group.VariationAttributeEditorObject = Prefab<StockGroupAttributeEditor>();
             group.StockGroupElement = Prefab<StockGroupElement>();
+            foreach (var price in new[] { group.purchasePriceInput, group.retailPriceInput, group.MRPInput, group.WholesalePriceInput })
+                TaxFlag(price.transform.GetChild(0).GetComponent<TMP_Dropdown>());
+            // The rows that the code keeps: the variant editor's two header rows, the pricing options' add menu and button below them.
+            foreach (var holder in new[] { group.VariationHolderEditor, add.pricingOptionHolder })
+                for (int i = 0; i < 2; i++) Engine.AsBuilt(new GameObject("Fixed row " + i)).transform.SetParent(holder);
             var hsn = (HSNDataLoader)Engine.FindOrCreate(typeof(HSNDataLoader));
             hsn.ExcelFilePath = System.IO.Path.Combine(Application.streamingAssetsPath, "HSN.csv");
             ((SearchHSNData)Engine.FindOrCreate(typeof(SearchHSNData))).HsnField = add.HSNInput;

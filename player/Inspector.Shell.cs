@@ -48,6 +48,11 @@ namespace Player
             settings.defaultInvoiceSettings.ColorTheme = ColorJson.returnColorJson(Color.Lerp(theme, Color.white, 0.8f));
             settings.defaultInvoiceSettings.PrimaryFontColor = ColorJson.returnColorJson(Color.black);
             settings.defaultInvoiceSettings.SecondaryFontColor = ColorJson.returnColorJson(Color.Lerp(theme, Color.black, 0.5f));
+            // The colour swatches show the theme, as choosing it on the page sets them.
+            settings.ThemeColorShow.color = theme;
+            settings.PrimaryFontColorShow.color = Color.black;
+            settings.SecondaryFontColorShow.color = Color.Lerp(theme, Color.black, 0.5f);
+            settings.EWayBillStyle.AddOptions(new System.Collections.Generic.List<string>(System.Enum.GetNames(typeof(InvoiceStyle))));
             settings.defaultInvoiceSettings.placeOfSupply = "Maharashtra, Code:27";
             // The sample bill the invoice design preview prints.
             settings.DefaultBillData = Newtonsoft.Json.JsonConvert.DeserializeObject<BillData>(@"{""billID"": ""20250401103000000"", ""invoiceNumber"": ""1"",

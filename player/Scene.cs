@@ -37,6 +37,7 @@ namespace Player
             Printing(new Uri(servicesUrl).Authority);
             LayOutUpdater();
             Engine.Init();
+            Engine.OwnPart = Inspector.DateInput;
             SceneManager.sceneBuilder = Build;
         }
 
@@ -44,17 +45,14 @@ namespace Player
 
         // The printers: CUPS (which System.Drawing asks for the installed printers) is pointed at the services'
         // printer stand-in, and the app's install folder gets the stand-in for its SumatraPDF plug-in, which
-        // "prints" a PDF by spooling it, with its job line, into the Printed folder beside it.
+        // "prints" a PDF by spooling it, with its job line, into the Printed folder beside it (stubs/SumatraPDF).
         static void Printing(string cupsServer)
         {
             Environment.SetEnvironmentVariable("CUPS_SERVER", cupsServer);
             try { cupsSetServer(cupsServer); } catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { }
             string dir = Path.Combine(Application.dataPath, "PrintingManager"), sumatra = Path.Combine(dir, "SumatraPDF.exe");
             Directory.CreateDirectory(dir);
-            File.WriteAllText(sumatra, "#!/bin/sh\n# Stand-in for SumatraPDF: -print-to <printer> -print-settings <settings> <file>\n" +
-                "while [ $# -gt 0 ]; do case \"$1\" in -print-to) p=\"$2\"; shift;; -print-settings) s=\"$2\"; shift;; *) f=\"$1\";; esac; shift; done\n" +
-                "d=\"$(dirname \"$0\")/Printed\"; mkdir -p \"$d\"; n=$(ls \"$d\" | grep -c pdf); cp \"$f\" \"$d/job$n.pdf\"\n" +
-                "echo \"$p|$s|$(basename \"$f\")|job$n.pdf\" >> \"$d/jobs.txt\"\n");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "SumatraPDF.exe"), sumatra, true);
             File.SetUnixFileMode(sumatra, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         }
 

@@ -119,8 +119,9 @@ public class AccountingTests
         Engine.Settle();
         Assert.Contains("Raju", app.Show("BankDetailsPage.TransactionHolder"));
         var yesterday = DateTime.Today.AddDays(-1);
-        app.Run("set BankDetailsPage.dateFrom.calender.year " + yesterday.Year, "set BankDetailsPage.dateFrom.calender.month " + yesterday.Month,
-            "set BankDetailsPage.dateFrom.calender.date " + yesterday.Day, "frames 3");
+        foreach (var input in new[] { "dateFrom", "dateTo" })
+            app.Run($"set BankDetailsPage.{input}.calender.year {yesterday.Year}", $"set BankDetailsPage.{input}.calender.month {yesterday.Month}",
+                $"set BankDetailsPage.{input}.calender.date {yesterday.Day}", "frames 3");
         Engine.Settle();
         Assert.DoesNotContain("Raju", app.Show("BankDetailsPage.TransactionHolder"));
     }
@@ -289,6 +290,7 @@ public class AccountingTests
         var yesterday = DateTime.Today.AddDays(-1);
         app.Run("set ExpenseManager.dateSelect.calender.year " + yesterday.Year, "set ExpenseManager.dateSelect.calender.month " + yesterday.Month, "set ExpenseManager.dateSelect.calender.date " + yesterday.Day);
         Expense(app, "Milk", "Milk", "30", "Cash"); // yesterday: cash starts today at -30
+        Assert.Equal($"{DateTime.Today.Day}/{DateTime.Today.Month}", app.Show("ContraVoucher.TransferDateInput.day") + "/" + app.Show("ContraVoucher.TransferDateInput.month"));  // its own date
         app.Run("set ExpenseManager.dateSelect.calender.year " + DateTime.Today.Year, "set ExpenseManager.dateSelect.calender.month " + DateTime.Today.Month, "set ExpenseManager.dateSelect.calender.date " + DateTime.Today.Day);
         Expense(app, "Raju", "Rent", "1200", "0");
         Expense(app, "Chai", "Tea", "50", "Cash");
@@ -305,6 +307,8 @@ public class AccountingTests
         Assert.Contains("3,500", sbi);
         Assert.DoesNotContain("Chai", sbi);
 
+        app.Run("set ContraVoucher.AccountFromSelectDropdown 0", "set ContraVoucher.AccountToSelectDropdown Cash", "set ContraVoucher.AmountToTransferInput 100",
+            "call ContraVoucher.SaveTransaction");  // a contra, which names no party
         string today = $"{{\"year\":{DateTime.Today.Year},\"month\":{DateTime.Today.Month},\"day\":{DateTime.Today.Day}}}";
         app.Run("set AccoutStatement.dateFrom " + today, "set AccoutStatement.dateTo " + today, "set AccoutStatement.TimePeriodDropdown 4"); // custom: today to today
         Engine.Settle();
@@ -316,6 +320,7 @@ public class AccountingTests
         string pdf = PdfText(path);
         Assert.Contains("(Opening balance : 5,000Cr)", pdf);
         Assert.True(pdf.IndexOf("(Raju)") < pdf.IndexOf("(Sharma)"));
+        Assert.Contains("(-100)", pdf);  // the contra's row, with no party named
         Assert.DoesNotContain("(Chai)", pdf);
         app.Run("set AccoutStatement.AccountsListDropdown Cash", "call AccoutStatement.ExportToPdf");
         Assert.Contains("(Opening balance : 30Dr)", PdfText(path));

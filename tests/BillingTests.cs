@@ -252,9 +252,12 @@ public class BillingTests
     public void C8_ReopenedBillWithoutPhoneKeepsItsDate()
     {
         using var app = Shop();
-        var day = DateTime.Now.AddDays(-3);
+        DateTime day = DateTime.Now.AddDays(-3), due = day.AddDays(5);
         app.Run("call OldInvoicePage.Multi_SalesInvoice.AddBill", $"call BillingManager.calender.SelectDate {day.Day} {day.Month} {day.Year}",
-            "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill", "call OldInvoicePage.EditInvoice", "call BillingManager.AddBillFromProductList 1 0", "call BillingManager.saveBill");
+            $"call BillingManager.DueDateInput.calender.SelectDate {due.Day} {due.Month} {due.Year}", "frames 2",  // the bill's date and its due date picked apart
+            "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill");
+        Assert.Equal((day.ToString("dd/MM/yyyy"), $"{due.Day}/{due.Month}/{due.Year}"), ((string)Saved(app)["Date"], $"{Saved(app)["dueDay"]}/{Saved(app)["dueMonth"]}/{Saved(app)["dueYear"]}"));
+        app.Run("call OldInvoicePage.EditInvoice", "call BillingManager.AddBillFromProductList 1 0", "call BillingManager.saveBill");
         Assert.Equal(day.ToString("dd/MM/yyyy"), (string)Saved(app)["Date"]);
         Assert.Equal(767, (double)Saved(app)["TotalAmount"]);
         Assert.Equal("SalesInvoice", (string)app.Db($"{S(app)}/DatewiseBills/{day.Day}{day.Month}{day.Year}/{app.Show("OldInvoicePage.billData.billID")}"));
@@ -316,15 +319,14 @@ public class BillingTests
     public void C14_CustomStylePdfThroughCode()
     {
         using var app = Shop();
-        string assets = UnityEngine.Application.streamingAssetsPath;
-        Directory.CreateDirectory(assets);
-        var image = new UnityEngine.Texture2D(40, 40);
-        foreach (var name in new[] { "pdfbag.jpg", "CyveraLogo.png", "QRCode.png" })
-            if (!File.Exists(System.IO.Path.Combine(assets, name))) File.WriteAllBytes(System.IO.Path.Combine(assets, name), name.EndsWith("jpg") ? image.EncodeToJPG() : image.EncodeToPNG());
-        app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "set SettingsPage.invoiceSettings.BillStyle 993069", "call BillingManager.printBill"));
-        var reader = new iTextSharp.text.pdf.PdfReader(System.IO.Path.Combine(app.PersistentData, "Bills", app.Show("BillingManager.billId") + ".pdf"));
-        Assert.Equal(iTextSharp.text.PageSize.A5.Width, reader.GetPageSize(1).Width);
-        Assert.Contains("(Ramesh)", PdfText(System.IO.Path.Combine(app.PersistentData, "Bills", app.Show("BillingManager.billId") + ".pdf")));
+        app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.AddBillFromProductList 1 0",
+            "set BillingManager.finalDiscountPercentInput 10", "call BillingManager.addFinalDiscountPercentage", "frames 2",
+            "set SettingsPage.invoiceSettings.BillStyle 993069", "call BillingManager.printBill"));
+        string pdf = System.IO.Path.Combine(app.PersistentData, "Bills", app.Show("BillingManager.billId") + ".pdf"), text = PdfText(pdf);
+        Assert.Equal(iTextSharp.text.PageSize.A5.Width, new iTextSharp.text.pdf.PdfReader(pdf).GetPageSize(1).Width);
+        Assert.All(new[] { "(Ramesh)", "(Basmati)", "(Sunflower)" }, word => Assert.Contains(word, text));
+        Assert.All(new[] { "767", "76.7", "690.3" }, amount => Assert.Contains(amount + ")", text));  // before the discount, the discount, the total
+        Assert.Contains("/Subtype/Image", Encoding.Latin1.GetString(File.ReadAllBytes(pdf)).Replace(" ", ""));  // the art's blank placeholders
     }
 
     [Fact]
@@ -346,6 +348,8 @@ public class BillingTests
         Assert.Equal("Office_Printer|2x,paper=A5,landscape,fit,monochrome|copy.pdf|job0.pdf", File.ReadAllLines(System.IO.Path.Combine(printed, "jobs.txt")).Single());
         Assert.Equal(File.ReadAllBytes(copy), File.ReadAllBytes(System.IO.Path.Combine(printed, "job0.pdf")));
         Assert.Equal("False", app.Show("PdfPrinting.PrintingDialoue.activeSelf"));
+        app.Run("call PDFViewer.PrintPDF", "set PdfPrinting.PrinterListDropdown Label_Printer", "call PdfPrinting.changeOrientation true", "call PdfPrinting.printPdf");
+        Assert.StartsWith("Label_Printer|", File.ReadAllLines(System.IO.Path.Combine(printed, "jobs.txt"))[1]);  // the printer chosen, not the saved default
     }
 
     [Fact]

@@ -23,7 +23,7 @@ public class DuesTests
     {
         var d = DateTime.Today.AddDays(days);
         app.Run($"set BillingManager.calender.monthSelect {d.Month - 1}", $"call BillingManager.calender.SelectDate {d.Day} {d.Month} {d.Year}",
-            $"set BillingManager.DueDateInput.day {d.Day}", $"set BillingManager.DueDateInput.month {d.Month}", $"set BillingManager.DueDateInput.year {d.Year}",
+            $"call BillingManager.DueDateInput.calender.SelectDate {d.Day} {d.Month} {d.Year}",
             $"set BillingManager.billType {type}",
             $"set BillingManager.customerMobileNumber {phone}", $"set BillingManager.customerName {name}", "set BillingManager.customServiceName Service",
             $"set BillingManager.customServicePricing {amount}", $"set BillingManager.customePurchasePrice {amount}",

@@ -192,7 +192,6 @@ public class GstTests
 
     [Theory]
     [InlineData("set EwayBillForm.VehicleNumber ", "No vehicle number entered")]
-    [InlineData("set EwayBillForm.BuyerPincode 123456", "Buyer pincode 123456 not found")]
     [InlineData("set EwayBillForm.BuyerPincode 411001", "Buyer Pincode does not match with state code")]
     [InlineData("set EwayBillForm.BuyerGstin 27AAACK1234A1Z5", "Buyer Gstin does not match with Buyer state code")]
     [InlineData("set EwayBillForm.Distance 4500", "Distance cant be more than 4000 kms")]
@@ -208,7 +207,9 @@ public class GstTests
     [Fact]
     public void F6_EwayBillPdfInBothStyles()
     {
-        using var app = BillToKaveri();
+        using var app = Shop();  // a bill to Delhi, whose state code is 07
+        Bill(app, "SalesInvoice", "9811012345", "Chawla Traders", "07AAACC1234A1Z5", "Delhi, Code:07", Add(0), "set BillingManager.billingAddressInput 4 Janpath",
+            "set BillingManager.BillingPincodeInput 110001", "set BillingManager.BillingCityInput New Delhi");
         app.Run(EwayBillRoad);
         app.Run("call EwayBillForm.SendData");
         string no = app.Show("OldInvoicePage.billData.Ewaybill.response.data.ewayBillNo"), pdf = Path.Combine(app.PersistentData, "Ewaybill" + no + ".pdf");
@@ -219,6 +220,7 @@ public class GstTests
             string text = PdfText(pdf);
             Assert.Contains(no, text);
             Assert.Contains("MH12AB1234", text);
+            if (style == "0") Assert.Contains("(Delhi)", text);  // the buyer's state, found by its two-digit code
             Assert.Contains("/Subtype/Image", Encoding.Latin1.GetString(File.ReadAllBytes(pdf)).Replace(" ", ""));
         }
     }

@@ -77,14 +77,17 @@ public class IntegrationsTests
             "<BATCHALLOCATIONS.LIST><BATCHNAME>R-102</BATCHNAME><OPENINGBALANCE>60 Kg</OPENINGBALANCE><OPENINGRATE>95/Kg</OPENINGRATE></BATCHALLOCATIONS.LIST>" +
             "<GSTDETAILS.LIST><STATEWISEDETAILS.LIST>" + Rates + "</STATEWISEDETAILS.LIST></GSTDETAILS.LIST></STOCKITEM>" +
             "<STOCKITEM NAME=\"Steel Tumbler\"><BASEUNITS>Nos</BASEUNITS><HSNCODE>7323</HSNCODE><OPENINGBALANCE>25 Nos</OPENINGBALANCE><OPENINGRATE>120/Nos</OPENINGRATE></STOCKITEM>" +
+            "<STOCKITEM NAME=\"Mustard Oil\"><BASEUNITS>Ltr</BASEUNITS><HSNCODE>1514</HSNCODE><OPENINGBALANCE>12 Ltr</OPENINGBALANCE><OPENINGRATE>150/Ltr</OPENINGRATE></STOCKITEM>" +
             Voucher("Sales", "20250510", "S-1", "Gupta Stores", "10"));
         app.Run("call ReadInventoryFromTally.GetUnits", "call ReadInventoryFromTally.GetUnits");
 
         var products = ((JObject)Software(app)["Products"]).Properties().ToList();
-        Assert.Equal(new[] { "Basmati Rice", "Steel Tumbler" }, products.Select(p => (string)p.Value["Name"]).OrderBy(n => n));
+        Assert.Equal(new[] { "Basmati Rice", "Mustard Oil", "Steel Tumbler" }, products.Select(p => (string)p.Value["Name"]).OrderBy(n => n));
         Assert.All(products, p => Assert.Equal(p.Name, (string)p.Value["ProductNumber"]));
         var rice = products.Single(p => (string)p.Value["Name"] == "Basmati Rice").Value;
         Assert.Equal(("1006", 5.0, 95.0), ((string)rice["HSNCode"], (double)rice["gst"], (double)rice["batches"].Children<JProperty>().Max(b => (double)b.Value["price"])));
+        Assert.Equal(("Kg", "Ltr"), (app.Show($"AddProduct.quantityTypeList[{rice["quantitytype"]}].shortForm"),
+            app.Show($"AddProduct.quantityTypeList[{products.Single(p => (string)p.Value["Name"] == "Mustard Oil").Value["quantitytype"]}].shortForm")));  // Tally's units by name
         Assert.All(rice["batches"].Children<JProperty>(), b => Assert.Equal(b.Name, (string)b.Value["batchId"]));
         double Stock(JToken p) => p["batches"].Children<JProperty>().Sum(b => (double)b.Value["Quantity"]) - p["usage"].Children<JProperty>().Sum(u => (double)u.Value["Quantity"]);
         Assert.Equal(90, Stock(rice));
@@ -99,7 +102,8 @@ public class IntegrationsTests
         string items = Service("localhost:9000", "/", "<ENVELOPE><HEADER><TALLYREQUEST>Export</TALLYREQUEST><ID>StockItemsColl</ID></HEADER></ENVELOPE>");
         Assert.Single(System.Xml.Linq.XDocument.Parse(items).Descendants("STOCKITEM"));
         Assert.Contains("<STOCKITEM NAME=\"Test Item 2\"", items);
-        Assert.Contains("<BATCHNAME TYPE=\"String\">Batch002</BATCHNAME>", items);
+        var batch = System.Xml.Linq.XDocument.Parse(items).Descendants("BATCHALLOCATIONS.LIST").Single();  // Start's item: 50 at 1000
+        Assert.Equal((" 50 Nos", "1000.00/Nos"), (batch.Element("OPENINGBALANCE").Value, batch.Element("OPENINGRATE").Value));
         Assert.Contains(app.Log, l => l.Contains("<IGNORED>1</IGNORED>"));
     }
 

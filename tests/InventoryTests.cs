@@ -3,7 +3,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// JOBS.md B: products and inventory, run as the player runs them.
+// Area B: products and inventory, run as the player runs them.
 public class InventoryTests
 {
     static App Open()
@@ -26,7 +26,7 @@ public class InventoryTests
     {
         using var app = Open();
         app.Run("set AddProduct.productCategoryInput Grains", "call AddProduct.addCategory", "set AddProduct.CategorySelect Grains",
-            "set AddProduct.GSTDetailsDropDown 2", "set AddProduct.GSTPurchaseDropdown 1", "set AddProduct.PurchasePrice.transform.[0].gameObject.TMP_Dropdown 1",
+            "set AddProduct.GSTDetailsDropDown 2", "set AddProduct.PurchasePrice.transform.[0].gameObject.TMP_Dropdown 1", "set AddProduct.MRPInput.transform.[0].gameObject.TMP_Dropdown 1",
             "call AddProduct.getRandomBarcode", "call AddProduct.AddConversion",
             "set AddProduct.ConversionGameobjects.[0].ConversionData.SecondQuantityUnit 3", "set AddProduct.ConversionGameobjects.[0].ConversionData.ConversionValue 12",
             "set AddProduct.pricingOptionAddMenu.optionNameInput Dozen", "set AddProduct.pricingOptionAddMenu.optionPriceInput 300", "call AddProduct.addNewPricingOption",
@@ -34,8 +34,8 @@ public class InventoryTests
             "set AddProduct.batchQuantityInput 10", "call AddProduct.addBatch");
         Add(app, "Basmati Rice", "100", "120", "");
         var p = Product(app, "Basmati Rice");
-        Assert.Equal(105.0, (double)p["PurchasePrice"]);  // grossed up with the 5% purchase slab
-        Assert.Equal(12.0, (double)p["gst"]);
+        Assert.Equal(112.0, (double)p["PurchasePrice"]);  // grossed up with the purchase slab, which follows the sale slab (12%) on a new business's first product
+        Assert.Equal((12.0, 134.4), ((double)p["gst"], (double)p["MRP"]));
         Assert.Equal(13, ((string)p["Barcode"]).Length);
         Assert.Equal("Grains", (string)p["Category"]);
         Assert.Equal("3", (string)((JProperty)p["Conversion"].First).Value["LastUnit"]);
@@ -44,6 +44,9 @@ public class InventoryTests
         Assert.Equal("Grains", (string)app.Db(app.Show("DatabaseManager.UserId") + "/SoftwareDetails/Lists/ProductCatagories/Grains"));
         Assert.Contains("Basmati Rice", app.Show("InventoryManager.ChildHolder"));
         Assert.Equal("10Nos", app.Show(Row(0) + "QuantityUsed"));  // the batch kept in memory after the form is cleared
+        Assert.Equal("2", app.Show("AddProduct.pricingOptionHolder.childCount"));  // the option's row cleared, the add menu's two rows kept
+        Add(app, "Toor Dal", "100", "112", "5", "set AddProduct.GSTDetailsDropDown 2");
+        Assert.Equal(112.0, (double)Product(app, "Toor Dal")["MRP"]);  // no MRP given: the retail price, not taxed again
     }
 
     [Fact]
@@ -103,16 +106,19 @@ public class InventoryTests
     public void EditProductStoresBrandUnitAndConversionAndReopensThePage()
     {
         using var app = Open();
-        Add(app, "Basmati Rice", "100", "120", "50");
-        app.Run("call " + Row(0) + "ShowProductInformation", "call ProductDetailsPage.EditPage", "set EdirProductDetails.BrandName Daawat",
+        Add(app, "Basmati Rice", "100", "120", "50", "set AddProduct.HSNInput 1006");
+        Add(app, "Haldi", "80", "100", "20", "set AddProduct.HSNInput 091030");
+        app.Run("call " + Row(1) + "ShowProductInformation", "call ProductDetailsPage.EditPage", "set EdirProductDetails.RetailSellPrice.transform.[1].gameObject.TMP_Dropdown 1",
+            "call EdirProductDetails.SaveButton");
+        app.Run("call " + Row(0) + "ShowProductInformation", "call EdirProductDetails.gameObject.SetActive true", "call ProductDetailsPage.EditPage", "set EdirProductDetails.BrandName Daawat",
             "set EdirProductDetails.RetailSellPrice 130", "set EdirProductDetails.GSTDetailsDropDown 1", "set EdirProductDetails.quantitytype 1",
             "call EdirProductDetails.AddConversion", "set EdirProductDetails.ConversionGameobjects.[0].ConversionData.SecondQuantityUnit 3",
             "set EdirProductDetails.ConversionGameobjects.[0].ConversionData.ConversionValue 25", "call EdirProductDetails.SaveButton");
         var p = Product(app, "Basmati Rice");
         Assert.Equal("Daawat", (string)p["BrandName"]);
         Assert.Equal(1, (int)p["quantitytype"]);
-        Assert.Equal(130.0, (double)p["RetailSellPrice"]);
-        Assert.Equal(5.0, (double)p["gst"]);
+        Assert.Equal(130.0, (double)p["RetailSellPrice"]);  // the price flag of Haldi's edit not carried over
+        Assert.Equal((5.0, 5.0, "1006"), ((double)p["gst"], (double)p["igst"], (string)p["HSNCode"]));
         Assert.Equal("25", (string)((JProperty)p["Conversion"].First).Value["ConversionUnit"]);
         Assert.Equal("Daawat", app.Show("ProductDetailsPage.brandNameShow"));
         app.Run("call ProductDetailsPage.EditPage", "set EdirProductDetails.Description Long grain", "call EdirProductDetails.SaveButton");
@@ -139,7 +145,7 @@ public class InventoryTests
         app.Run("call ProductDetailsPage.EditPage", "call EdirProductDetails.GetBatchDetails", "set EdirProductDetails.BatchesGameObjects.[0].BatchEditPrefab.PriceShow 150",
             "set EdirProductDetails.BatchesGameObjects.[0].BatchEditPrefab.Qty 25", "call EdirProductDetails.EditBatch");
         batch = (JProperty)Product(app, "Basmati Rice")["batches"].First;
-        Assert.Equal(150.0, (double)batch.Value["price"]);
+        Assert.Equal((150.0, "LOT-7A"), ((double)batch.Value["price"], (string)batch.Value["batchName"]));
         Assert.Equal("75", app.Show("ProductDetailsPage.StockShow"));
     }
 
@@ -241,16 +247,17 @@ public class InventoryTests
     public void StockGroupWithVariantsAndItsPage()
     {
         using var app = Open();
-        app.Run("set AddStockGroup.GroupNameInput T-Shirt", "set AddStockGroup.retailPriceInput 350", "set AddStockGroup.GSTSaleDropdown 1",
+        app.Run("set AddStockGroup.GroupNameInput T-Shirt", "set AddStockGroup.retailPriceInput 350", "set AddStockGroup.retailPriceInput.transform.[0].gameObject.TMP_Dropdown 1", "set AddStockGroup.GSTSaleDropdown 1",
             "call AddStockGroup.AddVariationAttribute", "call AddStockGroup.AddVariationAttribute");
         string attr = "set AddStockGroup.VariantsHolder.[{0}].gameObject.VariationAttribute.", item = "AddStockGroup.VariationHolderEditor.[{0}].gameObject.StockGroupAttributeEditor.";
-        app.Run(string.Format(attr, 0) + "VariationName Size", string.Format(attr, 0) + "VariationOptions S,M",
+        app.Run(string.Format(attr, 0) + "VariationName Size", string.Format(attr, 0) + "VariationOptions S",
             string.Format(attr, 1) + "VariationName Colour", string.Format(attr, 1) + "VariationOptions Red,Blue,Black", "frames 2",
-            "call AddStockGroup.UpdateAttributesOptions", "call " + string.Format(item, 0) + "GetBarcode",
-            "set " + string.Format(item, 0) + "OpeningStockInput 5", "set " + string.Format(item, 1) + "RetailPriceInput 375", "call AddStockGroup.SaveStockGroupData");
+            "call AddStockGroup.UpdateAttributesOptions", string.Format(attr, 0) + "VariationOptions S,M", "frames 2", "call AddStockGroup.UpdateAttributesOptions",
+            "call " + string.Format(item, 2) + "GetBarcode",  // the variants' rows follow the editor's two header rows
+            "set " + string.Format(item, 2) + "OpeningStockInput 5", "set " + string.Format(item, 3) + "RetailPriceInput 375", "call AddStockGroup.SaveStockGroupData");
         var products = Products(app).Properties().Select(p => p.Value).ToList();
         Assert.Equal(6, products.Count);
-        Assert.Equal(5.0, (double)Product(app, "T-Shirt-S-Red")["availablequantity"]);
+        Assert.Equal((5.0, 367.5), ((double)Product(app, "T-Shirt-S-Red")["availablequantity"], (double)Product(app, "T-Shirt-S-Red")["RetailSellPrice"]));  // 350 with 5% tax
         Assert.Equal(13, ((string)Product(app, "T-Shirt-S-Red")["Barcode"]).Length);
         Assert.Equal(375.0, (double)Product(app, "T-Shirt-S-Blue")["RetailSellPrice"]);
         Assert.Equal("Black", (string)Product(app, "T-Shirt-M-Black")["attributes"]["Colour"]);
@@ -268,7 +275,7 @@ public class InventoryTests
     {
         using var app = Open();
         Assert.DoesNotContain("error", app.Run("call AddStockGroup.UpdateAttributesOptions") ?? "");
-        Assert.Equal(0, int.Parse(app.Show("AddStockGroup.VariationHolderEditor.childCount")));
+        Assert.Equal(2, int.Parse(app.Show("AddStockGroup.VariationHolderEditor.childCount")));  // its two header rows only
     }
 
     [Theory]

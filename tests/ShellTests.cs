@@ -162,9 +162,9 @@ public class ShellTests
         string png = Convert.ToBase64String(logo.EncodeToPNG());
         Put(U(app) + "/Settings", "{\"BusinessDetails\":{\"BusinessName\":\"" + Biz + "\",\"City\":\"Pune\",\"GSTIN\":\"27ABCDE1234F1Z5\"},"
             + "\"InvoiceSettings\":{\"placeOfSupply\":\"Gujarat, Code:24\",\"includeLogo\":true,\"logoImage\":\"" + png + "\",\"signatureImage\":\"" + png + "\","
-            + "\"BillNumberPrefix\":\"ST-\",\"ColorTheme\":{\"r\":1,\"g\":0.9,\"b\":0.8},\"PrimaryFontColor\":{\"r\":0,\"g\":0,\"b\":0},\"SecondaryFontColor\":{\"r\":0.5,\"g\":0.2,\"b\":0}},"
+            + "\"BillNumberPrefix\":\"ST-\",\"BillStyle\":1,\"EwayBillStyle\":1,\"ColorTheme\":{\"r\":1,\"g\":0.9,\"b\":0.8},\"PrimaryFontColor\":{\"r\":0,\"g\":0,\"b\":0},\"SecondaryFontColor\":{\"r\":0.5,\"g\":0.2,\"b\":0}},"
             + "\"MessagingSettings\":{\"reminderMessageData\":{\"type\":0,\"variables\":[\"CustomerName\"],\"message\":\"Hello {CustomerName}\"}},"
-            + "\"ApplicationSettings\":{\"enableGodowns\":true,\"ratePerItemIncludeTax\":false}}");
+            + "\"ApplicationSettings\":{\"enableGodowns\":true,\"ratePerItemIncludeTax\":true}}");
         app.Run("call ApplicationManager.SwitchBusiness", "call BusinessesButton.SetUserId");
         Assert.Equal("True", app.Show("SettingsPage.SettingsLoaded"));
         Assert.Equal(Biz, app.Show("SettingsPage.ProfileNameShow"));
@@ -172,7 +172,9 @@ public class ShellTests
         Assert.EndsWith(" Gujarat, Code:24", app.Show("SettingsPage.placeOfSupplyDropdown"));
         Assert.Equal("ST-", app.Show("SettingsPage.InvoicePrefixInput"));
         Assert.Equal("40", app.Show("SettingsPage.ProfilePictureShow.texture.width"));
-        Assert.Equal("True", app.Show("SettingsPage.EnableGodownsToggle"));
+        Assert.Equal(("True", "True"), (app.Show("SettingsPage.EnableGodownsToggle"), app.Show("SettingsPage.RatePerItemIncludeTax")));
+        Assert.Equal(("1", "1 Small"), (app.Show("SettingsPage.selectedBillStyle"), app.Show("SettingsPage.EWayBillStyle")));
+        Assert.Equal("1684", app.Show("SettingsPage.invoicePreviewShow.texture.height"));  // the Tally style previewed
         Assert.Equal("Hello {CustomerName}", app.Show("SettingsPage.messageSettings.reminderMessageData.message"));
     }
 
@@ -356,6 +358,10 @@ public class ShellTests
         Assert.Equal("True", (string)saved["Accounting"]);
         Assert.Equal("False", (string)saved["InventoryManagement"]);
         Assert.Equal("True", (string)saved["Billing"]);
+        Put(U(app) + "/Users/staff02/Permissions", "{\"Billing\":\"False\",\"InventoryManagement\":\"True\",\"Accounting\":\"False\",\"ManageParty\":\"False\","
+            + "\"Employees\":\"False\",\"User\":\"True\",\"Messaging\":\"False\",\"Settings\":\"True\"}");
+        app.Run("set UserProfile.Userid staff02", "call UserProfile.FetchPermission");
+        Assert.Equal(("True", "True", "True", "False"), (app.Show("UserProfile.SettingsToggle"), app.Show("UserProfile.UserToggle"), app.Show("UserProfile.InventoryToggle"), app.Show("UserProfile.SalesToggle")));
     }
 
     [Fact]

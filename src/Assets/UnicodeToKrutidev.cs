@@ -41,6 +41,7 @@ public static class UnicodeToKrutidev
 
     public static string UnicodeToKrutiDev(string unicodeText)
     {
+        if (string.IsNullOrEmpty(unicodeText)) return unicodeText;
         // क़ ज़ ड़ ... become letter + nukta (़), which Kruti Dev writes as "+" after the letter.
         StringBuilder text = new StringBuilder(unicodeText.Normalize(NormalizationForm.FormD));
 

@@ -806,10 +806,12 @@ public class BillingManager : MonoBehaviour
             double TotalSGST = 0;
             double TotalIGST = 0;
             double TotalCess = 0;
+            double TotalDiscount = 0;
             double totalSpendings = 0;
             for (int i = 0; i < billItems.Count; i++)
             {
                 totalAmount += double.Parse(billItems[i].Total.text);
+                TotalDiscount += billItems[i].FinalDiscountAmount * double.Parse(billItems[i].Quantity.text);
                 if(billItems[i].index != -1)
                 {
                     Product product = AddProduct.instance.products[billItems[i].index];
@@ -855,6 +857,7 @@ public class BillingManager : MonoBehaviour
             SGST = TotalSGST;
             IGST = TotalIGST;
             CESS = TotalCess;
+            totalDiscount = TotalDiscount;
 
             #region ShowTaxableValue
             totalCGSTShow.text = ApplicationManager.instance.FormatCurrencyWithCommas(CGST);

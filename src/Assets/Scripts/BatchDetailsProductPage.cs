@@ -72,6 +72,11 @@ public class BatchDetailsProductPage : MonoBehaviour
         else
         {
             ErrorHandler.Log("Batch Updated");
+            batchdetails.batchName = BatchNameEdit.text;
+            batchdetails.expiryDate = ExpiryDateEdit.text;
+            batchdetails.price = double.Parse(PriceEdit.text);
+            batchdetails.purchasePrice = double.Parse(purchaseEdit.text);
+            ProductDetailsPage.instance.product1.batches[batchId] = batchdetails;
             BatchName.text = BatchNameEdit.text;
             ExpiryDate.text = ExpiryDateEdit.text;
             price.text = ApplicationManager.instance.currencyShow + ApplicationManager.instance.FormatCurrencyWithCommas(double.Parse(PriceEdit.text));

@@ -214,6 +214,10 @@ public class ProductDetailsPage : MonoBehaviour
         editproductpage.PurchasePrice.text = product1.PurchasePrice + "";
         editproductpage.RetailSellPrice.text = product1.RetailSellPrice + "";
         editproductpage.WholeSalePrice.text = product1.WholeSalePrice + "";
+        editproductpage.HSNInput.text = product1.HSNCode;
+        editproductpage.PurchasePrice.transform.GetChild(1).GetComponent<TMP_Dropdown>().value = 0;
+        editproductpage.RetailSellPrice.transform.GetChild(1).GetComponent<TMP_Dropdown>().value = 0;
+        editproductpage.WholeSalePrice.transform.GetChild(1).GetComponent<TMP_Dropdown>().value = 0;
         editproductpage.availablequantity.text = product1.availablequantity + "";
         if (product1.Location != null)
         {

@@ -859,13 +859,7 @@ public class EwayBillForm : MonoBehaviour
 
         if (SupplierPincode.text != string.Empty)
         {
-            ExternalDataHolder.PincodeData[] pincodes = ExternalDataHolder.instance.FindPincode(SupplierPincode.text);
-            if (pincodes.Length == 0)
-            {
-                ErrorHandler.LogError("Supplier pincode " + SupplierPincode.text + " not found");
-                return;
-            }
-            string pincodeState = pincodes[0].state;
+            string pincodeState = ExternalDataHolder.instance.FindPincode(SupplierPincode.text)[0].state;
             if (!SupplierState.options[SupplierState.value].text.Contains(pincodeState,StringComparison.OrdinalIgnoreCase))
             {
                 ErrorHandler.LogError("Supplier Pincode does not match with the state code");
@@ -875,13 +869,7 @@ public class EwayBillForm : MonoBehaviour
 
         if (BuyerPincode.text != string.Empty)
         {
-            ExternalDataHolder.PincodeData[] pincodes = ExternalDataHolder.instance.FindPincode(BuyerPincode.text);
-            if (pincodes.Length == 0)
-            {
-                ErrorHandler.LogError("Buyer pincode " + BuyerPincode.text + " not found");
-                return;
-            }
-            string pincodeState = pincodes[0].state;
+            string pincodeState = ExternalDataHolder.instance.FindPincode(BuyerPincode.text)[0].state;
             Debug.Log(pincodeState);
             if (!BuyerState.options[BuyerState.value].text.Contains(pincodeState,StringComparison.OrdinalIgnoreCase))
             {

@@ -180,6 +180,11 @@ public class AddProduct : MonoBehaviour
             }
         }
         RefreshProductCategories();
+        // Add this listener in Start()
+        GSTDetailsDropDown.onValueChanged.AddListener((int a) =>
+        {
+            onSaleGSTValueChanged();
+        });
         yield return new WaitUntil(() => products != null && products.Count > 0);
 
         int index = 0;
@@ -192,11 +197,6 @@ public class AddProduct : MonoBehaviour
                 yield return null;
             }
         }
-        // Add this listener in Start()
-        GSTDetailsDropDown.onValueChanged.AddListener((int a) =>
-        {
-            onSaleGSTValueChanged();
-        });
     }
 
     public void onSaleGSTValueChanged()
@@ -397,6 +397,7 @@ public void  RefreshProductCategories()
             PurchasePrice.transform.GetChild(0).GetComponent<TMP_Dropdown>().value = 0;
             WholeSalePrice.transform.GetChild(0).GetComponent<TMP_Dropdown>().value=0;
             RetailSellPrice.transform.GetChild(0).GetComponent<TMP_Dropdown>().value = 0;
+            MRPInput.transform.GetChild(0).GetComponent<TMP_Dropdown>().value = 0;
             ConversionQuantities.Clear();
             foreach (GameObject o in ConversionGameobjects)
             {

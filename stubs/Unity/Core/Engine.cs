@@ -217,6 +217,14 @@ namespace UnityEngine.StandIn
             }
         }
 
+        /// <summary>Marks a GameObject that the scene holds just as it is built (a list's fixed header row, say): a lookup
+        /// of a component it lacks answers null, where on others it adds one, as the prefab would have held it.</summary>
+        public static GameObject AsBuilt(GameObject g) { g.asBuilt = true; return g; }
+
+        /// <summary>A field's own part, where the editor's scene gives each field one of its own (made under
+        /// <c>owner</c>); null where a field of that type names the scene's one.</summary>
+        public static Func<Type, string, GameObject, Component> OwnPart = (type, name, owner) => null;
+
         static object Value(Type ft, string name, GameObject owner, int depth)
         {
             if (ft == typeof(string)) return "";
@@ -225,7 +233,7 @@ namespace UnityEngine.StandIn
             if (typeof(Component).IsAssignableFrom(ft))
             {
                 if (ft.IsAbstract || ft.IsInterface || ft == typeof(Component) || ft == typeof(MonoBehaviour)) return null;
-                if (IsAppType(ft)) return FindOrCreate(ft);
+                if (IsAppType(ft)) return OwnPart(ft, name, owner) ?? FindOrCreate(ft);
                 var g = new GameObject(name);
                 g.transform.SetParent(owner.transform);
                 return ft == typeof(Transform) || ft == typeof(RectTransform) ? g.transform : g.AddComponent(ft);

@@ -56,6 +56,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool active = true;
+        internal bool asBuilt; // held just as the scene built it (Engine.AsBuilt)
         public Transform transform { get; }
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
@@ -104,7 +105,7 @@ namespace UnityEngine
 
         // A lookup that a prefab would have answered adds what is asked for.
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public Component GetComponent(Type type) => Find(type) ?? (CanAdd(type) ? AddComponent(type) : null);
+        public Component GetComponent(Type type) => Find(type) ?? (CanAdd(type) && !asBuilt ? AddComponent(type) : null);
         public T GetComponentInChildren<T>() => (T)(object)GetComponentInChildren(typeof(T));
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {

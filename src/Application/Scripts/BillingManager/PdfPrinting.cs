@@ -218,7 +218,7 @@ public class PdfPrinting : MonoBehaviour
     public void OpenPrintDialogue(string pdfPath)
     {
 
-        if (PlayerPrefs.HasKey("DefaultPrinter"))
+        if (PlayerPrefs.HasKey("DefaultPrinter") && !PrintingDialoue.activeSelf)
         {
             PrinterListDropdown.value = PlayerPrefs.GetInt("DefaultPrinter");
         }

@@ -496,7 +496,7 @@ public partial class PrintingManager : MonoBehaviour
             cell.AddElement(GetFinalPhrase("From", 8, true, primaryFontColor));
             cell.AddElement(GetFinalPhrase(billData.fromTrdName, 8, false, primaryFontColor));
             cell.AddElement(GetFinalPhrase("Gstin : " + billData.fromGstin, 8, false, primaryFontColor));
-            cell.AddElement(GetFinalPhrase(findStateFromStateCode(billData.fromStateCode.ToString()), 8, false, primaryFontColor));
+            cell.AddElement(GetFinalPhrase(findStateFromStateCode(billData.fromStateCode.ToString("00")), 8, false, primaryFontColor));
             addressTable.AddCell(cell);
             cell = new PdfPCell();
             cell.Border = 0;
@@ -504,7 +504,7 @@ public partial class PrintingManager : MonoBehaviour
             cell.AddElement(GetFinalPhrase("To", 8, true, primaryFontColor));
             cell.AddElement(GetFinalPhrase(billData.toTrdName, 8, false, primaryFontColor));
             cell.AddElement(GetFinalPhrase("Gstin : " + billData.toGstin, 8, false, primaryFontColor));
-            cell.AddElement(GetFinalPhrase(findStateFromStateCode(billData.toStateCode.ToString()), 8, false, primaryFontColor));
+            cell.AddElement(GetFinalPhrase(findStateFromStateCode(billData.toStateCode.ToString("00")), 8, false, primaryFontColor));
             addressTable.AddCell(cell);
             cell = new PdfPCell();
             cell.Border = 0;
@@ -519,7 +519,7 @@ public partial class PrintingManager : MonoBehaviour
                 fromAddress = bd.BillingAddress + "," + bd.City + "," + bd.pinCode;
             }
             cell.AddElement(GetFinalPhrase(fromAddress, 8, false, primaryFontColor));
-            cell.AddElement(GetFinalPhrase(findStateFromStateCode(billData.actFromStateCode.ToString()), 8, false, primaryFontColor));
+            cell.AddElement(GetFinalPhrase(findStateFromStateCode(billData.actFromStateCode.ToString("00")), 8, false, primaryFontColor));
             addressTable.AddCell(cell);
             cell = new PdfPCell();
             cell.Border = 0;
@@ -528,7 +528,7 @@ public partial class PrintingManager : MonoBehaviour
             string toAddress = data.customerDetails.address.ShippingAddressLine1 + ","
                         + data.customerDetails.address.ShippingCity + "," + data.customerDetails.address.PincodeShipping;
             cell.AddElement(GetFinalPhrase(toAddress, 8, false, primaryFontColor));
-            cell.AddElement(GetFinalPhrase(findStateFromStateCode(billData.actToStateCode.ToString()), 8, false, primaryFontColor));
+            cell.AddElement(GetFinalPhrase(findStateFromStateCode(billData.actToStateCode.ToString("00")), 8, false, primaryFontColor));
             addressTable.AddCell(cell);
             doc.Add(addressTable);
 

@@ -68,6 +68,7 @@ public class UserProfile : MonoBehaviour
                 var Details = JsonConvert.DeserializeObject<Permission>(request.downloadHandler.text);
 
             permissions = Details;
+            foreach (Toggle toggle in new[] { AccountingToggle, SalesToggle, InventoryToggle, CustomerToggle, SettingsToggle, MessagingToggle, UserToggle, EmployeeToggle }) toggle.onValueChanged.RemoveListener(OntoggleChange);
             SetPermissions();
             AccountingToggle.onValueChanged.AddListener(OntoggleChange);
             SalesToggle.onValueChanged.AddListener(OntoggleChange);

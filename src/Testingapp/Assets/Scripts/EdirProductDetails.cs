@@ -161,6 +161,7 @@ public class EdirProductDetails : MonoBehaviour
 		product.gst = gstDetails[GSTDetailsDropDown.value].GST;
 		product.cgst = gstDetails[GSTDetailsDropDown.value].CGST;
 		product.sgst = gstDetails[GSTDetailsDropDown.value].SGST;
+		product.igst = gstDetails[GSTDetailsDropDown.value].IGST;
 		product.cess = gstDetails[GSTDetailsDropDown.value].CESS;
 		product.Conversion.Clear();
 		if (ConversionGameobjects.Count > 0)
