@@ -8,15 +8,9 @@ namespace Player
 {
     static partial class Inspector
     {
-        // ---- billing (C): the seven bill pages with their tab bars and bill prefabs, tax rates, units, states ----
+        // ---- billing (C): the seven bill pages with their tab bars and bill prefabs, states ----
         static void Billing()
         {
-            var add = (AddProduct)Engine.FindOrCreate(typeof(AddProduct));
-            if (add.gstDetails.Length == 0)
-                add.gstDetails = new[] { 0f, 5f, 12f, 18f, 28f }.Select(r => new AddProduct.GSTDetails { DropDownString = "GST " + r + "%", GST = r, CGST = r / 2, SGST = r / 2, IGST = r }).ToArray();
-            if (add.quantityTypeList.Length == 0)
-                add.quantityTypeList = new[] { ("Pieces", "pcs"), ("Box", "box"), ("Kilogram", "kg"), ("Gram", "g"), ("Litre", "ltr"), ("Metre", "m"), ("Dozen", "dz") }
-                    .Select(q => new AddProduct.QuantityType { QuantityName = q.Item1, shortForm = q.Item2 }).ToArray();
             var settings = (SettingsPage)Engine.FindOrCreate(typeof(SettingsPage));
             if (string.IsNullOrEmpty(settings.defaultInvoiceSettings.placeOfSupply)) settings.defaultInvoiceSettings.placeOfSupply = "Maharashtra, Code:27";
 

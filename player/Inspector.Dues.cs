@@ -13,12 +13,6 @@ namespace Player
             T Of<T>() where T : Component => (T)Engine.FindOrCreate(typeof(T));
             GameObject Under(Transform parent, string name) { var g = new GameObject(name); g.transform.SetParent(parent); return g; }
             var settings = Of<SettingsPage>();
-            var products = Of<AddProduct>();
-            if (products.gstDetails.Length == 0)
-                products.gstDetails = System.Array.ConvertAll(new float[] { 0, 5, 12, 18, 28 },
-                    r => new AddProduct.GSTDetails { DropDownString = "GST " + r + "%", GST = r, CGST = r / 2, SGST = r / 2, IGST = r });
-            if (products.quantityTypeList.Length == 0)
-                products.quantityTypeList = new[] { new AddProduct.QuantityType { QuantityName = "Numbers", shortForm = "Nos" }, new AddProduct.QuantityType { QuantityName = "Kilograms", shortForm = "Kg" } };
             // The customers page: the search page's list (three levels down, as DatabaseManager reads it) and the
             // customer page beside it, whose bill holder is the details holder the list rows open.
             var search = Of<CustomerSearchPage>();
