@@ -180,6 +180,7 @@ public class AccountingTests
             "set ContraVoucher.AmountToTransferInput 0", "call ContraVoucher.SaveTransaction");
         Assert.Equal(4300, Balance(app, sbi));
         Assert.Equal(700, Balance(app, "Cash"));
+        Assert.Contains("4,300", app.Show("BankingPage.AccountsHolder"));  // the page's balances reloaded
         var contra = (JObject)((JObject)app.Db(S(app) + "/Accounting/Vouchers/Contra/ContraData")).Properties().Single().Value;
         var outgoing = Transactions(app)[(string)contra["transactionIdOut"]];
         var incoming = Transactions(app)[(string)contra["transactionIdIn"]];

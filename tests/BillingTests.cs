@@ -249,16 +249,18 @@ public class BillingTests
     }
 
     [Fact]
-    public void C8_ReopenedBillWithoutPhoneKeepsItsDate()
+    public void C8_ReopenedBillWithoutPhoneKeepsItsDates()
     {
         using var app = Shop();
         DateTime day = DateTime.Now.AddDays(-3), due = day.AddDays(5);
         app.Run("call OldInvoicePage.Multi_SalesInvoice.AddBill", $"call BillingManager.calender.SelectDate {day.Day} {day.Month} {day.Year}",
             $"call BillingManager.DueDateInput.calender.SelectDate {due.Day} {due.Month} {due.Year}", "frames 2",  // the bill's date and its due date picked apart
             "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill");
-        Assert.Equal((day.ToString("dd/MM/yyyy"), $"{due.Day}/{due.Month}/{due.Year}"), ((string)Saved(app)["Date"], $"{Saved(app)["dueDay"]}/{Saved(app)["dueMonth"]}/{Saved(app)["dueYear"]}"));
+        string dates = $"{day:dd/MM/yyyy} due {due.Day}/{due.Month}/{due.Year}";
+        string Dates() => $"{Saved(app)["Date"]} due {Saved(app)["dueDay"]}/{Saved(app)["dueMonth"]}/{Saved(app)["dueYear"]}";
+        Assert.Equal(dates, Dates());
         app.Run("call OldInvoicePage.EditInvoice", "call BillingManager.AddBillFromProductList 1 0", "call BillingManager.saveBill");
-        Assert.Equal(day.ToString("dd/MM/yyyy"), (string)Saved(app)["Date"]);
+        Assert.Equal(dates, Dates());
         Assert.Equal(767, (double)Saved(app)["TotalAmount"]);
         Assert.Equal("SalesInvoice", (string)app.Db($"{S(app)}/DatewiseBills/{day.Day}{day.Month}{day.Year}/{app.Show("OldInvoicePage.billData.billID")}"));
     }
@@ -319,13 +321,15 @@ public class BillingTests
     public void C14_CustomStylePdfThroughCode()
     {
         using var app = Shop();
+        app.Run("set SettingsPage.applicationSettings.ratePerItemIncludeTax false");  // rates before tax: ₹619.50 and ₹208.86 with it
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.AddBillFromProductList 1 0",
             "set BillingManager.finalDiscountPercentInput 10", "call BillingManager.addFinalDiscountPercentage", "frames 2",
             "set SettingsPage.invoiceSettings.BillStyle 993069", "call BillingManager.printBill"));
         string pdf = System.IO.Path.Combine(app.PersistentData, "Bills", app.Show("BillingManager.billId") + ".pdf"), text = PdfText(pdf);
         Assert.Equal(iTextSharp.text.PageSize.A5.Width, new iTextSharp.text.pdf.PdfReader(pdf).GetPageSize(1).Width);
         Assert.All(new[] { "(Ramesh)", "(Basmati)", "(Sunflower)" }, word => Assert.Contains(word, text));
-        Assert.All(new[] { "767", "76.7", "690.3" }, amount => Assert.Contains(amount + ")", text));  // before the discount, the discount, the total
+        Assert.All(new[] { "828.36", "82.84", "745.52" }, amount => Assert.Contains(amount + ")", text));  // before the discount, the discount, the total
+        Assert.All(new[] { "557.55", "26.55", "187.97", "28.67" }, amount => Assert.Contains(amount + ")", text));  // each line's rate and tax, the tax added
         Assert.Contains("/Subtype/Image", Encoding.Latin1.GetString(File.ReadAllBytes(pdf)).Replace(" ", ""));  // the art's blank placeholders
     }
 

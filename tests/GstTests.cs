@@ -166,7 +166,7 @@ public class GstTests
         var ewaybill = Saved(app)["Ewaybill"];
         var request = JObject.Parse((string)ewaybill["request"]);
         Assert.Equal(((long)ewaybill["response"]["data"]["ewayBillNo"]).ToString(), app.Show("OldInvoicePage.billData.Ewaybill.response.data.ewayBillNo"));
-        Assert.Equal((33, 29, 2, "27AAACV1234F1Z5"), ((int)request["toStateCode"], (int)request["actToStateCode"], (int)request["transactionType"], (string)request["transporterId"]));
+        Assert.Equal((29, 33, 2, "27AAACV1234F1Z5"), ((int)request["toStateCode"], (int)request["actToStateCode"], (int)request["transactionType"], (string)request["transporterId"]));
         Assert.Equal(("4", "Job Work", "CHL"), ((string)request["subSupplyType"], (string)request["subSupplyDesc"], (string)request["docType"]));
         Assert.Equal(new[] { 5.0, 18.0 }, request["itemList"].Select(i => (double)i["igstRate"]));
         Assert.Contains("E-way bill generated: " + ewaybill["response"]["data"]["ewayBillNo"], app.Show("ApplicationManager.ErrorPanel"));

@@ -79,10 +79,10 @@ public class IntegrationsTests
             "<STOCKITEM NAME=\"Steel Tumbler\"><BASEUNITS>Nos</BASEUNITS><HSNCODE>7323</HSNCODE><OPENINGBALANCE>25 Nos</OPENINGBALANCE><OPENINGRATE>120/Nos</OPENINGRATE></STOCKITEM>" +
             "<STOCKITEM NAME=\"Mustard Oil\"><BASEUNITS>Ltr</BASEUNITS><HSNCODE>1514</HSNCODE><OPENINGBALANCE>12 Ltr</OPENINGBALANCE><OPENINGRATE>150/Ltr</OPENINGRATE></STOCKITEM>" +
             Voucher("Sales", "20250510", "S-1", "Gupta Stores", "10"));
-        app.Run("call ReadInventoryFromTally.GetUnits", "call ReadInventoryFromTally.GetUnits");
+        app.Run("call ReadInventoryFromTally.GetUnits", "call WriteInventory.SendStockItemToTally \"Brass Lota\" \"\" Kg 7418 6 15 300", "call ReadInventoryFromTally.GetUnits");
 
-        var products = ((JObject)Software(app)["Products"]).Properties().ToList();
-        Assert.Equal(new[] { "Basmati Rice", "Mustard Oil", "Steel Tumbler" }, products.Select(p => (string)p.Value["Name"]).OrderBy(n => n));
+        var products = ((JObject)Software(app)["Products"]).Properties().ToList();  // the second import brings only the item added since
+        Assert.Equal(new[] { "Basmati Rice", "Brass Lota", "Mustard Oil", "Steel Tumbler", "Test Item 2" }, products.Select(p => (string)p.Value["Name"]).OrderBy(n => n));
         Assert.All(products, p => Assert.Equal(p.Name, (string)p.Value["ProductNumber"]));
         var rice = products.Single(p => (string)p.Value["Name"] == "Basmati Rice").Value;
         Assert.Equal(("1006", 5.0, 95.0), ((string)rice["HSNCode"], (double)rice["gst"], (double)rice["batches"].Children<JProperty>().Max(b => (double)b.Value["price"])));

@@ -176,6 +176,7 @@ public class ContraVoucher : MonoBehaviour
 
             if (request.result == UnityWebRequest.Result.Success)
             {
+                BankingPage.instance.LoadAccounts();
                 ErrorHandler.Log("Contra saved");
                 ClearContraPage();
             }

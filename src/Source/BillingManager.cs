@@ -598,6 +598,9 @@ public class BillingManager : MonoBehaviour
         calender.date = billingDay;
         calender.month = billingMonth;
         calender.year = billingYear;
+        DueDateInput.calender.date = int.Parse(respectiveOldBill.dueDay);
+        DueDateInput.calender.month = int.Parse(respectiveOldBill.dueMonth);
+        DueDateInput.calender.year = int.Parse(respectiveOldBill.dueYear);
     }
 
     public string FormatCurrencyWithCommas(float amount)

@@ -279,7 +279,7 @@ public class AddStockGroup : MonoBehaviour
         {
             Destroy(VariantsHolder.GetChild(i).gameObject);
         }
-        for (int i = 0; i < VariationHolderEditor.childCount; i++)
+        for (int i = 2; i < VariationHolderEditor.childCount; i++)
         {
             Destroy(VariationHolderEditor.GetChild(i).gameObject);
         }
@@ -296,6 +296,7 @@ public class AddStockGroup : MonoBehaviour
         product.gst = AddProduct.instance.gstDetails[GSTSaleDropdown.value].GST;
         product.sgst = AddProduct.instance.gstDetails[GSTSaleDropdown.value].SGST;
         product.cgst = AddProduct.instance.gstDetails[GSTSaleDropdown.value].CGST;
+        product.igst = AddProduct.instance.gstDetails[GSTSaleDropdown.value].IGST;
         product.cess = AddProduct.instance.gstDetails[GSTSaleDropdown.value].CESS;
 
         product.purchaseGST = AddProduct.instance.gstDetails[GSTPurchaseDropdown.value].GST;

@@ -353,7 +353,7 @@ public class ReadInventoryFromTally : MonoBehaviour
                         {
                             if ((string)unit.UNITQUANTITYCODE[0].REPORTINGUQCNAME == pair.Value) {
 
-                                LedgerFloUnits.Add(unit.NAME, pair.Key);
+                                LedgerFloUnits[unit.NAME] = pair.Key;
                                 break;
 
                             }

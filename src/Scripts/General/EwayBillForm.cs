@@ -997,29 +997,29 @@ public class EwayBillForm : MonoBehaviour
         payload.fromTrdName = SupplierLegalName.text;
         payload.fromAddr1 = SupplierAddress.text;
         payload.fromPlace = SupplierCity.text;
-        payload.actFromStateCode = int.Parse(parseTallyQuantityType(SupplierState.options[SupplierState.value].text));
+        payload.fromStateCode = int.Parse(parseTallyQuantityType(SupplierState.options[SupplierState.value].text));
         payload.fromPincode = int.Parse(SupplierPincode.text);
         if (TransactionType.value == 2 || TransactionType.value == 3)
         {
-            payload.fromStateCode = int.Parse(parseTallyQuantityType(DispatchState.options[DispatchState.value].text));
+            payload.actFromStateCode = int.Parse(parseTallyQuantityType(DispatchState.options[DispatchState.value].text));
             payload.dispatchFromGSTIN = DispatchGstin.text;
             payload.dispatchFromTradeName = DispatchLegalName.text;
         }
         else
         {
-            payload.fromStateCode = int.Parse(parseTallyQuantityType(DispatchState.options[SupplierState.value].text));
+            payload.actFromStateCode = int.Parse(parseTallyQuantityType(DispatchState.options[SupplierState.value].text));
             payload.dispatchFromGSTIN = null;
             payload.dispatchFromTradeName = null;
         }
         if (TransactionType.value == 1 || TransactionType.value == 3)
         {
-            payload.toStateCode = int.Parse(parseTallyQuantityType(DispatchState.options[ShippingState.value].text));
+            payload.actToStateCode = int.Parse(parseTallyQuantityType(DispatchState.options[ShippingState.value].text));
             payload.shipToGSTIN = ShippingGstin.text;
             payload.shipToTradeName = ShippingLegalName.text;
         }
         else
         {
-            payload.toStateCode = int.Parse(parseTallyQuantityType(DispatchState.options[BuyerState.value].text));
+            payload.actToStateCode = int.Parse(parseTallyQuantityType(DispatchState.options[BuyerState.value].text));
             payload.shipToGSTIN = null;
             payload.shipToTradeName = null;
         }
@@ -1029,7 +1029,7 @@ public class EwayBillForm : MonoBehaviour
         payload.toAddr1 = BuyerAddress.text;
         payload.toPlace = BuyerCity.text;
         payload.toPincode = int.Parse(BuyerPincode.text);
-        payload.actToStateCode = int.Parse(parseTallyQuantityType(BuyerState.options[BuyerState.value].text));
+        payload.toStateCode = int.Parse(parseTallyQuantityType(BuyerState.options[BuyerState.value].text));
 
         payload.transactionType = TransactionType.value + 1;
 
@@ -1052,7 +1052,7 @@ public class EwayBillForm : MonoBehaviour
             int unit = int.Parse(Regex.Replace(data.billItems[i].QuantityType??"", "[^\\d]", ""));
             item.qtyUnit = UnitMapping[unit];
             item.cessRate = Math.Round(data.billItems[i].CESS, 2, MidpointRounding.AwayFromZero);
-            if (payload.actFromStateCode == payload.actToStateCode)
+            if (payload.fromStateCode == payload.toStateCode)
             {
                 item.sgstRate = Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero);
                 item.cgstRate = Math.Round(data.billItems[i].SGST, 2, MidpointRounding.AwayFromZero);
@@ -1072,7 +1072,7 @@ public class EwayBillForm : MonoBehaviour
         }
 
         payload.totalValue = round(totalTaxableValue);
-        if (payload.actFromStateCode == payload.actToStateCode)
+        if (payload.fromStateCode == payload.toStateCode)
         {
             payload.cgstValue = round(data.CGST);
             payload.sgstValue = round(data.SGST);

@@ -455,7 +455,12 @@ public partial class PrintingManager : MonoBehaviour
 			}
 
 
-			pu = new PdfPCell(GetFinalPhrase(FormatCurrencyWithCommas(data.billItems[i].price - data.billItems[i].discountedAmount), 8, true, bodyText1.Color));
+			double rate = data.billItems[i].price;
+			if (!data.RatePerItemIncludeTax)
+			{
+				rate += rate * (data.billItems[i].product.cgst + data.billItems[i].product.sgst + data.billItems[i].product.cess) / 100;
+			}
+			pu = new PdfPCell(GetFinalPhrase(FormatCurrencyWithCommas(rate - data.billItems[i].discountedAmount), 8, true, bodyText1.Color));
 			pu.PaddingTop = topPadding;
 			pu.HorizontalAlignment = Element.ALIGN_CENTER;
 			pu.VerticalAlignment = Element.ALIGN_MIDDLE;
@@ -478,7 +483,7 @@ public partial class PrintingManager : MonoBehaviour
 
 			taxeCell = new PdfPCell();
 
-			Paragraph itemValuePhrase = new Paragraph(GetFinalPhrase(FormatCurrencyWithCommas((data.billItems[i].price - data.billItems[i].discountedAmount)* data.billItems[i].Quantity - data.billItems[i].taxableAmount*data.billItems[i].Quantity), 8, true, bodyText1.Color));
+			Paragraph itemValuePhrase = new Paragraph(GetFinalPhrase(FormatCurrencyWithCommas((rate - data.billItems[i].discountedAmount)* data.billItems[i].Quantity - data.billItems[i].taxableAmount*data.billItems[i].Quantity), 8, true, bodyText1.Color));
 			
 			itemValuePhrase.PaddingTop = topPadding - 2f;
 			
