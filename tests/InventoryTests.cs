@@ -271,9 +271,13 @@ public class InventoryTests
 
         app.Run("set AddStockGroup.GroupNameInput Mojari", "set AddStockGroup.retailPriceInput 1200", "set AddStockGroup.GSTSaleDropdown 2", "call AddStockGroup.AddVariationAttribute",
             string.Format(attr, 0) + "VariationName Size", string.Format(attr, 0) + "VariationOptions 7", "frames 2", "call AddStockGroup.UpdateAttributesOptions",
-            string.Format(attr, 0) + "VariationOptions 7,8", "frames 2", "call AddStockGroup.UpdateAttributesOptions", "call AddStockGroup.SaveStockGroupData");  // a second group
+            string.Format(attr, 0) + "VariationOptions 7,8", "frames 2", "call AddStockGroup.UpdateAttributesOptions",
+            "set " + string.Format(item, 3) + "OpeningStockInput 7", "call AddStockGroup.SaveStockGroupData");  // a second group
         Assert.Equal(8, Products(app).Count);
         Assert.Equal((5.0, 12.0), ((double)Product(app, "T-Shirt-S-Red")["igst"], (double)Product(app, "Mojari-8")["igst"]));
+        app.Run("call AddStockGroup.StockGroupShowHolder.[1].gameObject.StockGroupElement.OnClick");
+        Assert.Equal("Mojari", app.Show("StockGroupInfoShowPage.GroupNameShowTitle"));
+        Assert.Contains("7Nos", app.Show("StockGroupInfoShowPage.ItemHolder"));  // its opening stock, in the session it was saved in
     }
 
     [Fact]

@@ -434,6 +434,7 @@ public class AddStockGroup : MonoBehaviour
                 if (request.result == UnityWebRequest.Result.Success)
                 {
                     productsAdded = true;
+                    Array.ForEach(products, p => p.calculate());
                     AddProduct.instance.products.AddRange(products);
                 }
                 else
