@@ -38,7 +38,7 @@ namespace Player
                 var duesPage = new GameObject(alerts ? "PaymentAlertsPage" : "CustomerDuesPage");
                 duesPage.SetActive(false);
                 var row = Under(prefabs.transform, "CustomerDueElement");
-                if (alerts) row.AddComponent<CustomerDueElemnt>().onAlertPage = true;
+                row.AddComponent<CustomerDueElemnt>().onAlertPage = alerts;
                 duesPage.AddComponent<CustomerDuesPage>().customerDueElement = row;
             }
             // The customer page's payment row, with an icon per payment mode.
