@@ -277,6 +277,7 @@ public class AppLock : MonoBehaviour
         }
         loginPasswordInput.text = string.Empty;
         cp_CurrentPasswordInput.text = string.Empty;
+        AFKTime = 0;
         PasswordPage.SetActive(true);
         LoginPage.SetActive(true);
         ChangePasswordPage.SetActive(false);
