@@ -22,9 +22,9 @@ public class BarcodeGenerator : MonoBehaviour
         };
         return writer.Write(textForEncoding);
     }
-    public static Texture2D GenerateBarcodeImage(string data, int height, int width)
+    public static Texture2D GenerateBarcodeImage(string data, int width, int height)
     {
-        Texture2D barcodeTexture = new Texture2D(height, width);
+        Texture2D barcodeTexture = new Texture2D(width, height);
 
         var writer = new BarcodeWriter
         {
