@@ -233,6 +233,11 @@ public class PdfPrinting : MonoBehaviour
 
         for (int i = 0; i < pagesHolder.childCount; i++)
         {
+            RawImage oldImage = pagesHolder.GetChild(i).GetComponentInChildren<RawImage>();
+            if (oldImage != null && oldImage.texture != null)
+            {
+                Destroy(oldImage.texture);
+            }
             Destroy(pagesHolder.GetChild(i).gameObject);
         }
         for (int i = 0; i < renderedPages.Length; i++)
