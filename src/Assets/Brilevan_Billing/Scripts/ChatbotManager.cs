@@ -45,7 +45,7 @@ public class ChatbotManager : MonoBehaviour
     {
         SendChatButton.interactable = (ChatInput.text != string.Empty && !string.IsNullOrEmpty(ChatInput.text));
 
-        if (Input.GetKeyDown(KeyCode.Return) && !Input.GetKey(KeyCode.LeftShift) && SendChatButton.interactable == true)
+        if (Input.GetKeyDown(KeyCode.Return) && !Input.GetKey(KeyCode.LeftShift) && SendChatButton.interactable == true && SendChatButton.gameObject.activeSelf)
         {
             SendChatButton.onClick.Invoke();
         }
