@@ -29,6 +29,8 @@ public class KrutiDevInputFieldAssist : MonoBehaviour
 
         if (string.IsNullOrEmpty(inputText))
         {
+            EnglishText.color = normalColor;
+            DevnagriText.color = hiddenColor;
             return;
         }
 
@@ -70,10 +72,6 @@ public class KrutiDevInputFieldAssist : MonoBehaviour
         // Check for Hindi or Marathi characters
         foreach (char c in text)
         {
-            if (c == '1' || c == '2' || c == '3' || c == '4' || c == '5' || c == '6' || c == '7' || c == '8' || c == '9' || c == '0')
-            {
-                return "English";
-            }
             if (c >= 0x0900 && c <= 0x097F)
             {
                 return "Hindi/Marathi";
@@ -83,6 +81,10 @@ public class KrutiDevInputFieldAssist : MonoBehaviour
         // Check for English characters
         foreach (char c in text)
         {
+            if (c == '1' || c == '2' || c == '3' || c == '4' || c == '5' || c == '6' || c == '7' || c == '8' || c == '9' || c == '0')
+            {
+                return "English";
+            }
             if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z'))
             {
                 return "English";
