@@ -31,7 +31,7 @@ public class LoadEmployees : MonoBehaviour
         {
             Debug.Log("Data successfully retrieved from Firebase");
             string jsonData = request.downloadHandler.text;
-            Employees = JsonConvert.DeserializeObject<Dictionary<string, object>>(jsonData);
+            Employees = JsonConvert.DeserializeObject<Dictionary<string, object>>(jsonData) ?? new Dictionary<string, object>();
 
             foreach (KeyValuePair<string, object> kvp in Employees)
             {
