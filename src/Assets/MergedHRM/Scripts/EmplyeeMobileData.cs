@@ -21,7 +21,7 @@ public class EmployeeMobileData : MonoBehaviour
         {
             foreach (var key in details.Attendence)
             {
-                var monthName = System.DateTime.Now.ToString("MMMM");
+                var monthName = System.DateTime.Now.ToString("MMMM", System.Globalization.CultureInfo.InvariantCulture);
 
                 var ss = key.Value.GetType().GetField(monthName, BindingFlags.Public | BindingFlags.Instance);
                 if (key.Key == System.DateTime.Now.Year.ToString())
