@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -35,7 +36,7 @@ public class ReadTallyData : MonoBehaviour
                 { "Date", date }, // Date as-is
                 { "Time", "00:00" }, // Since Tally doesn't provide time, set default
                 { "TransactionID", Guid.NewGuid().ToString() },
-                { "amount", double.Parse(drAmount) != 0 ? drAmount : crAmount },
+                { "amount", double.TryParse(drAmount, NumberStyles.Any, CultureInfo.InvariantCulture, out double drValue) && drValue != 0 ? drAmount : crAmount },
                 { "bankAccountId", ledger }, // Ledger Name (e.g., "SBI", "CASH")
                 { "billId", "Transaction" },
                 { "partyName", "Unknown" }, // No direct party info available
