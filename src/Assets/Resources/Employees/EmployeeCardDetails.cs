@@ -34,9 +34,10 @@ public class EmployeeCardDetails : MonoBehaviour
 
             if (item.Key == System.DateTime.Now.Year.ToString())
             {
-                var monthname = System.DateTime.Now.ToString("MMMM");
+                var monthname = System.DateTime.Now.ToString("MMMM", System.Globalization.CultureInfo.InvariantCulture);
                 var propertyInfo = item.Value.GetType().GetField(monthname, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-                datedictionary.AddRange(propertyInfo.GetValue(item.Value) as Dictionary<string, string>);
+                var monthdata = propertyInfo.GetValue(item.Value) as Dictionary<string, string>;
+                if (monthdata != null) datedictionary.AddRange(monthdata);
                 foreach (var property in datedictionary)
                 {
                     if (property.Value == "P")
