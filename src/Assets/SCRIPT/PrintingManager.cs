@@ -46,7 +46,7 @@ public partial class PrintingManager : MonoBehaviour
 
         BaseColor standardBlack = new BaseColor(tempSettingsBill.SecondaryFontColor.r, tempSettingsBill.SecondaryFontColor.g, tempSettingsBill.SecondaryFontColor.b, 1);
         BaseColor leftTop1Color = new BaseColor(tempSettingsBill.PrimaryFontColor.r, tempSettingsBill.PrimaryFontColor.g, tempSettingsBill.PrimaryFontColor.b, 1);
-        BaseColor shadowColorOfQuantity = new BaseColor(tempSettingsBill.PrimaryFontColor.r + 0.35f, tempSettingsBill.PrimaryFontColor.g + 0.35f, tempSettingsBill.PrimaryFontColor.b + 0.35f, 1);
+        BaseColor shadowColorOfQuantity = new BaseColor(Mathf.Min(tempSettingsBill.PrimaryFontColor.r + 0.35f, 1f), Mathf.Min(tempSettingsBill.PrimaryFontColor.g + 0.35f, 1f), Mathf.Min(tempSettingsBill.PrimaryFontColor.b + 0.35f, 1f), 1);
 
         Font brandFont = FontFactory.GetFont("Helvetica-Bold", 12, leftTop1Color);
         Font normalFont12 = FontFactory.GetFont("Helvetica", 10, leftTop1Color);
@@ -108,7 +108,7 @@ public partial class PrintingManager : MonoBehaviour
         LeftContent666.Border = PdfPCell.TOP_BORDER | PdfPCell.LEFT_BORDER | PdfPCell.RIGHT_BORDER;
 
         List<float> widths12 = new List<float>();
-        if (tempSettingsBill.includeLogo)
+        if (tempSettingsBill.includeLogo && tempSettingsBill.logoImage != string.Empty)
         {
             widths12.Add(1f);
         }
@@ -144,6 +144,7 @@ public partial class PrintingManager : MonoBehaviour
             catch (Exception e)
             {
                 Debug.LogError(e.Message);
+                LeftPartTable.AddCell(new PdfPCell { Border = PdfPCell.NO_BORDER });
             }
 
         }
@@ -370,6 +371,10 @@ public partial class PrintingManager : MonoBehaviour
         }
         else if (data.Einvoice != null && data.Einvoice.request.EwbDtls != null)
         {
+            Buyer = new PdfPCell();
+
+            Buyer.Border = PdfPCell.TOP_BORDER | PdfPCell.RIGHT_BORDER;
+            Buyer.PaddingLeft = 10;
 
             Buyer.AddElement(GetFinalPhrase("Dispatch Doc No : " + data.Einvoice.request.EwbDtls.Transdocno, 10, false, leftTop1Color));
             Buyer.AddElement(GetFinalPhrase("Vehicle No : " + data.Einvoice.request.EwbDtls.Vehno, 10, false, leftTop1Color));
@@ -570,9 +575,18 @@ public partial class PrintingManager : MonoBehaviour
                     expiryCell.Border = PdfPCell.RIGHT_BORDER;
                     MiddleSheet.AddCell(expiryCell);
                 }
-                else if (data.billItems[i].product.batches.Count != 0 && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
+                else if (data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
                 {
                     PdfPCell expiryCell = new PdfPCell(GetFinalPhrase(data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate, 8f, false, leftTop1Color));
+                    expiryCell.PaddingTop = yOffsetForData;
+                    expiryCell.HorizontalAlignment = Element.ALIGN_CENTER;
+                    expiryCell.VerticalAlignment = Element.ALIGN_CENTER;
+                    expiryCell.Border = PdfPCell.RIGHT_BORDER;
+                    MiddleSheet.AddCell(expiryCell);
+                }
+                else
+                {
+                    PdfPCell expiryCell = new PdfPCell(GetFinalPhrase("-", 8f, false, leftTop1Color));
                     expiryCell.PaddingTop = yOffsetForData;
                     expiryCell.HorizontalAlignment = Element.ALIGN_CENTER;
                     expiryCell.VerticalAlignment = Element.ALIGN_CENTER;

@@ -519,7 +519,7 @@ public partial class PrintingManager : MonoBehaviour
                     cellItemsExpiry.Border = Rectangle.NO_BORDER;
                     itemsTable.AddCell(cellItemsExpiry);
                 }
-                else if (data.billItems[i].product.batches.Count != 0 && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
+                else if (data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
                 {
                     PdfPCell cellItemsExpiry = new PdfPCell(new Phrase(data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate, normalSmallText));
                     cellItemsExpiry.PaddingTop = paddingTop;
