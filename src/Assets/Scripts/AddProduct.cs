@@ -225,11 +225,12 @@ public class BillItemData
             for (int i = 0; i < Quantity.Length; i++)
             {
                 double test = 0;
-                if (!double.TryParse(Quantity[i].ToString(), out test))
+                if (!double.TryParse(Quantity[i].ToString(), out test) && Quantity[i] != '.')
                 {
                     result += Quantity[i];
                 }
             }
+            result = result.Trim();
         }
 
        return result;
