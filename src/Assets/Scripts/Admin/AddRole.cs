@@ -144,7 +144,7 @@ public class AddRole : MonoBehaviour
 
     private IEnumerator AddRoleInformation(string jsondata, string RoleName, RoleData data)
     {
-        string url = $"{DatabaseManager.instance.databaseUrl}{DatabaseManager.instance.UserId}" + $"/SoftwareDetails/RoleData/{RoleName}.json";
+        string url = $"{DatabaseManager.instance.databaseUrl}{DatabaseManager.instance.UserId}" + $"/SoftwareDetails/RoleData/{Uri.EscapeDataString(RoleName)}.json";
         using (UnityWebRequest www = UnityWebRequest.Put(url, jsondata))
         {
             www.SetRequestHeader("Content-Type", "application/json");
