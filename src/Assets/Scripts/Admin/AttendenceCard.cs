@@ -349,24 +349,26 @@ public class AttendenceCard : MonoBehaviour
     }
     public IEnumerator WriteEveryDayAttendence()
     {
-        string url = $"{DatabaseManager.instance.databaseUrl}{DatabaseManager.instance.UserId}" + $"/SoftwareDetails/EmployeeData/{MobileNumber}/Attendence/{(DateTime.Now.Year.ToString() + "/")}{DateTime.Now.ToString("MMMM")}.json";
+        int IndexInMonth = MonthDropdown.options[MonthDropdown.value].text.IndexOf(MonthDropdown.options[MonthDropdown.value].text.FirstOrDefault(char.IsLetter));
+        DateTime selectedMonth = new DateTime(DateTime.ParseExact(YearDropdown.options[YearDropdown.value].text, "yyyy", CultureInfo.InvariantCulture).Year, DateTime.ParseExact(MonthDropdown.options[MonthDropdown.value].text.Substring(IndexInMonth), "MMMM", CultureInfo.InvariantCulture).Month, 1);
+        string url = $"{DatabaseManager.instance.databaseUrl}{DatabaseManager.instance.UserId}" + $"/SoftwareDetails/EmployeeData/{MobileNumber}/Attendence/{(selectedMonth.Year.ToString() + "/")}{selectedMonth.ToString("MMMM")}.json";
 
 
         Dictionary<string, string> dates = new Dictionary<string, string>();
 
 
-        for (int i = 1; i <= DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month); i++)
+        for (int i = 1; i <= DateTime.DaysInMonth(selectedMonth.Year, selectedMonth.Month); i++)
         {
             string AttendenceValue = "P";
             if (i.ToString().Length == 1)
             {
-                string date = "0" + i.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Year.ToString();
+                string date = "0" + i.ToString() + "-" + selectedMonth.Month.ToString() + "-" + selectedMonth.Year.ToString();
                 dates.Add(date, AttendenceValue);
 
             }
             else
             {
-                string date = i.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Year.ToString();
+                string date = i.ToString() + "-" + selectedMonth.Month.ToString() + "-" + selectedMonth.Year.ToString();
                 dates.Add(date, AttendenceValue);
 
             }
@@ -389,17 +391,17 @@ public class AttendenceCard : MonoBehaviour
             else
             {
                 Debug.Log("Data written successfully to Firebase.");
-                for (int i = 1; i <= DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month); i++)
+                for (int i = 1; i <= DateTime.DaysInMonth(selectedMonth.Year, selectedMonth.Month); i++)
                 {
                     string date;
                     if (i.ToString().Length == 1)
                     {
-                        date = "0" + i.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Year.ToString();
+                        date = "0" + i.ToString() + "-" + selectedMonth.Month.ToString() + "-" + selectedMonth.Year.ToString();
 
                     }
                     else
                     {
-                        date = i.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Year.ToString();
+                        date = i.ToString() + "-" + selectedMonth.Month.ToString() + "-" + selectedMonth.Year.ToString();
 
                     }
                     GameObject obj = Instantiate(DatesShow, Vector3.zero, Quaternion.identity);
@@ -414,28 +416,30 @@ public class AttendenceCard : MonoBehaviour
                     obj.GetComponent<AttendenceType>().employeeDetails = employeedetails;
                     obj.GetComponent<AttendenceType>().dropdown.RefreshShownValue();
                     obj.GetComponent<AttendenceType>().PhoneNumber = MobileNumber;
-                    obj.GetComponent<AttendenceType>().month = DateTime.Now.ToString("MMMM");
-                    obj.GetComponent<AttendenceType>().year = DateTime.Now.Year.ToString();
+                    obj.GetComponent<AttendenceType>().month = selectedMonth.ToString("MMMM");
+                    obj.GetComponent<AttendenceType>().year = selectedMonth.Year.ToString();
 
 
 
 
 
                 }
-                AddNewMonthAttendance();
+                AddNewMonthAttendance(selectedMonth, "P");
 
             }
         }
     }
     public IEnumerator WriteEveryDayyearAttendence()
     {
-        string url = $"{DatabaseManager.instance.databaseUrl}{DatabaseManager.instance.UserId}" + $"/SoftwareDetails/EmployeeData/{MobileNumber}/Attendence/{(DateTime.Now.Year.ToString() + "/")}{DateTime.Now.ToString("MMMM")}.json";
+        int IndexInMonth = MonthDropdown.options[MonthDropdown.value].text.IndexOf(MonthDropdown.options[MonthDropdown.value].text.FirstOrDefault(char.IsLetter));
+        DateTime selectedMonth = new DateTime(DateTime.ParseExact(YearDropdown.options[YearDropdown.value].text, "yyyy", CultureInfo.InvariantCulture).Year, DateTime.ParseExact(MonthDropdown.options[MonthDropdown.value].text.Substring(IndexInMonth), "MMMM", CultureInfo.InvariantCulture).Month, 1);
+        string url = $"{DatabaseManager.instance.databaseUrl}{DatabaseManager.instance.UserId}" + $"/SoftwareDetails/EmployeeData/{MobileNumber}/Attendence/{(selectedMonth.Year.ToString() + "/")}{selectedMonth.ToString("MMMM")}.json";
 
 
         Dictionary<string, string> dates = new Dictionary<string, string>();
 
 
-        for (int i = 1; i <= DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month); i++)
+        for (int i = 1; i <= DateTime.DaysInMonth(selectedMonth.Year, selectedMonth.Month); i++)
         {
             string AttendenceValue = "P";
             if (addEmployee.DefatultAttendenceDropdown.value == 0)
@@ -448,13 +452,13 @@ public class AttendenceCard : MonoBehaviour
             }
             if (i.ToString().Length == 1)
             {
-                string date = "0" + i.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Year.ToString();
+                string date = "0" + i.ToString() + "-" + selectedMonth.Month.ToString() + "-" + selectedMonth.Year.ToString();
                 dates.Add(date, AttendenceValue);
 
             }
             else
             {
-                string date = i.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Year.ToString();
+                string date = i.ToString() + "-" + selectedMonth.Month.ToString() + "-" + selectedMonth.Year.ToString();
                 dates.Add(date, AttendenceValue);
 
             }
@@ -477,17 +481,17 @@ public class AttendenceCard : MonoBehaviour
             else
             {
                 Debug.Log("Data written successfully to Firebase.");
-                for (int i = 1; i <= DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month); i++)
+                for (int i = 1; i <= DateTime.DaysInMonth(selectedMonth.Year, selectedMonth.Month); i++)
                 {
                     string date;
                     if (i.ToString().Length == 1)
                     {
-                        date = "0" + i.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Year.ToString();
+                        date = "0" + i.ToString() + "-" + selectedMonth.Month.ToString() + "-" + selectedMonth.Year.ToString();
 
                     }
                     else
                     {
-                        date = i.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Year.ToString();
+                        date = i.ToString() + "-" + selectedMonth.Month.ToString() + "-" + selectedMonth.Year.ToString();
 
                     }
                     GameObject obj = Instantiate(DatesShow, Vector3.zero, Quaternion.identity);
@@ -501,14 +505,14 @@ public class AttendenceCard : MonoBehaviour
                     obj.GetComponent<AttendenceType>().employeeDetails = employeedetails;
                     obj.GetComponent<AttendenceType>().dropdown.RefreshShownValue();
                     obj.GetComponent<AttendenceType>().PhoneNumber = MobileNumber;
-                    obj.GetComponent<AttendenceType>().month = DateTime.Now.ToString("MMMM");
-                    obj.GetComponent<AttendenceType>().year = DateTime.Now.Year.ToString();
+                    obj.GetComponent<AttendenceType>().month = selectedMonth.ToString("MMMM");
+                    obj.GetComponent<AttendenceType>().year = selectedMonth.Year.ToString();
                     obj.GetComponent<AttendenceType>().addemployee = addEmployee;
                     BadAttendence.Add(obj);
 
 
                 }
-                AddNewMonthAttendance();
+                AddNewMonthAttendance(selectedMonth, addEmployee.DefatultAttendenceDropdown.value == 0 ? "P" : "A");
 
             }
         }
@@ -517,13 +521,18 @@ public class AttendenceCard : MonoBehaviour
 
     public void AddNewMonthAttendance()
     {
+        AddNewMonthAttendance(DateTime.Now, "P");
+    }
+
+    private void AddNewMonthAttendance(DateTime when, string defaultValue)
+    {
         if (employeedetails.Attendence == null)
         {
             employeedetails.Attendence = new Dictionary<string, YearAttendance>();
         }
 
-        string year = DateTime.Now.Year.ToString();
-        string month = DateTime.Now.ToString("MMMM");
+        string year = when.Year.ToString();
+        string month = when.ToString("MMMM");
 
         if (!employeedetails.Attendence.ContainsKey(year))
         {
@@ -542,13 +551,13 @@ public class AttendenceCard : MonoBehaviour
                 field.SetValue(yearAttendance, monthAttendance);
             }
 
-            int daysInMonth = DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month);
+            int daysInMonth = DateTime.DaysInMonth(when.Year, when.Month);
             for (int day = 1; day <= daysInMonth; day++)
             {
-                string dateKey = day.ToString();
+                string dateKey = day.ToString("00") + "-" + when.Month.ToString() + "-" + when.Year.ToString();
                 if (!monthAttendance.ContainsKey(dateKey))
                 {
-                    monthAttendance[dateKey] = "P"; // Default value
+                    monthAttendance[dateKey] = defaultValue; // Default value
                 }
             }
 
