@@ -661,10 +661,11 @@ public class ApplicationManager : MonoBehaviour, IPointerEnterHandler, IPointerE
     {
         return new AndroidJavaClass("android.graphics.Color").CallStatic<int>("parseColor", hex);
     }
+    private Coroutine marathiRoutine;
     public void CheckForMarathiTexts()
     {
-        StopCoroutine(CheckForMarathiAsync());
-        StartCoroutine(CheckForMarathiAsync());
+        if (marathiRoutine != null) StopCoroutine(marathiRoutine);
+        marathiRoutine = StartCoroutine(CheckForMarathiAsync());
     }
     public IEnumerator CheckForMarathiAsync()
     {
@@ -725,6 +726,7 @@ public class ApplicationManager : MonoBehaviour, IPointerEnterHandler, IPointerE
                 frames = 0;
             }
         }
+        yield return null;
         CheckForMarathiTexts();
     }
 
