@@ -349,7 +349,7 @@ public class JournalVoucher : MonoBehaviour
 
             }
         }
-        double.TryParse(AmountInput.text, out journalData.amount);
+        if (!double.TryParse(AmountInput.text, out journalData.amount)) { ErrorHandler.Log("Please enter a valid amount"); return; }
 
         journalData.receiverSourceType = InSourceType.value;
         if (InSourceType.value == 0)
