@@ -251,7 +251,7 @@ public class BillData
         //Regular, ignore case search state
         for (int i = 0; i < SettingsPage.instance.placeOfSupplyData.Length; i++)
         {
-            if (SettingsPage.instance.placeOfSupplyData[i].StateName.Contains(Voucher.PLACEOFSUPPLY, System.StringComparison.OrdinalIgnoreCase))
+            if (!string.IsNullOrEmpty(Voucher.PLACEOFSUPPLY) && SettingsPage.instance.placeOfSupplyData[i].StateName.Contains(Voucher.PLACEOFSUPPLY, System.StringComparison.OrdinalIgnoreCase))
             {
                 customerAddress.StateBilling = SettingsPage.instance.placeOfSupplyData[i].StateName + ", Code:" + SettingsPage.instance.placeOfSupplyData[i].code;
             }
