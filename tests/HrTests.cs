@@ -348,13 +348,14 @@ public class HrTests
         app.Run("call AddEmployee.GetEmployeeData");
         AddEmployee(app, "Sita Devi", "9123456780");
         string id = CreateJob(app);
+        // The stand-in engine's raycaster finds no panel under the pointer, so each drag is held still (Selected off) and its drop panel set.
         app.Run("call CreateJobs.FetchJobs", "call JobCardDetails[0].SendData", "call TaskDetails[0].AddSubTaskAssign", "set AddSubTaskPanelManager.SubTaskName Leak test",
             "set JobUIData.EmployeeDropdown Sita Devi", "call AddSubTaskPanelManager.CreateSubTask", "call CreateJobs.FetchJobs",
-            "call JobCardDetails[0].Changeposition", "set JobCardDetails[0].listObject CreateJobs.CompletedPanel", "call JobCardDetails[0].LeavePosition");
+            "call JobCardDetails[0].Changeposition", "set JobCardDetails[0].Selected false", "set JobCardDetails[0].listObject CreateJobs.CompletedPanel", "call JobCardDetails[0].LeavePosition");
         Assert.Equal("Completed", (string)app.Db(s + $"Jobs/JobData/{id}/JobStatus"));
         Assert.Equal(id, (string)app.Db(s + $"EmployeeData/9123456780/Jobs/{id}"));
         Assert.Contains("AC repair", app.Show("CreateJobs.CompletedPanel"));
-        app.Run("call JobCardDetails[0].Changeposition", "set JobCardDetails[0].listObject CreateJobs.PendingPanel", "call JobCardDetails[0].LeavePosition");
+        app.Run("call JobCardDetails[0].Changeposition", "set JobCardDetails[0].Selected false", "set JobCardDetails[0].listObject CreateJobs.PendingPanel", "call JobCardDetails[0].LeavePosition");
         Assert.Equal("Pending", (string)app.Db(s + $"Jobs/JobData/{id}/JobStatus"));
         Assert.Null(app.Db(s + $"EmployeeData/9123456780/Jobs/{id}"));
     }

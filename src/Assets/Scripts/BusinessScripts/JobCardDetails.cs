@@ -67,6 +67,7 @@ public class JobCardDetails : MonoBehaviour
             // Raycast using the Graphics Raycaster and mouse click position
             List<RaycastResult> results = new List<RaycastResult>();
             raycaster.Raycast(pointerEventData, results);
+            listObject = null;
             foreach (RaycastResult res in results)
             {
                 if (results.Count > 0)
