@@ -242,7 +242,9 @@ public class SettingsPage : MonoBehaviour
         PrintingManager.instance.PrintBill(DefaultBillData, DefaultBillData.customerDetails, new InvoiceSettings(this));
 
         Texture2D b = PdfRenderer.RenderPageToTexture(Application.persistentDataPath + "/Bills/" + DefaultBillData.billID + ".pdf", 0, 144);
+        Texture oldPreview = invoicePreviewShow.texture;
         invoicePreviewShow.texture = b;
+        if (oldPreview != null && oldPreview != b) Destroy(oldPreview);
 
         tempInvoiceSettings = new InvoiceSettings(this);
     }
@@ -593,7 +595,7 @@ public class SettingsPage : MonoBehaviour
             {
                 // Handle errors if the request was not successful
                 ErrorHandler.LogError("Failed to Load Invoice settings:" + request.error);
-                invoiceSettings = defaultInvoiceSettings;
+                if (invoiceSettings == null) invoiceSettings = defaultInvoiceSettings;
             }
         }
 
