@@ -208,7 +208,8 @@ public void OnDisable()
                 DatesToSearch.Add(date);
             }
         }
-        StartCoroutine(GetDateWiseBillsAsync());
+        if (loadRoutine != null) StopCoroutine(loadRoutine);
+        loadRoutine = StartCoroutine(GetDateWiseBillsAsync());
     }   
     public void AccountFilterChange()
     {
@@ -252,6 +253,7 @@ public void OnDisable()
         }
     }
     public List<string> transcationIds = new List<string>();
+    private Coroutine loadRoutine;
     private IEnumerator GetDateWiseBillsAsync()
     {
         LoadingBar.SetActive(true);
