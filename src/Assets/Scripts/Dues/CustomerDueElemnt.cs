@@ -74,7 +74,7 @@ public class CustomerDueElemnt : MonoBehaviour
                 DateTime temptimewhendue = new DateTime(int.Parse(billData.dueYear), int.Parse(billData.dueMonth), int.Parse(billData.dueDay));
                 if (temptimedatenow.Date < temptimewhendue.Date)
                 {
-                   if(!onAlertPage) OverDueDays.text = "(" + (temptimewhendue - temptimedatenow).Days.ToString() + " days remaining)";
+                   if(!onAlertPage) OverDueDays.text = "(" + (temptimewhendue - temptimedatenow.Date).Days.ToString() + " days remaining)";
                   if(!onAlertPage)  IconBg.color = new Color(Normalcolor.r, Normalcolor.g, Normalcolor.b, 0.2f);
                   if(!onAlertPage)  Icon.color = Normalcolor;
                   if(onAlertPage == true) 
@@ -120,13 +120,18 @@ public class CustomerDueElemnt : MonoBehaviour
 
     public void Remind()
     {
-        StartCoroutine(RemindAsync());
         LoadingBar.SetActive(true);
+        StartCoroutine(RemindAsync());
     }
 
     public IEnumerator RemindAsync()
     {
         yield return new WaitUntil(() => loaded);
+        if (billData == null)
+        {
+            LoadingBar.SetActive(false);
+            yield break;
+        }
         string datey = ApplicationManager.instance.GetDoubleDigitFromSingle(billData.dueDay) + "/" + ApplicationManager.instance.GetDoubleDigitFromSingle(billData.dueMonth) + "/" + billData.dueYear;
         DateTime temptimenow = new DateTime(int.Parse(billData.dueYear), int.Parse(billData.dueMonth), int.Parse(billData.dueDay));
         int DaysPast = (System.DateTime.Now - temptimenow).Days;
