@@ -32,6 +32,7 @@ public class Employee : MonoBehaviour
         StartCoroutine(DeleteDataFromFirebase(OwnerUserId + "/Request/" + EmployeeUserid));
         StartCoroutine(SaveEmployeePersonalDetails());
         StartCoroutine(SaveEmployeeDetails());
+        StartCoroutine(DeleteGameObject());
     }
     public void Reject()
     {
