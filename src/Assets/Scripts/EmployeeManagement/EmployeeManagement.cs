@@ -36,6 +36,12 @@ public class EmployeeManagement : MonoBehaviour
                
                 GameObject go = Instantiate(EmployeeCard, Vector3.zero, Quaternion.identity);              
                 go.transform.SetParent(childholder.transform, false);
+                go.GetComponent<EmployeeCard>().Username = employees.Value;
+                go.GetComponent<EmployeeCard>().UserId = employees.Key;
+                go.GetComponent<EmployeeCard>().UsernameText.text = employees.Value;
+                go.GetComponent<EmployeeCard>().EmployeePermissionSender = EmployeePermissionSender;
+                go.GetComponent<EmployeeCard>().PermissionPanel = PermissionPanel;
+                go.GetComponent<EmployeeCard>().permissions = new Employee.EPermissions();
                 
                 string databaseUrlPermissions = DatabaseManager.instance.databaseUrl + "Employees/" + employees.Key + "/Permissions.json";
 
@@ -47,13 +53,8 @@ public class EmployeeManagement : MonoBehaviour
                     Debug.Log("Data successfully retrieved from Firebase");
 
                     string jsonResultPermissions = Request.downloadHandler.text;
-                    go.GetComponent<EmployeeCard>().permissions = JsonConvert.DeserializeObject<Employee.EPermissions>(jsonResultPermissions);
+                    go.GetComponent<EmployeeCard>().permissions = JsonConvert.DeserializeObject<Employee.EPermissions>(jsonResultPermissions) ?? new Employee.EPermissions();
                     
-                    go.GetComponent<EmployeeCard>().Username = employees.Value;
-                    go.GetComponent<EmployeeCard>().UserId = employees.Key;
-                    go.GetComponent<EmployeeCard>().UsernameText.text = employees.Value;
-                    go.GetComponent<EmployeeCard>().EmployeePermissionSender = EmployeePermissionSender;
-                    go.GetComponent<EmployeeCard>().PermissionPanel = PermissionPanel;
                     Debug.Log(jsonResultPermissions);
                 }
                 else
