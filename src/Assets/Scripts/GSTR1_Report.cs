@@ -136,7 +136,8 @@ public class GSTR1_Report : MonoBehaviour
             DateTime date2 = new DateTime(dateToInput.year, dateToInput.month, dateToInput.day);
             for(DateTime date = date1; date <= date2; date = date.AddDays(1))
             {
-                DateStrings.Add(date.Day.ToString() + date.Month.ToString() + date.Year.ToString());
+                string dateString = date.Day.ToString() + date.Month.ToString() + date.Year.ToString();
+                if (!DateStrings.Contains(dateString)) DateStrings.Add(dateString);
                 if (date == date2) break;
             }
             DateRange += ApplicationManager.instance.GetDateString(date1) + " to " + ApplicationManager.instance.GetDateString(date2);
@@ -270,7 +271,7 @@ public class GSTR1_Report : MonoBehaviour
                 if(bill.customerDetails == null || bill.customerDetails.Gstin == string.Empty)
                 {
                     // IF large invoice && pos is interstate
-                    if (bill.TotalAmount > 250000 && SettingsPage.instance.invoiceSettings.placeOfSupply != bill.customerDetails.address.StateShipping)
+                    if (bill.TotalAmount > 250000 && bill.customerDetails != null && SettingsPage.instance.invoiceSettings.placeOfSupply != bill.customerDetails.address.StateShipping)
                     {
                         Dictionary<string, GSTR1ElementData> _GSTR1_Raw_Records_UnregisteredInterstate = new Dictionary<string, GSTR1ElementData>();
                         foreach (BillItemData item in bill.billItems)
@@ -556,11 +557,12 @@ public class GSTR1_Report : MonoBehaviour
 
         public GSTR1ElementData(BillData bill, BillItemData item)
         {
-            if (SettingsPage.instance.invoiceSettings.placeOfSupply != bill.customerDetails.address.StateShipping)
+            string stateShipping = bill.customerDetails?.address.StateShipping ?? SettingsPage.instance.invoiceSettings.placeOfSupply;
+            if (SettingsPage.instance.invoiceSettings.placeOfSupply != stateShipping)
             {
                 IGSTApplicable = true;
             }
-            GSTIN = bill.customerDetails.Gstin;
+            GSTIN = bill.customerDetails?.Gstin ?? string.Empty;
             invoiceNumber = bill.invoiceNumber;
             Date = bill.Date;
             invoiceValue = bill.TotalAmount;
@@ -576,7 +578,7 @@ public class GSTR1_Report : MonoBehaviour
                 IGST = CalculateTaxes(item.taxableAmount * item.Quantity, item.GST);
             }
             CESS = CalculateTaxes(item.taxableAmount * item.Quantity, item.CESS);
-            POS = parseTallyQuantityType(bill.customerDetails.address.StateShipping);
+            POS = parseTallyQuantityType(stateShipping);
 
             if (bill.BillType == "CreditNote")
             {
