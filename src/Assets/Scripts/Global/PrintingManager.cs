@@ -85,7 +85,7 @@ public partial class PrintingManager : MonoBehaviour
 
         //logo and info
         List<float> widths = new List<float>();
-        if (localInvoiceSettings.includeLogo)
+        if (localInvoiceSettings.includeLogo && localInvoiceSettings.logoImage != string.Empty)
         {
             widths.Add(1f); // Set the fixed width for column 1
         }
@@ -120,6 +120,9 @@ public partial class PrintingManager : MonoBehaviour
             catch (Exception e)
             {
                 Debug.LogError(e.Message);
+                PdfPCell emptyLogoCell = new PdfPCell();
+                emptyLogoCell.Border = 0;
+                innerTable.AddCell(emptyLogoCell);
             }
         }
 
@@ -522,6 +525,15 @@ public partial class PrintingManager : MonoBehaviour
                 else if (data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
                 {
                     PdfPCell cellItemsExpiry = new PdfPCell(new Phrase(data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate, normalSmallText));
+                    cellItemsExpiry.PaddingTop = paddingTop;
+                    cellItemsExpiry.HorizontalAlignment = Element.ALIGN_CENTER;
+                    cellItemsExpiry.VerticalAlignment = Element.ALIGN_CENTER;
+                    cellItemsExpiry.Border = Rectangle.NO_BORDER;
+                    itemsTable.AddCell(cellItemsExpiry);
+                }
+                else
+                {
+                    PdfPCell cellItemsExpiry = new PdfPCell(new Phrase("-", normalSmallText));
                     cellItemsExpiry.PaddingTop = paddingTop;
                     cellItemsExpiry.HorizontalAlignment = Element.ALIGN_CENTER;
                     cellItemsExpiry.VerticalAlignment = Element.ALIGN_CENTER;
