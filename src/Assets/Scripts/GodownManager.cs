@@ -112,9 +112,15 @@ public class GodownManager : MonoBehaviour
             }
         }
     }
+    private bool isSaving;
+    private void OnDisable()
+    {
+        isSaving = false;
+    }
     private void Update()
     {
-        saveButton.interactable = GodownNameInput.text.Length > 0 &&
+        saveButton.interactable = !isSaving &&
+            GodownNameInput.text.Length > 0 &&
             PhoneNumberInput.text.Length > 0 &&
             AddressInput.text.Length > 0 &&
             PincodeInput.text.Length > 0 &&
@@ -137,6 +143,7 @@ public class GodownManager : MonoBehaviour
     }
     public IEnumerator SaveGodownAsync(GodownData data)
     {
+        isSaving = true;
         saveButton.interactable = false;
         string url = DatabaseManager.instance.databaseUrl + DatabaseManager.instance.UserId + "/SoftwareDetails" + "/Godowns/" + data.GodownId + ".json";
         using (UnityWebRequest request = UnityWebRequest.Put(url, JsonConvert.SerializeObject(data)))
@@ -156,6 +163,7 @@ public class GodownManager : MonoBehaviour
                 ErrorHandler.LogError("Failed to create godown, Please check internet connection");
             }
         }
+        isSaving = false;
         saveButton.interactable = true;
     }
     public void ClearData()
