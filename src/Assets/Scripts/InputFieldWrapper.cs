@@ -2,7 +2,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.EventSystems;
 
-public class InputFieldWrapper :MonoBehaviour,IBeginDragHandler 
+public class InputFieldWrapper :MonoBehaviour,IBeginDragHandler,IPointerDownHandler,IPointerUpHandler 
 {
     public TMP_InputField inputField;
     public CanvasGroup canvasGroup;
@@ -44,6 +44,7 @@ public class InputFieldWrapper :MonoBehaviour,IBeginDragHandler
         {
             // If the input field was dragged, ensure it's not left in an interactive state
             DisableInteraction();
+            EnableInteraction();
         }
     }
 
