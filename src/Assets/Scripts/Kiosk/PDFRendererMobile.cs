@@ -75,6 +75,13 @@ public class PDFRendererMobile : MonoBehaviour
                 Debug.Log($"Total Pages: {totalPages}");
 
                 // Initialize texture array
+                if (pdfTextures != null)
+                {
+                    foreach (Texture2D oldTexture in pdfTextures)
+                    {
+                        if (oldTexture != null) Destroy(oldTexture);
+                    }
+                }
                 pdfTextures = new Texture2D[totalPages];
 
                 for (int pageIndex = 0; pageIndex < totalPages; pageIndex++)
@@ -167,7 +174,10 @@ public class PDFRendererMobile : MonoBehaviour
                     }
                 }
 
-                return FillTransparentWithWhite(FlipTextureVertically(pdfTexture));
+                Texture2D flippedTexture = FlipTextureVertically(pdfTexture);
+                Destroy(pdfTexture);
+                page.Call("close");
+                return FillTransparentWithWhite(flippedTexture);
             }
         }
     }
