@@ -160,7 +160,9 @@ public class PdfRenderer : MonoBehaviour
         }
 
         PDFiumWrapper.FPDF_InitLibrary();
-        int totalPages = PDFiumWrapper.FPDF_GetPageCount(PDFiumWrapper.FPDF_LoadDocument(pdfPath, null));
+        IntPtr countDocument = PDFiumWrapper.FPDF_LoadDocument(pdfPath, null);
+        int totalPages = PDFiumWrapper.FPDF_GetPageCount(countDocument);
+        if (countDocument != IntPtr.Zero) PDFiumWrapper.FPDF_CloseDocument(countDocument);
         for (int i = 0; i < totalPages; i++)
         {
             Texture2D texture = RenderPageToTexture(pdfPath, i, 288);
@@ -182,6 +184,7 @@ public class PdfRenderer : MonoBehaviour
 
                 int pdfWidth = texture.width;
                 int pdfHeight = texture.height;
+                Destroy(texture);
 
                 // Apply the modifier and calculate new dimensions
                 float newHeight = (defaultPageWidth / pdfWidth) * pdfHeight;
@@ -208,7 +211,9 @@ public class PdfRenderer : MonoBehaviour
 
         PDFiumWrapper.FPDF_InitLibrary();
 
-        int totalPages = PDFiumWrapper.FPDF_GetPageCount(PDFiumWrapper.FPDF_LoadDocument(pdfPath, null));
+        IntPtr countDocument = PDFiumWrapper.FPDF_LoadDocument(pdfPath, null);
+        int totalPages = PDFiumWrapper.FPDF_GetPageCount(countDocument);
+        if (countDocument != IntPtr.Zero) PDFiumWrapper.FPDF_CloseDocument(countDocument);
 
 
         Debug.Log(totalPages);
@@ -319,9 +324,11 @@ public class PdfRenderer : MonoBehaviour
             float pdfWidth = PDFiumWrapper.FPDF_GetPageWidthF(page);
             float pdfHeight = PDFiumWrapper.FPDF_GetPageHeightF(page);
 
+            int rotate = 0;
             if (orientation == PageOrientation.Landscape && pdfWidth < pdfHeight)
             {
                 // Swap width and height for landscape orientation
+                rotate = 1;
                 float temp = pdfWidth;
                 pdfWidth = pdfHeight;
                 pdfHeight = temp;
@@ -329,6 +336,7 @@ public class PdfRenderer : MonoBehaviour
             else if (orientation == PageOrientation.Portrait && pdfWidth > pdfHeight)
             {
                 // Swap width and height for portrait orientation
+                rotate = 1;
                 float temp = pdfWidth;
                 pdfWidth = pdfHeight;
                 pdfHeight = temp;
@@ -396,7 +404,7 @@ public class PdfRenderer : MonoBehaviour
             }
 
             // ✅ Render to bitmap with adjusted size
-            PDFiumWrapper.FPDF_RenderPageBitmap(bitmap, page, 0, 0, finalWidth, finalHeight, 0, 262145);
+            PDFiumWrapper.FPDF_RenderPageBitmap(bitmap, page, 0, 0, finalWidth, finalHeight, rotate, 262145);
 
             // ✅ Extract pixel data from bitmap
             IntPtr buffer = PDFiumWrapper.FPDFBitmap_GetBuffer(bitmap);
