@@ -169,7 +169,7 @@ public class LoanPage : MonoBehaviour
         if (interestTypeDropdown.value == 2)
         {
             totalRepayment = CalculateLoan(loanAmount, interestRate, new DateTime(year, month, day), PaymentInterval.CustomCycle, days);
-            installment = (totalRepayment / totalDays) * days;
+            installment = totalRepayment / (totalDays / days);
         }
 
         if (totalRepayment != 0)
