@@ -34,6 +34,11 @@ public class FindProducts : MonoBehaviour
     public EdirProductDetails edirptoductdetails;
     public GameObject EditProductpage;
     public bool LowStock;
+    private Color quantityDefaultColor;
+    void Awake()
+    {
+        quantityDefaultColor = QuantityUsed.color;
+    }
     void Start()
     {
         ProductName.text = product.Name;
@@ -120,6 +125,11 @@ public class FindProducts : MonoBehaviour
         {
             LowStock = true;
             QuantityUsed.color = Color.red;
+        }
+        else
+        {
+            LowStock = false;
+            QuantityUsed.color = quantityDefaultColor;
         }
         barcode = product.Barcode;
         RetailSellPrice.text =  ApplicationManager.instance.currencyShow + ApplicationManager.instance.FormatCurrencyWithCommas( product.RetailSellPrice);
