@@ -221,6 +221,11 @@ public class OldInvoicePage : MonoBehaviour
 
     public void DeleteInvoice()
     {
+        if (billData == null)
+        {
+            ConfirmDeleteInvoice();
+            return;
+        }
         ApplicationManager.instance.OpenConfirmationPanel("Delete Invoice", "Are you sure you want to delete this " + billData.BillType + "? This action can't be undone.", "Delete", ConfirmDeleteInvoice);
     }
 
