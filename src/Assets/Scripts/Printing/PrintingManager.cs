@@ -68,7 +68,7 @@ public partial class PrintingManager : MonoBehaviour
 		BaseColor fontColortheme = new BaseColor(invoiceData.PrimaryFontColor.r, invoiceData.PrimaryFontColor.g, invoiceData.PrimaryFontColor.b, 1f);
 
 		float lightningAmt = 0.35f;
-		BaseColor lightFontColortheme = new BaseColor(invoiceData.PrimaryFontColor.r + lightningAmt, invoiceData.PrimaryFontColor.g + lightningAmt, invoiceData.PrimaryFontColor.b + lightningAmt,1f);
+		BaseColor lightFontColortheme = new BaseColor(Mathf.Min(invoiceData.PrimaryFontColor.r + lightningAmt, 1f), Mathf.Min(invoiceData.PrimaryFontColor.g + lightningAmt, 1f), Mathf.Min(invoiceData.PrimaryFontColor.b + lightningAmt, 1f),1f);
 
 		Font heading1 = FontFactory.GetFont("Helvetica-Bold", 12, fontColortheme);
 		Font heading2 = FontFactory.GetFont("Helvetica", 10, fontColortheme);
@@ -438,10 +438,11 @@ public partial class PrintingManager : MonoBehaviour
 
 					table.AddCell(qtyCell);
 				}
-				else if (data.billItems[i].product.batches.Count > 0 && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
+				else
 				{
 					
-					PdfPCell qtyCell = new PdfPCell(GetFinalPhrase(data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate, 8, true, bodyText1.Color));
+					string batchExpiry = data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId) ? data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate : "-";
+					PdfPCell qtyCell = new PdfPCell(GetFinalPhrase(batchExpiry, 8, true, bodyText1.Color));
 					qtyCell.PaddingTop = topPadding;
 					qtyCell.HorizontalAlignment = Element.ALIGN_CENTER;
 					qtyCell.VerticalAlignment = Element.ALIGN_MIDDLE;
