@@ -33,7 +33,7 @@ public partial class PrintingManager : MonoBehaviour
                 var secondaryColor = new BaseColor(settings.SecondaryFontColor.r, settings.SecondaryFontColor.g, settings.SecondaryFontColor.b, 1);
                 var primaryColor = new BaseColor(settings.PrimaryFontColor.r, settings.PrimaryFontColor.g, settings.PrimaryFontColor.b, 1);
                 float lighten = 0.35f;
-                var primaryColorLighten = new BaseColor(settings.PrimaryFontColor.r + lighten, settings.PrimaryFontColor.g + lighten, settings.PrimaryFontColor.b + lighten, 1);
+                var primaryColorLighten = new BaseColor(Mathf.Min(settings.PrimaryFontColor.r + lighten, 1f), Mathf.Min(settings.PrimaryFontColor.g + lighten, 1f), Mathf.Min(settings.PrimaryFontColor.b + lighten, 1f), 1);
 
                 Font normalHeadingFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 12, primaryColor);
                 Font normalFontSmaller = FontFactory.GetFont(FontFactory.HELVETICA, 10, primaryColor);
