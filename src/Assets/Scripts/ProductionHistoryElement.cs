@@ -45,6 +45,7 @@ public class ProductionHistoryElement : MonoBehaviour
                     //due to a database path issue, the usage keys are stored like item0, item1, item2 while the key should be the item id, so revert them to normal
                     //it is like this \"item3\":\"6\", we need to convert it to 3:6, so same goes for each usage entry
                     Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
+                    if (data.usage != null)
                     foreach (KeyValuePair<string, string> Usage in data.usage)
                     {
                         string key = Usage.Key.Replace("item", "");
