@@ -22,6 +22,7 @@ public class BillHistoryPanel : MonoBehaviour
 	public CalenderInput dateTo;
 	
 	private string lastDateFrom;
+	private Coroutine loadRoutine;
     private string lastDateTo;
 	
 	public void OnSearch(){
@@ -83,7 +84,10 @@ public class BillHistoryPanel : MonoBehaviour
 		}
 
 
-		StartCoroutine(LoadRecentTransactionsAsync(addDatesTags));
+		if (loadRoutine != null) {
+			StopCoroutine(loadRoutine);
+		}
+		loadRoutine = StartCoroutine(LoadRecentTransactionsAsync(addDatesTags));
 	}
 
 	private void FixedUpdate(){
