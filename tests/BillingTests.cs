@@ -372,6 +372,8 @@ public class BillingTests
         Assert.DoesNotContain("Quotation", app.Show("BillHistoryPanel.tableContentHolder"));
         app.Run("set BillHistoryPanel.TimePeriodDropdown 3", "call BillHistoryPanel.OnSearch", "call BillHistoryPanel.OnValueChanged");
         Assert.Equal("2", app.Show("BillHistoryPanel.tableContentHolder.childCount"));
+        app.Run("call BillHistoryPanel.tableContentHolder[0].RecentTransactionsTableElement.GetEwayBill");  // a bill with no e-way bill keeps its row
+        Assert.Equal("2", app.Show("BillHistoryPanel.tableContentHolder.childCount"));
         app.Run("call BillHistoryPanel.tableContentHolder[0].RecentTransactionsTableElement.openBill");
         Assert.Equal("Kaveri Stores", app.Show("OldInvoicePage.billData.customerDetails.Name"));
         app.Run("set DashboardUI.transactionFilterDropdown 2", "call DashboardUI.LoadRecentTransactions");

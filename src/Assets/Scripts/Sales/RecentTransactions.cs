@@ -109,7 +109,8 @@ public class RecentTransactionsTableElement : MonoBehaviour
             }
             else
             {
-                Destroy(this.gameObject);
+                ewaybilldata = null;
+                Debug.LogWarning("No e-way bill exists for bill " + billNumber);
             }
         }
 
