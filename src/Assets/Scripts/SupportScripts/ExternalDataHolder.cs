@@ -100,9 +100,13 @@ public class ExternalDataHolder : MonoBehaviour
                         _data.pincode = pincode;
                         _data.district = values[7];
                         _data.City = values[3];
-                        string state = values[0];
-
-                        _data.state = state.Remove(7);
+                        string state = values[8];
+                        if (state.Contains("\""))
+                        {
+                            state = state.Remove(0, 1);
+                            state = state.Remove(state.Length - 1, 1);
+                        }
+                        _data.state = state;
                         data.Add(_data);
                         index++;
                         if (index == 10000)
