@@ -171,6 +171,7 @@ public class TallyBillFetcher : MonoBehaviour
     public string xmlRequest;
     public TallyBillData[] TallyBills;
     public int billIndex;
+    private Coroutine fetchRoutine;
 
     void Start()
     {
@@ -184,14 +185,19 @@ public class TallyBillFetcher : MonoBehaviour
     {
         string startDate = ApplicationManager.instance.GetDoubleDigitFromSingle(dateFrom.day.ToString()) + "-" + ApplicationManager.instance.GetDoubleDigitFromSingle(dateFrom.month.ToString()) + "-" + dateFrom.year.ToString();
         string endDate = ApplicationManager.instance.GetDoubleDigitFromSingle(dateTo.day.ToString()) + "-" + ApplicationManager.instance.GetDoubleDigitFromSingle(dateTo.month.ToString()) + "-" + dateTo.year.ToString();
-        StartCoroutine(FetchTallyVouchers(startDate, endDate));
+        fetchRoutine = StartCoroutine(FetchTallyVouchers(startDate, endDate));
     }
 
     public void CancleImport()
     {
         string startDate = ApplicationManager.instance.GetDoubleDigitFromSingle(dateFrom.day.ToString()) + "-" + ApplicationManager.instance.GetDoubleDigitFromSingle(dateFrom.month.ToString()) + "-" + dateFrom.year.ToString();
         string endDate = ApplicationManager.instance.GetDoubleDigitFromSingle(dateTo.day.ToString()) + "-" + ApplicationManager.instance.GetDoubleDigitFromSingle(dateTo.month.ToString()) + "-" + dateTo.year.ToString();
-        StopCoroutine(FetchTallyVouchers(startDate, endDate));
+        if (fetchRoutine != null)
+        {
+            StopCoroutine(fetchRoutine);
+            fetchRoutine = null;
+            LoadingPanel.SetActive(false);
+        }
     }
 
     private IEnumerator GetSalesAndPurchaseVouchers()
