@@ -159,7 +159,7 @@ public class AddSubTaskPanelManager : MonoBehaviour
             else
             {
                 Debug.Log("Job Saved");
-                PredefindTaskDictionary.Add(SubTaskName.text, tasks);
+                PredefindTaskDictionary[SubTaskName.text] = tasks;
                 PredefinedTaskDropdown.ClearOptions();
                 List<TMP_Dropdown.OptionData> fetcheddata = new List<TMP_Dropdown.OptionData>();
                 fetcheddata.Add(new TMP_Dropdown.OptionData(""));
@@ -194,6 +194,10 @@ public class AddSubTaskPanelManager : MonoBehaviour
     }
     IEnumerator PostEmployeesName(string MobileNumber, string EmployeeName)
     {
+        if (string.IsNullOrEmpty(MobileNumber))
+        {
+            yield break;
+        }
         string url = DatabaseManager.instance.databaseUrl + DatabaseManager.instance.UserId + "/SoftwareDetails/Jobs/JobData/" + JobDetails.JobId + "/Employees/" + MobileNumber + ".json";
 
         string json = "\"" + EmployeeName + "\"";
