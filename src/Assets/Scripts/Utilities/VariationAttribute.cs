@@ -14,6 +14,10 @@ public class VariationAttribute : MonoBehaviour
         {
             options = VariationOptions.text.Split(",");
         }
+        else
+        {
+            options = new string[0];
+        }
     }
     public void UpdateOptions()
     {
