@@ -174,9 +174,9 @@ public class ReadInventoryFromTally : MonoBehaviour
                         Debug.Log($"Item: {product.NAME}");
                         Debug.Log($"Parent: {product.PARENT}");
                         Debug.Log($"Units: {product.BASEUNITS}");
-                        Debug.Log($"HSN: {product.HSNDETAILS.HSNCODE}");
+                        Debug.Log($"HSN: {product.HSNDETAILS?.HSNCODE}");
                         Debug.Log($"Closing Balance {product.CLOSINGBALANCE}");
-                        Debug.Log($"Retail Sell Price {product.BATCHALLOCATIONS[0].OPENINGRATE}");
+                        Debug.Log($"Retail Sell Price {product.BATCHALLOCATIONS?.FirstOrDefault()?.OPENINGRATE}");
 
                         
                       
@@ -184,7 +184,7 @@ public class ReadInventoryFromTally : MonoBehaviour
                         Product p = new Product();
                         p.ProductNumber = ApplicationManager.instance.GetCurrentTimeStamp() + UnityEngine.Random.Range(1000, 9999).ToString();
                         p.Name = product.NAME;
-                        p.HSNCode = product.HSNDETAILS.HSNCODE;
+                        p.HSNCode = product.HSNDETAILS?.HSNCODE;
                         p.currentQuantity = double.Parse(ExtractNumber(product.CLOSINGBALANCE.Text).ToString());
 
                         AddProduct.ProductUsage use = new AddProduct.ProductUsage();
@@ -193,12 +193,12 @@ public class ReadInventoryFromTally : MonoBehaviour
                         use.usageType = "TallyProduct";
                         use.Quantity = -float.Parse(ExtractNumber(product.CLOSINGBALANCE.Text).ToString());
                         p.usage.Add(ApplicationManager.instance.GetCurrentTimeStamp(),use);
-                        p.sgst = float.Parse(product.GSTDETAILS[0].STATEWISEDETAILS.RATEDETAILS[0].GSTRATE);
-                        p.cgst = float.Parse(product.GSTDETAILS[0].STATEWISEDETAILS.RATEDETAILS[1].GSTRATE);
-                        p.igst = float.Parse(product.GSTDETAILS[0].STATEWISEDETAILS.RATEDETAILS[2].GSTRATE);
-                        p.cess = float.Parse(product.GSTDETAILS[0].STATEWISEDETAILS.RATEDETAILS[3].GSTRATE);
-                        p.gst = float.Parse(product.GSTDETAILS[0].STATEWISEDETAILS.RATEDETAILS[2].GSTRATE);
-                        p.RetailSellPrice =  float.Parse(ExtractNumber(product.BATCHALLOCATIONS[0].OPENINGRATE).ToString());
+                        p.sgst = GstRate(product, 0);
+                        p.cgst = GstRate(product, 1);
+                        p.igst = GstRate(product, 2);
+                        p.cess = GstRate(product, 3);
+                        p.gst = GstRate(product, 2);
+                        p.RetailSellPrice =  float.Parse(ExtractNumber(product.BATCHALLOCATIONS?.FirstOrDefault()?.OPENINGRATE).ToString());
                         if(product.BASEUNITS == "Nos")
                         {
                             p.quantitytype = 0;
@@ -348,10 +348,10 @@ public class ReadInventoryFromTally : MonoBehaviour
 
                     foreach (Unit unit  in Units) {
 
-                        Debug.Log($"Unit: {unit.NAME}, Base: {unit.BASEUNIT}, Conversion: {unit.CONVERSION}, Decimals: {unit.DECIMALPLACES}, Real Unit {unit.UNITQUANTITYCODE[0].REPORTINGUQCNAME}");
+                        Debug.Log($"Unit: {unit.NAME}, Base: {unit.BASEUNIT}, Conversion: {unit.CONVERSION}, Decimals: {unit.DECIMALPLACES}, Real Unit {unit.UNITQUANTITYCODE?.FirstOrDefault()?.REPORTINGUQCNAME}");
                         foreach (var pair in UnitMapping)
                         {
-                            if ((string)unit.UNITQUANTITYCODE[0].REPORTINGUQCNAME == pair.Value) {
+                            if ((string)unit.UNITQUANTITYCODE?.FirstOrDefault()?.REPORTINGUQCNAME == pair.Value) {
 
                                 LedgerFloUnits[unit.NAME] = pair.Key;
                                 break;
@@ -379,6 +379,12 @@ public class ReadInventoryFromTally : MonoBehaviour
                 Debug.LogError("Error: " + www.error);
             }
         }
+    }
+
+    private float GstRate(ProductTally product, int index)
+    {
+        var rates = product.GSTDETAILS?.FirstOrDefault()?.STATEWISEDETAILS?.RATEDETAILS;
+        return rates != null && index < rates.Count ? float.Parse(rates[index].GSTRATE) : 0f;
     }
 
     double ExtractNumber(string input)
