@@ -225,6 +225,7 @@ public class CreateJobs : MonoBehaviour
             {
                 Debug.LogError("job not saved");
                 LoadingBar.SetActive(false);
+                yield break;
             }
             else
             {
