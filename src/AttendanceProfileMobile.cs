@@ -64,7 +64,7 @@ public class AttendenceProfileMobile : MonoBehaviour
 
             foreach (KeyValuePair<string, AddEmployee.YearAttendance> entry in employeedetails.Attendence)
             {
-                string monthName = System.DateTime.Now.ToString("MMMM");
+                string monthName = System.DateTime.Now.ToString("MMMM", System.Globalization.CultureInfo.InvariantCulture);
                 var monthField = entry.Value.GetType().GetField(monthName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
 
                 if(entry.Key == System.DateTime.Now.Year.ToString())
