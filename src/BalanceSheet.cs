@@ -184,7 +184,7 @@ public class BalanceSheet : MonoBehaviour
             balanceSheetData.AdditionalLiabilities = new Dictionary<string, BalanceSheetData.EntryInfo>();
         }
 
-        addButton.interactable = LedgerNameInput.text != string.Empty && LedgerAmountInput.text != string.Empty && float.Parse(LedgerAmountInput.text) > 0;
+        addButton.interactable = LedgerNameInput.text != string.Empty && LedgerAmountInput.text != string.Empty && float.TryParse(LedgerAmountInput.text, out float enteredAmount) && enteredAmount > 0;
         DateShowNewEntry.text = ApplicationManager.instance.GetDoubleDigitFromSingle(day.ToString()) + "/" + ApplicationManager.instance.GetDoubleDigitFromSingle(month.ToString()) + "/" + year.ToString();
         double cashTotalAmount = 0;
         double fixedAssetsTotalAmount = 0;
