@@ -511,13 +511,14 @@ public class AddEmployee : MonoBehaviour
                 ErrorHandler.Log("Employee added Successfully");
 
                 //Instantiate the attendence card
-                GameObject attendencecard = Instantiate(
+                GameObject attendencecard = data.SalaryType != "Job Based" ? Instantiate(
                     AttendanceCard,
                     Vector3.zero,
                     Quaternion.identity
-                );
+                ) : null;
 
-                employeegameobjectdictionary.Add(data.MobileNumber, attendencecard);
+                if (attendencecard != null)
+                    employeegameobjectdictionary.Add(data.MobileNumber, attendencecard);
 
                 YearAttendance TemporalYearAttendence = new YearAttendance();
 
@@ -643,7 +644,8 @@ public class AddEmployee : MonoBehaviour
                 card.GetComponent<EmployeeCardDetails>().EmployeeDetailspanel =
                     EmployeeDetailspanel;
 
-                AttendenceGameObject.Add(attendencecard);
+                if (attendencecard != null)
+                    AttendenceGameObject.Add(attendencecard);
             }
         }
     }
