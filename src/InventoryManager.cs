@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
@@ -285,6 +286,7 @@ public class InventoryManager : MonoBehaviour
                     }
                 }
 
+                if (prodFinder.product.usage != null)
                 foreach (var item in prodFinder.product.usage)
                 {
                     if (item.Value.GodownId == godownId)
@@ -329,6 +331,7 @@ public class InventoryManager : MonoBehaviour
                     }
                 }
 
+                if (prodFinder.product.usage != null)
                 foreach (var item in prodFinder.product.usage)
                 {
                     if (item.Value.GodownId == godownId)
@@ -634,10 +637,10 @@ public class InventoryManager : MonoBehaviour
     public string FormatCurrencyWithCommas(double amount)
     {
         // Split into integer and decimal parts
-        string[] parts = amount.ToString("0.##").Split('.');
+        string[] parts = amount.ToString("0.##", CultureInfo.InvariantCulture).Split('.');
 
         // Format integer part with commas
-        string integerPart = int.Parse(parts[0]).ToString("N0");
+        string integerPart = double.Parse(parts[0], CultureInfo.InvariantCulture).ToString("N0");
 
         // If there are decimals, combine them back
         if (parts.Length > 1)
