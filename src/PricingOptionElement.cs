@@ -19,8 +19,11 @@ public class PricingOptionElement : MonoBehaviour
 
     public void Add()
     {
+        if (!float.TryParse(optionPriceInput.text, out float price))
+            return;
+
         optionNameShow.text = optionNameInput.text;
-        optionPriceShow.text = ApplicationManager.instance.currencyShow + ApplicationManager.instance.FormatCurrencyWithCommas(float.Parse(optionPriceInput.text));
+        optionPriceShow.text = ApplicationManager.instance.currencyShow + ApplicationManager.instance.FormatCurrencyWithCommas(price);
 
         addingPanel.SetActive(false);
         showPanel.SetActive(true);
