@@ -16,6 +16,8 @@ public class ColorPicker : MonoBehaviour
 
     float h, s, v;
 
+    Texture2D svTexture;
+
     public bool mouseInsideSvImage;
 
     IEnumerator Start()
@@ -71,7 +73,8 @@ public class ColorPicker : MonoBehaviour
 
     public void onHueChanged()
     {
-        var t = new Texture2D(128, 128);
+        if (svTexture == null) svTexture = new Texture2D(128, 128);
+        var t = svTexture;
 
         for (var x = 0; x < t.width; x++)
         {
