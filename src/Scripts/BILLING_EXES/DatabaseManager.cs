@@ -244,6 +244,7 @@ public class DatabaseManager : MonoBehaviour
             if (products != null)
             {
                 addproducts.products = products.Values.ToList();
+                products = products.Where(p => p.Value != null).ToDictionary(p => p.Key, p => p.Value);
 
                 for (int i = addproducts.products.Count - 1; i >= 0; i--)
                 {
