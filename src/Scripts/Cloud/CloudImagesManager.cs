@@ -231,6 +231,7 @@ public class CloudImagesManager : MonoBehaviour
         }
         else
         {
+            Destroy(originalTexture);
             return image; // No need to compress
         }
 
@@ -247,7 +248,10 @@ public class CloudImagesManager : MonoBehaviour
         RenderTexture.ReleaseTemporary(rt);
 
         // Encode resized texture to JPG format
-        return resizedTexture.EncodeToJPG();
+        byte[] encoded = resizedTexture.EncodeToJPG();
+        Destroy(originalTexture);
+        Destroy(resizedTexture);
+        return encoded;
     }
     public void UploadImage(byte[] localImage, string remoteImageName)
     {
