@@ -21,8 +21,10 @@ public class ContraElement : MonoBehaviour
         if (contraId != string.Empty)
         {
             bool found = false;
-            while (!found)
+            int attempts = 0;
+            while (!found && attempts < 5)
             {
+                attempts++;
                 string url = DatabaseManager.instance.databaseUrl + DatabaseManager.instance.UserId + "/SoftwareDetails/Accounting/Vouchers/Contra/ContraData/" + contraId + ".json";
                 using (UnityWebRequest request = UnityWebRequest.Get(url))
                 {
@@ -55,6 +57,12 @@ public class ContraElement : MonoBehaviour
                         }
                     }
                 }
+                yield return new WaitForSeconds(1f);
+            }
+
+            if (!found)
+            {
+                yield break;
             }
 
             string urlFrom = DatabaseManager.instance.databaseUrl + DatabaseManager.instance.UserId + "/SoftwareDetails/Accounting/Transactions/" + contraData.transactionIdOut + ".json";
