@@ -87,12 +87,12 @@ public class ContraVoucher : MonoBehaviour
         data.bankAccontFromId = "Cash";
         if (AccountFromSelectDropdown.options[AccountFromSelectDropdown.value].text != "Cash")
         {
-            data.bankAccontFromId = BankingPage.instance.accounts[AccountFromSelectDropdown.value].AccountDetails.accountID;
+            data.bankAccontFromId = GetAccountIdForOption(AccountFromSelectDropdown.value);
         }
         data.bankAccountToId = "Cash";
         if (AccountToSelectDropdown.options[AccountToSelectDropdown.value].text != "Cash")
         {
-            data.bankAccountToId = BankingPage.instance.accounts[AccountToSelectDropdown.value].AccountDetails.accountID;
+            data.bankAccountToId = GetAccountIdForOption(AccountToSelectDropdown.value);
         }
         double.TryParse(AmountToTransferInput.text, out data.amount);
 
@@ -107,7 +107,7 @@ public class ContraVoucher : MonoBehaviour
         transactionAccountFrom.remarks = RemarksInput.text;
         if (AccountFromSelectDropdown.options[AccountFromSelectDropdown.value].text != "Cash")
         {
-            transactionAccountFrom.bankAccountId = BankingPage.instance.accounts[AccountFromSelectDropdown.value].AccountDetails.accountID;
+            transactionAccountFrom.bankAccountId = GetAccountIdForOption(AccountFromSelectDropdown.value);
         }
         else
         {
@@ -131,7 +131,7 @@ public class ContraVoucher : MonoBehaviour
         transactionAccountTo.remarks = RemarksInput.text;
         if (AccountToSelectDropdown.options[AccountToSelectDropdown.value].text != "Cash")
         {
-            transactionAccountTo.bankAccountId = BankingPage.instance.accounts[AccountToSelectDropdown.value].AccountDetails.accountID;
+            transactionAccountTo.bankAccountId = GetAccountIdForOption(AccountToSelectDropdown.value);
         }
         else
         {
@@ -159,6 +159,23 @@ public class ContraVoucher : MonoBehaviour
 
 
         StartCoroutine(SaveContraAsync(finalJson));
+    }
+
+    private string GetAccountIdForOption(int optionIndex)
+    {
+        int shown = -1;
+        for (int i = 0; i < BankingPage.instance.accounts.Count; i++)
+        {
+            if (BankingPage.instance.accounts[i].AccountDetails != null)
+            {
+                shown++;
+                if (shown == optionIndex)
+                {
+                    return BankingPage.instance.accounts[i].AccountDetails.accountID;
+                }
+            }
+        }
+        return null;
     }
 
     public IEnumerator SaveContraAsync(string jsonData)
