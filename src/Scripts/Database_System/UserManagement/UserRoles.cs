@@ -93,7 +93,13 @@ public class UserRoles : MonoBehaviour
             permissions.Accounting = "False";
         }
 
-        string path = $"{DatabaseManager.instance.databaseUrl}{DatabaseManager.instance.UserId}/UserRoles/{RoleName.text}.json";
+        if (string.IsNullOrWhiteSpace(RoleName.text) || RoleName.text.IndexOfAny(new[] { '/', '\\', '.', '#', '$', '[', ']' }) >= 0)
+        {
+            Debug.LogError("Role name is empty or contains invalid characters");
+            yield break;
+        }
+
+        string path = $"{DatabaseManager.instance.databaseUrl}{DatabaseManager.instance.UserId}/UserRoles/{System.Uri.EscapeDataString(RoleName.text)}.json";
 
 
         string jsondata = JsonConvert.SerializeObject(permissions);
