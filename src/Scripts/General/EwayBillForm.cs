@@ -521,7 +521,7 @@ public class EwayBillForm : MonoBehaviour
                     }
                 }
             }
-            else
+            else if (data.godownData != null)
             {
                 ShippingGstin.text = string.Empty;
                 ShippingLegalName.text = data.godownData.GodownName;
@@ -561,7 +561,7 @@ public class EwayBillForm : MonoBehaviour
             DispatchState.interactable = true;
             
             
-            if (Supplytype.value == 0)
+            if (Supplytype.value == 0 && data.godownData != null)
             {
                 DispatchLegalName.text = data.godownData.GodownName;
                 for (int i = 0; i < SupplierState.options.Count; i++)
@@ -626,17 +626,20 @@ public class EwayBillForm : MonoBehaviour
                     }
                 }
 
-                DispatchLegalName.text = data.godownData.GodownName;
-                for (int i = 0; i < SupplierState.options.Count; i++)
+                if (data.godownData != null)
                 {
-                    if (SupplierState.options[i].text.Contains(data.godownData.GodownState))
+                    DispatchLegalName.text = data.godownData.GodownName;
+                    for (int i = 0; i < SupplierState.options.Count; i++)
                     {
-                        DispatchState.value = i;
-                        DispatchState.RefreshShownValue();
-                        break;
+                        if (SupplierState.options[i].text.Contains(data.godownData.GodownState))
+                        {
+                            DispatchState.value = i;
+                            DispatchState.RefreshShownValue();
+                            break;
+                        }
                     }
+                    DispatchPincode.text = data.godownData.GodownPincode;
                 }
-                DispatchPincode.text = data.godownData.GodownPincode;
             }
             else
             {
