@@ -70,6 +70,16 @@ public class JournalElement : MonoBehaviour
                             RemarksShow.text = journalData.remarks;
                             found = true;
                         }
+                        else
+                        {
+                            Debug.LogError("Journal entry not found: " + journalId);
+                            yield break;
+                        }
+                    }
+                    else
+                    {
+                        Debug.LogError(request.error);
+                        yield break;
                     }
                 }
             }
