@@ -248,6 +248,7 @@ public class InventoryTests
     {
         using var app = Open();
         app.Run("set AddStockGroup.GroupNameInput T-Shirt", "set AddStockGroup.retailPriceInput 350", "set AddStockGroup.retailPriceInput.transform.[0].gameObject.TMP_Dropdown 1", "set AddStockGroup.GSTSaleDropdown 1",
+            "set AddStockGroup.WholesalePriceInput.transform.[0].gameObject.TMP_Dropdown 1",  // no wholesale price, marked with tax
             "call AddStockGroup.AddVariationAttribute", "call AddStockGroup.AddVariationAttribute");
         string attr = "set AddStockGroup.VariantsHolder.[{0}].gameObject.VariationAttribute.", item = "AddStockGroup.VariationHolderEditor.[{0}].gameObject.StockGroupAttributeEditor.";
         app.Run(string.Format(attr, 0) + "VariationName Size", string.Format(attr, 0) + "VariationOptions S",
@@ -257,7 +258,7 @@ public class InventoryTests
             "set " + string.Format(item, 2) + "OpeningStockInput 5", "set " + string.Format(item, 3) + "RetailPriceInput 375", "call AddStockGroup.SaveStockGroupData");
         var products = Products(app).Properties().Select(p => p.Value).ToList();
         Assert.Equal(6, products.Count);
-        Assert.Equal((5.0, 367.5), ((double)Product(app, "T-Shirt-S-Red")["availablequantity"], (double)Product(app, "T-Shirt-S-Red")["RetailSellPrice"]));  // 350 with 5% tax
+        Assert.Equal((5.0, 367.5, 367.5), ((double)Product(app, "T-Shirt-S-Red")["availablequantity"], (double)Product(app, "T-Shirt-S-Red")["RetailSellPrice"], (double)Product(app, "T-Shirt-S-Red")["WholeSalePrice"]));  // 350 with 5% tax, once
         Assert.Equal(13, ((string)Product(app, "T-Shirt-S-Red")["Barcode"]).Length);
         Assert.Equal(375.0, (double)Product(app, "T-Shirt-S-Blue")["RetailSellPrice"]);
         Assert.Equal("Black", (string)Product(app, "T-Shirt-M-Black")["attributes"]["Colour"]);

@@ -277,7 +277,8 @@ public class AddStockGroup : MonoBehaviour
 
         for (int i = 0; i < VariantsHolder.childCount; i++)
         {
-            Destroy(VariantsHolder.GetChild(i).gameObject);
+            if (VariantsHolder.GetChild(i).GetComponent<VariationAttribute>() != null)
+                Destroy(VariantsHolder.GetChild(i).gameObject);
         }
         for (int i = 2; i < VariationHolderEditor.childCount; i++)
         {
@@ -320,7 +321,7 @@ public class AddStockGroup : MonoBehaviour
         {
             product.WholeSalePrice = product.RetailSellPrice;
         }
-        if (WholesalePriceInput.transform.GetChild(0).GetComponent<TMP_Dropdown>().value == 1)
+        else if (WholesalePriceInput.transform.GetChild(0).GetComponent<TMP_Dropdown>().value == 1)
         {
             product.WholeSalePrice = GetTaxedPrice(product.WholeSalePrice, product.gst + product.cess);
         }
@@ -331,7 +332,7 @@ public class AddStockGroup : MonoBehaviour
         {
             product.MRP = product.RetailSellPrice;
         }
-        if (MRPInput.transform.GetChild(0).GetComponent<TMP_Dropdown>().value == 1)
+        else if (MRPInput.transform.GetChild(0).GetComponent<TMP_Dropdown>().value == 1)
         {
             product.MRP = GetTaxedPrice(product.MRP, product.gst + product.cess);
         }
