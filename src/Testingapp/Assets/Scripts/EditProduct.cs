@@ -22,23 +22,27 @@ public class EditProduct : MonoBehaviour
 
 	public void ChangeBatch()
 	{
+		if(ProductBatchesDropdown.value == 0)
+		{
+			double quantityUsed1 = 0;
+
+			foreach (var pair1 in product.usage)
+			{
+				if(pair1.Value.batch == "0")
+				{
+					quantityUsed1 += pair1.Value.Quantity;
+				}
+			}
+
+			CurrentStock.text = (product.availablequantity - quantityUsed1).ToString();
+			return;
+		}
+		if (product.batches == null)
+		{
+			return;
+		}
 		foreach (var pair in product.batches)
 		{
-			if(ProductBatchesDropdown.value == 0)
-			{
-				double quantityUsed1 = 0;
-
-				foreach (var pair1 in product.usage)
-				{
-					if(pair1.Value.batch == "0")
-					{
-						quantityUsed1 += pair1.Value.Quantity;
-					}
-				}
-
-				CurrentStock.text = (product.availablequantity - quantityUsed1).ToString();
-				return;
-			}
 			if(pair.Value.batchName == ProductBatchesDropdown.options[ProductBatchesDropdown.value].text)
 			{
 				double quantityUsed = 0;
