@@ -422,6 +422,11 @@ public class EinvoiceForm: MonoBehaviour {
 		requestBody.SellerDtls.Gstin = SupplierGstin.text;
 		requestBody.SellerDtls.LglNm = SupplierLegalName.text;
 		requestBody.SellerDtls.Addr1 = SupplierAddress.text;
+		if(SupplierPincode.text == string.Empty)
+		{
+			ErrorHandler.LogError("Enter Supplier Pincode");
+			return;
+		}
 		requestBody.SellerDtls.Pin = int.Parse(SupplierPincode.text);
 		requestBody.SellerDtls.Loc = SupplierCity.text;
 		requestBody.SellerDtls.Stcd = parseTallyQuantityType(SupplierState.options[SupplierState.value].text);
@@ -431,10 +436,16 @@ public class EinvoiceForm: MonoBehaviour {
 		requestBody.BuyerDtls.LglNm = BuyerLegalName.text;
 		requestBody.BuyerDtls.Loc = BuyerCity.text;
 		requestBody.BuyerDtls.Addr1 =BuyerAddress.text;
+		if(BuyerPincode.text == string.Empty)
+		{
+			ErrorHandler.LogError("Enter Buyer Pincode");
+			return;
+		}
 		requestBody.BuyerDtls.Pin = int.Parse(BuyerPincode.text);
 		requestBody.BuyerDtls.Stcd = parseTallyQuantityType(BuyerState.options[BuyerState.value].text);
 
-		requestBody.BuyerDtls.Pos = parseTallyQuantityType(ShippingState.options[ShippingState.value].text);
+		TMP_Dropdown posState = ShippingToggle.isOn ? ShippingState : BuyerState;
+		requestBody.BuyerDtls.Pos = parseTallyQuantityType(posState.options[posState.value].text);
 		if(ShippingToggle.isOn)
 		{
 			if(ShippingPincode.text != string.Empty)
@@ -511,7 +522,12 @@ public class EinvoiceForm: MonoBehaviour {
 			itemDetails.TotItemVal = round(items.totalPrice);
 			itemDetails.PrdDesc = items.product.Description;
 			itemDetails.Qty = round(items.Quantity);
-			int intex = int.Parse(Regex.Replace(items.QuantityType??"",@"[^\d]",""));
+			int intex;
+			if(!int.TryParse(Regex.Replace(items.QuantityType??"",@"[^\d]",""), out intex) || intex >= UnitMapping.Count)
+			{
+				ErrorHandler.LogError("Item does not contain a valid unit");
+				return;
+			}
 			itemDetails.Unit = UnitMapping[intex];
 			assertableAmount+=itemDetails.AssAmt;
 			if(items.discountedAmount > 0)
@@ -519,7 +535,7 @@ public class EinvoiceForm: MonoBehaviour {
 				itemDetails.Discount = round(items.discountedAmount*items.Quantity);
 			}
 			itemDetails.PreTaxVal=round(itemDetails.AssAmt);
-			if(ShippingState.options[ShippingState.value].text == SupplierState.options[SupplierState.value].text)
+			if(requestBody.BuyerDtls.Pos == requestBody.SellerDtls.Stcd)
 			{
 				itemDetails.CgstAmt = round(itemDetails.PreTaxVal*items.CGST/100);
 				itemDetails.SgstAmt = round(itemDetails.PreTaxVal*items.SGST/100);
@@ -541,10 +557,10 @@ public class EinvoiceForm: MonoBehaviour {
 
 		requestBody.ValDtls = new ValDtls();
 		requestBody.ValDtls.AssVal = double.Parse(AssessableValue.text);
-		if(ShippingState.options[ShippingState.value].text == SupplierState.options[SupplierState.value].text)
+		if(requestBody.BuyerDtls.Pos == requestBody.SellerDtls.Stcd)
 		{
-			requestBody.ValDtls.CgstVal =  round(double.Parse(TotalCgst.text));
-			requestBody.ValDtls.SgstVal = round(double.Parse(TotalSgst.text));
+			requestBody.ValDtls.CgstVal =  round(data.CGST);
+			requestBody.ValDtls.SgstVal = round(data.SGST);
 		}else
 		{
 			requestBody.ValDtls.IgstVal =   round(data.CGST+data.SGST);
