@@ -42,7 +42,7 @@ public partial class PrintingManager : MonoBehaviour
         BaseColor secondary = new BaseColor(setting.SecondaryFontColor.r, setting.SecondaryFontColor.g, setting.SecondaryFontColor.b, 1);
         BaseColor primary = new BaseColor(setting.PrimaryFontColor.r, setting.PrimaryFontColor.g, setting.PrimaryFontColor.b, 1);
         float Tthreshold = 0.35f;
-        BaseColor PrimaryTColor = new BaseColor((float)setting.PrimaryFontColor.r + Tthreshold, (float)setting.PrimaryFontColor.g + Tthreshold, (float)setting.PrimaryFontColor.b + Tthreshold, 1f);
+        BaseColor PrimaryTColor = new BaseColor(Math.Min(1f, (float)setting.PrimaryFontColor.r + Tthreshold), Math.Min(1f, (float)setting.PrimaryFontColor.g + Tthreshold), Math.Min(1f, (float)setting.PrimaryFontColor.b + Tthreshold), 1f);
 
 
 
@@ -84,7 +84,7 @@ public partial class PrintingManager : MonoBehaviour
         sellerDetailsCell.Border = Rectangle.TOP_BORDER | Rectangle.LEFT_BORDER | Rectangle.RIGHT_BORDER;//set border of the cell here
 
         List<float> sellerColumns = new List<float>();
-        if (setting.includeLogo)
+        if (setting.includeLogo && setting.logoImage != string.Empty)
         {
             sellerColumns.Add(1);
         }
@@ -563,7 +563,16 @@ public partial class PrintingManager : MonoBehaviour
                     productTable.AddCell(expiryDate);
                     
                 }
-                else if(data.billItems[i].product.batches.Count != 0 && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
+                else if(data.billItems[i].product.batches == null || !data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
+                {
+                    PdfPCell expiryDate = new PdfPCell(GetFinalPhrase("-", 8, false, primary));
+                    expiryDate.PaddingTop = paddingtop;
+                    expiryDate.HorizontalAlignment = PdfPCell.ALIGN_CENTER;
+                    expiryDate.VerticalAlignment = PdfPCell.ALIGN_CENTER;
+                    expiryDate.Border = Rectangle.RIGHT_BORDER;
+                    productTable.AddCell(expiryDate);
+                }
+                else
                 {                   
                     PdfPCell expiryDate = new PdfPCell(GetFinalPhrase(data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate, 8, false, primary));
                     expiryDate.PaddingTop = paddingtop;
