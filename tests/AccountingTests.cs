@@ -374,7 +374,7 @@ public class AccountingTests
         Assert.Equal((paid, 100.0, Math.Round(paid - interest - 100, 2)), ((double)repayment["repaymentAmount"], (double)repayment["Penalty"], Math.Round((double)repayment["principalPaid"], 2)));
         Click(Component<LoanTableElement>(r => r.LoanId == id)); // reopened: the history row's account comes from its saved transaction
         Assert.Contains("Cash", app.Show("LoanShowPage.RepaymentElementHolder"));
-        Assert.Equal((principal - (paid - interest - 100) + interest).ToString("#,##0.##"), Amount(app, "LoanShowPage.RepaymentAmountShow"));
+        Assert.Equal((principal - (paid - interest - 100)).ToString("#,##0.##"), Amount(app, "LoanShowPage.RepaymentAmountShow")); // the interest paid is not due again
 
         app.Run("call LoanShowPage.OpenRepaymentPage", "frames 1", "call LoanShowPage.CloseLoan");
         Assert.True((bool)app.Db($"{loans}/{id}/loanClosed"));

@@ -331,7 +331,7 @@ public class LoanShowPage : MonoBehaviour
             nextRepaymentDate = new DateTime(data.loanYear, data.loanMonth, data.loanDay);
             if (data.repaymentInterval == 0)
             {
-                DateTime newDate = new DateTime(repaymentData.year, repaymentData.month, data.loanDay);
+                DateTime newDate = new DateTime(repaymentData.year, repaymentData.month, Math.Min(data.loanDay, DateTime.DaysInMonth(repaymentData.year, repaymentData.month)));
                 nextRepaymentDate = newDate.AddMonths(1);
             }
 
@@ -342,7 +342,7 @@ public class LoanShowPage : MonoBehaviour
 
             if (data.repaymentInterval == 2)
             {
-                DateTime newDate = new DateTime(repaymentData.year, repaymentData.month, data.loanDay);
+                DateTime newDate = new DateTime(repaymentData.year, repaymentData.month, Math.Min(data.loanDay, DateTime.DaysInMonth(repaymentData.year, repaymentData.month)));
                 nextRepaymentDate = newDate.AddYears(1);
             }
             if (data.repaymentInterval == 3)
@@ -367,7 +367,7 @@ public class LoanShowPage : MonoBehaviour
             if (data.interestType == 0)
             {
                 double interestPeriod = (double)days / (double)totalDaysInYear;
-                interest = data.loanAmount * interestPeriod * data.annualInterest / 100;
+                interest = data.loanAmount * interestPeriod * data.annualInterest / 100 - data.repayments.Values.Sum(p => p.interestAmount);
                 principalPaid = data.loanAmount * days / tenure - (data.loanAmount - totalPrincipalPaid); // less what was repaid
                 repaymentAmount = principalPaid + interest;
             }
@@ -453,7 +453,8 @@ public class LoanShowPage : MonoBehaviour
                 PaymentAmountInput_PP.interactable = true;
             }
 
-            double principalPaid = (double.Parse(PaymentAmountInput_PP.text) - currentRepaymentData.interestAmount - Penalty);
+            double.TryParse(PaymentAmountInput_PP.text, out double paymentAmount);
+            double principalPaid = (paymentAmount - currentRepaymentData.interestAmount - Penalty);
             PrincipalPaidShow_PP.text = ApplicationManager.instance.currencyShow + ApplicationManager.instance.FormatCurrencyWithCommas(principalPaid);
 
             double remaining = remainingPrincipal - principalPaid;
@@ -518,6 +519,7 @@ public class LoanShowPage : MonoBehaviour
         data.principalPaid = data.repaymentAmount - data.interestAmount - data.Penalty;
         data.TransactionId = t.TransactionID;
         StartCoroutine(SaveRepaymentAsync(data));
+        currentLoanData.repayments ??= new();
         currentLoanData.repayments.Add(ApplicationManager.instance.GetCurrentTimeStamp(), data);
         OpenLoanDetailsPage(currentLoanData);
     }
