@@ -372,7 +372,7 @@ public partial class PrintingManager : MonoBehaviour
         BaseColor themeColor1 = new BaseColor(config.ColorTheme.r, config.ColorTheme.g, config.ColorTheme.b, 1);
         BaseColor secondaryColor = new BaseColor(config.SecondaryFontColor.r, config.SecondaryFontColor.g, config.SecondaryFontColor.b, 1);
         float colorMoveValue = 0.35f;
-        BaseColor tableHeaderColor = new BaseColor(config.PrimaryFontColor.r + colorMoveValue, config.PrimaryFontColor.g + colorMoveValue, config.PrimaryFontColor.b + colorMoveValue, 1);
+        BaseColor tableHeaderColor = new BaseColor(Mathf.Min(config.PrimaryFontColor.r + colorMoveValue, 1f), Mathf.Min(config.PrimaryFontColor.g + colorMoveValue, 1f), Mathf.Min(config.PrimaryFontColor.b + colorMoveValue, 1f), 1);
         BaseColor primaryFontColor = new BaseColor(config.PrimaryFontColor.r, config.PrimaryFontColor.g, config.PrimaryFontColor.b, 1);
         Paragraph MakeLabelValueParagraph(string label, string value) {
             Paragraph phrase = new Paragraph();
@@ -393,7 +393,7 @@ public partial class PrintingManager : MonoBehaviour
             return cell;
         }
         
-            BaseColor lighterPrimaryFontColor = new BaseColor(config.PrimaryFontColor.r + colorMoveValue, config.PrimaryFontColor.g + colorMoveValue, config.PrimaryFontColor.b + colorMoveValue, 1);
+            BaseColor lighterPrimaryFontColor = new BaseColor(Mathf.Min(config.PrimaryFontColor.r + colorMoveValue, 1f), Mathf.Min(config.PrimaryFontColor.g + colorMoveValue, 1f), Mathf.Min(config.PrimaryFontColor.b + colorMoveValue, 1f), 1);
             Font titleFont = FontFactory.GetFont("Helvetica-Bold", 12, primaryFontColor);
 
             Font billNoFont = FontFactory.GetFont("Helvetica", 8, primaryFontColor);
@@ -702,8 +702,9 @@ public partial class PrintingManager : MonoBehaviour
                         currentCell.Border = PdfPCell.NO_BORDER;
                         itemTable.AddCell(currentCell);
                     }
-                    else if (data.billItems[i].product.batches.Count != 0 && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId)) {
-                        PdfPCell currentCell = new PdfPCell(GetFinalPhrase(data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate, 8, false, primaryFontColor));
+                    else {
+                        string batchExpiry = data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId) ? data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate : "-";
+                        PdfPCell currentCell = new PdfPCell(GetFinalPhrase(batchExpiry, 8, false, primaryFontColor));
                         currentCell.PaddingTop = topPadding;
                         currentCell.HorizontalAlignment = Element.ALIGN_CENTER;
                         currentCell.VerticalAlignment = Element.ALIGN_MIDDLE;
