@@ -56,7 +56,7 @@ namespace Player
 
             var printing = (PdfPrinting)Engine.FindOrCreate(typeof(PdfPrinting));
             printing.pageSizes = new[] { new PdfPrinting.PageSizes { sizeName = "A4", width = 595, height = 842 }, new PdfPrinting.PageSizes { sizeName = "A5", width = 420, height = 595 },
-                new PdfPrinting.PageSizes { sizeName = "A6", width = 298, height = 420 } }; // A6: transaction slips (E5)
+                new PdfPrinting.PageSizes { sizeName = "A6", width = 298, height = 420 } }; // A6: transaction slips
             foreach (var s in new[] { "Fit", "Shrink", "No scale" }) printing.ScaleDropdown.options.Add(new TMP_Dropdown.OptionData(s));
             foreach (var s in new[] { "Color", "Monochrome" }) printing.colorDropdown.options.Add(new TMP_Dropdown.OptionData(s));
             printing.portraitOrientation = true;

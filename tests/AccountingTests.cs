@@ -34,7 +34,7 @@ public class AccountingTests
         "set ExpenseManager.ExpenseTitle " + title, "set ExpenseManager.AmountInput " + amount, "set ExpenseManager.Remarks " + title + " paid",
         "set ExpenseManager.BankAccount " + account, "call ExpenseManager.SaveExpense");
 
-    // A saved bill, as BillingManager.saveBill posts it to the bill-saving function (the billing area's job C2).
+    // A saved bill, as BillingManager.saveBill posts it to the bill-saving function.
     static void Bill(App app, string id, string type, double total, double spending, double tax, double due)
     {
         var bill = new JObject { ["billID"] = id, ["BillType"] = type, ["Date"] = DateTime.Now.ToString("dd/MM/yyyy"), ["TotalAmount"] = total, ["spending"] = spending,
@@ -55,7 +55,7 @@ public class AccountingTests
     static T Component<T>(Func<T, bool> which) where T : UnityEngine.Component => Engine.AllComponents().OfType<T>().First(c => c.gameObject.activeInHierarchy && which(c)); // not a prefab
     static void Click(UnityEngine.Component row) { row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); Engine.Settle(); }
 
-    // E2: accounts are created, edited and deleted; a wrong opening balance is refused; "record payment" opens the
+    // Accounts are created, edited and deleted; a wrong opening balance is refused; "record payment" opens the
     // payment panel with the shown account chosen.
     [Fact]
     public void CreateEditDeleteAccountAndRecordPayment()
@@ -83,7 +83,7 @@ public class AccountingTests
         Assert.Single(app.Show("BankingPage.accounts").Split("accountID").Skip(1));
     }
 
-    // E10, E11, E1: expenses from a bank account and from cash take the money out, are listed for today, and the
+    // Expenses from a bank account and from cash take the money out, are listed for today, and the
     // bank page lists only its own account's transactions.
     [Fact]
     public void ExpensesAndAccountPage()
@@ -126,7 +126,7 @@ public class AccountingTests
         Assert.DoesNotContain("Raju", app.Show("BankDetailsPage.TransactionHolder"));
     }
 
-    // E3, E4, E5: a transaction's details, its A6 slip, and its deletion, which restores the balance; a contra's side
+    // A transaction's details, its A6 slip, and its deletion, which restores the balance; a contra's side
     // is not deleted.
     [Fact]
     public void TransactionDetailsSlipAndDelete()
@@ -167,7 +167,7 @@ public class AccountingTests
         Assert.Equal(4300, Balance(app, sbi));
     }
 
-    // E6, E7: a contra moves money from the bank to cash, both sides pointing to each other; a zero transfer is refused.
+    // A contra moves money from the bank to cash, both sides pointing to each other; a zero transfer is refused.
     [Fact]
     public void ContraTransferAndList()
     {
@@ -193,7 +193,7 @@ public class AccountingTests
         Assert.Contains("Petty cash", listed);
     }
 
-    // E12, E13, E8, E9: balance-sheet entries are added (a name used twice is refused) and deleted; a journal from the
+    // Balance-sheet entries are added (a name used twice is refused) and deleted; a journal from the
     // bank into a fixed asset adds a ledger to it, one from capital into cash adds to both, and both are listed.
     [Fact]
     public void BalanceSheetEntriesAndJournals()
@@ -229,7 +229,7 @@ public class AccountingTests
         Assert.Equal("{}", app.Show("BalanceSheet.balanceSheetData.Investments"));
     }
 
-    // E14, E15: profit and loss over today's bills (a credit note taking away) and expenses; then the CSV.
+    // Profit and loss over today's bills (a credit note taking away) and expenses; then the CSV.
     [Fact]
     public void ProfitLossAndCsv()
     {
@@ -258,7 +258,7 @@ public class AccountingTests
         Assert.Contains(app.Log, l => l.StartsWith("OpenURL: ") && l.EndsWith("Profit Loss statement.csv"));
     }
 
-    // E23: the dashboard's figures come from the balance sheet: cash from the accounts, other assets and liabilities
+    // The dashboard's figures come from the balance sheet: cash from the accounts, other assets and liabilities
     // from its entries, equity their difference.
     [Fact]
     public void DashboardFigures()
@@ -281,7 +281,7 @@ public class AccountingTests
         return string.Join("\n", Enumerable.Range(1, reader.NumberOfPages).Select(p => System.Text.Encoding.Latin1.GetString(reader.GetPageContent(p))));
     }
 
-    // E16, E17: today's statement lists every account's transactions, the account filter keeps one account's, and the
+    // Today's statement lists every account's transactions, the account filter keeps one account's, and the
     // PDF (landscape A4) runs oldest first from the balance before the first of them.
     [Fact]
     public void AccountStatementAndPdf()
@@ -332,7 +332,7 @@ public class AccountingTests
         "set LoanPage.loanAmountInput " + amount, "set LoanPage.interestRateInput 12", "set LoanPage.repaymentIntervalDropdown 0", "set LoanPage.BankAccountFrom 0",
         "set LoanPage.calender.year " + due.Year, "set LoanPage.calender.month " + due.Month, "set LoanPage.calender.date " + due.Day, "frames 2");
 
-    // E18-E22: a loan given from the bank (one with no tenure is refused), listed and searched; its details a month on
+    // A loan given from the bank (one with no tenure is refused), listed and searched; its details a month on
     // (tenure, interest, repayment due); a repayment into cash and its history; closing it; the loans PDF.
     [Fact]
     public void LoanGivenRepaidClosedAndReported()

@@ -46,7 +46,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C1_BillTabsOpenSwitchAndClose()
+    public void BillTabsOpenSwitchAndClose()
     {
         using var app = Shop();
         app.Run("call OldInvoicePage.Multi_SalesInvoice.AddBill", "call OldInvoicePage.Multi_SalesInvoice.AddBill",
@@ -63,7 +63,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C2_EachKindSavesWithItsIndexesStockAndPayments()
+    public void EachKindSavesWithItsIndexesStockAndPayments()
     {
         using var app = Shop();
         string s = S(app), rice = app.Show("AddProduct.products[0].ProductNumber");
@@ -89,7 +89,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C3_KnownCustomerFillsTheBill()
+    public void KnownCustomerFillsTheBill()
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "set BillingManager.CustomerGSTIN 27AAAPK1234C1Z2", "set BillingManager.billingAddressInput 12 MG Road",
@@ -106,7 +106,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C4_SearchAProductAndPickItsBatch()
+    public void SearchAProductAndPickItsBatch()
     {
         using var app = Shop();
         app.Run("set AddProduct.ProductName Assam Tea", "set AddProduct.PurchasePrice 1000", "set AddProduct.RetailSellPrice 1440", "set AddProduct.GSTDetailsDropDown 1",
@@ -126,7 +126,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C5_LinesByBarcodeCustomServiceDiscountUnitAndDelete()
+    public void LinesByBarcodeCustomServiceDiscountUnitAndDelete()
     {
         using var app = Shop();
         app.Run("set AddProduct.ProductName Assam Tea", "set AddProduct.PurchasePrice 1000", "set AddProduct.RetailSellPrice 1440", "set AddProduct.GSTDetailsDropDown 1",
@@ -154,7 +154,7 @@ public class BillingTests
     [Theory]
     [InlineData("SalesInvoice", 690.3)]
     [InlineData("PurchaseBill", 468)]
-    public void C5_FinalDiscountIsAShareOfEachLinesPrice(string kind, double total)
+    public void FinalDiscountIsAShareOfEachLinesPrice(string kind, double total)
     {
         using var app = Shop();
         app.Run(Bill(kind, Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.AddBillFromProductList 1 0",
@@ -163,7 +163,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C6_PaymentsByBankAndCashOneRemoved()
+    public void PaymentsByBankAndCashOneRemoved()
     {
         using var app = Shop();
         app.Run("set BankingPage.AccountNameInput HDFC Current", "set BankingPage.OpeningBalanceInput 10000", "call BankingPage.SaveAccount");
@@ -189,7 +189,7 @@ public class BillingTests
     [Theory]
     [InlineData(false, 590, 410)]
     [InlineData(true, 561.9, 438.1)]
-    public void C6_AdvanceLedgerPaysTheBill(bool reverseCharge, double covered, double left)
+    public void AdvanceLedgerPaysTheBill(bool reverseCharge, double covered, double left)
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill"));
@@ -208,7 +208,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C7_CreditNoteAgainstTheOriginalInvoice()
+    public void CreditNoteAgainstTheOriginalInvoice()
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.AddBillFromProductList 1 0", "call BillingManager.saveBill"));
@@ -228,7 +228,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C8_ReopenAndResaveAnInvoice()
+    public void ReopenAndResaveAnInvoice()
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.AddBillFromProductList 1 0",
@@ -249,7 +249,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C8_ReopenedBillWithoutPhoneKeepsItsDates()
+    public void ReopenedBillWithoutPhoneKeepsItsDates()
     {
         using var app = Shop();
         DateTime day = DateTime.Now.AddDays(-3), due = day.AddDays(5);
@@ -266,7 +266,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C9_OldInvoicePageShowsTheBillItsPdfAndPayments()
+    public void OldInvoicePageShowsTheBillItsPdfAndPayments()
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "set BillingManager.PaidAmount 500",
@@ -280,7 +280,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C10_DeleteAnInvoiceAndItsIndexes()
+    public void DeleteAnInvoiceAndItsIndexes()
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill"));
@@ -294,7 +294,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C11_C12_C13_PrintByStyleStylishAndTallyWithUpiQr()
+    public void PrintByStyleStylishAndTallyWithUpiQr()
     {
         using var app = Shop();
         app.Run("set BankingPage.AccountNameInput HDFC Current", "set BankingPage.AccountNumberInput 50200012345678", "set BankingPage.OpeningBalanceInput 0",
@@ -318,7 +318,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C14_CustomStylePdfThroughCode()
+    public void CustomStylePdfThroughCode()
     {
         using var app = Shop();
         app.Run("set SettingsPage.applicationSettings.ratePerItemIncludeTax false");  // rates before tax: ₹619.50 and ₹208.86 with it
@@ -334,7 +334,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C15_ViewDownloadAndPrintAPdf()
+    public void ViewDownloadAndPrintAPdf()
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill"));
@@ -357,7 +357,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C16_C18_BillHistoryAndDashboardRecentBills()
+    public void BillHistoryAndDashboardRecentBills()
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill"));
@@ -383,7 +383,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C17_SalesInvoicesOfADate()
+    public void SalesInvoicesOfADate()
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Ramesh, "Ramesh Kumar", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.saveBill"));
@@ -400,7 +400,7 @@ public class BillingTests
     }
 
     [Fact]
-    public void C19_SendABillOnWhatsApp()
+    public void SendABillOnWhatsApp()
     {
         using var app = Shop();
         app.Run(Bill("SalesInvoice", Kaveri, "Kaveri Stores", "call BillingManager.AddBillFromProductList 0 0", "call BillingManager.SendBillOverWhatsapp"));

@@ -48,7 +48,7 @@ public class DuesTests
     }
 
     [Fact]
-    public void D1_CustomerListSearchAndCustomersWithDues()
+    public void CustomerListSearchAndCustomersWithDues()
     {
         using var app = Business();
         SaveBill(app, Ravi, "Ravi Kumar", 1000);
@@ -73,7 +73,7 @@ public class DuesTests
     }
 
     [Fact]
-    public void D2_CustomerPageShowsBillsAndDues()
+    public void CustomerPageShowsBillsAndDues()
     {
         using var app = Business();
         string first = SaveBill(app, Ravi, "Ravi Kumar", 1000, -2);
@@ -88,7 +88,7 @@ public class DuesTests
     }
 
     [Fact]
-    public void D3_AddCustomer()
+    public void AddCustomer()
     {
         using var app = Business();
         app.Run("set CustomerPageManager.CustomerNameInput Ravi Kumar", "set CustomerPageManager.CustomerPhoneInput 98765", "call CustomerPageManager.AddCustomer");
@@ -106,7 +106,7 @@ public class DuesTests
     }
 
     [Fact]
-    public void D4_ReceiveDuePaymentAllocatedOverOpenBills()
+    public void ReceiveDuePaymentAllocatedOverOpenBills()
     {
         using var app = Business();
         string first = SaveBill(app, Ravi, "Ravi Kumar", 1000, -2);
@@ -131,7 +131,7 @@ public class DuesTests
     }
 
     [Fact]
-    public void D5_PayDueOutOverPurchaseBillsAndCreditNotes()
+    public void PayDueOutOverPurchaseBillsAndCreditNotes()
     {
         using var app = Business();
         string purchase = SaveBill(app, Gupta, "Gupta Suppliers", 800, -1, "PurchaseBill");
@@ -144,7 +144,7 @@ public class DuesTests
     }
 
     [Fact]
-    public void D6_DueListWithDaysToOrPastDueAndAlerts()
+    public void DueListWithDaysToOrPastDueAndAlerts()
     {
         using var app = Business();
         SaveBill(app, Ravi, "Ravi Kumar", 1000, -3);
@@ -165,7 +165,7 @@ public class DuesTests
     }
 
     [Fact]
-    public void D7_PaymentRemindersOnWhatsApp()
+    public void PaymentRemindersOnWhatsApp()
     {
         using var app = Business();
         SaveBill(app, Ravi, "Ravi Kumar", 1000, -3);

@@ -69,7 +69,7 @@ public class GstTests
     }
 
     [Fact]
-    public void F1_Gstr1SortsTheBillsIntoItsTablesForEveryPeriod()
+    public void Gstr1SortsTheBillsIntoItsTablesForEveryPeriod()
     {
         using var app = Shop();
         MonthOfBills(app);
@@ -94,7 +94,7 @@ public class GstTests
     }
 
     [Fact]
-    public void F2_Gstr1Csv()
+    public void Gstr1Csv()
     {
         using var app = Shop();
         MonthOfBills(app);
@@ -110,7 +110,7 @@ public class GstTests
     }
 
     [Fact]
-    public void F3_F4_Gstr3BAndItsCsv()
+    public void Gstr3BAndItsCsv()
     {
         using var app = Shop();
         MonthOfBills(app);
@@ -147,7 +147,7 @@ public class GstTests
     static JToken Saved(App app) => app.Db($"{app.Show("DatabaseManager.UserId")}/SoftwareDetails/BillingData/{app.Show("ApplicationManager.financialYear")}/Sales/SalesInvoice/{app.Show("OldInvoicePage.billData.billID")}");
 
     [Fact]
-    public void F5_EwayBillFormPrefilledShippedToAnotherStateAndUploaded()
+    public void EwayBillFormPrefilledShippedToAnotherStateAndUploaded()
     {
         using var app = BillToKaveri();
         app.Run(EwayBillRoad);
@@ -173,7 +173,7 @@ public class GstTests
     }
 
     [Fact]
-    public void F5_InwardEwayBillDispatchedFromTheSuppliersWarehouseByRail()
+    public void InwardEwayBillDispatchedFromTheSuppliersWarehouseByRail()
     {
         using var app = Shop();
         Bill(app, "PurchaseBill", "9825000002", "Surat Computers", "24AAACS1234D1Z5", Gj, Add(2), "set BillingManager.billingAddressInput 5 Ring Road",
@@ -195,7 +195,7 @@ public class GstTests
     [InlineData("set EwayBillForm.BuyerPincode 411001", "Buyer Pincode does not match with state code")]
     [InlineData("set EwayBillForm.BuyerGstin 27AAACK1234A1Z5", "Buyer Gstin does not match with Buyer state code")]
     [InlineData("set EwayBillForm.Distance 4500", "Distance cant be more than 4000 kms")]
-    public void F5_EwayBillMistakesAreShownAndNothingIsUploaded(string mistake, string toast)
+    public void EwayBillMistakesAreShownAndNothingIsUploaded(string mistake, string toast)
     {
         using var app = BillToKaveri();
         app.Run(EwayBillRoad);
@@ -205,7 +205,7 @@ public class GstTests
     }
 
     [Fact]
-    public void F6_EwayBillPdfInBothStyles()
+    public void EwayBillPdfInBothStyles()
     {
         using var app = Shop();  // a bill to Delhi, whose state code is 07
         Bill(app, "SalesInvoice", "9811012345", "Chawla Traders", "07AAACC1234A1Z5", "Delhi, Code:07", Add(0), "set BillingManager.billingAddressInput 4 Janpath",
@@ -228,7 +228,7 @@ public class GstTests
     static readonly string[] Einvoice = { "call SaveLoadSystem.SaveEinvoiceCredentials sharma_einv Secret@123", "call OldInvoicePage.Einvoice" };
 
     [Fact]
-    public void F7_EinvoiceFormPrefilledAndUploaded()
+    public void EinvoiceFormPrefilledAndUploaded()
     {
         using var app = BillToKaveri();
         app.Run(Einvoice);
@@ -247,7 +247,7 @@ public class GstTests
     [InlineData("set EinvoiceForm.BuyerPincode 411001", "Buyer Pincode does not match with state code")]
     [InlineData("set EinvoiceForm.SupplierGstin 29ABCDE1234F1Z5", "Supplier Gstin does not match with supplier state code")]
     [InlineData("set EinvoiceForm.TrasnportToggle true", "Vehicle number should be entered if mode of transport is by road")]
-    public void F7_EinvoiceMistakesAreShownAndNothingIsUploaded(string mistake, string toast)
+    public void EinvoiceMistakesAreShownAndNothingIsUploaded(string mistake, string toast)
     {
         using var app = BillToKaveri();
         app.Run(Einvoice);
@@ -257,7 +257,7 @@ public class GstTests
     }
 
     [Fact]
-    public void F8_F9_EinvoicePdfAndCombinedWithTheEwayBill()
+    public void EinvoicePdfAndCombinedWithTheEwayBill()
     {
         using var app = BillToKaveri();
         app.Run(EwayBillRoad);

@@ -119,7 +119,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G4_RoleIsSavedOnceByName()
+    public void RoleIsSavedOnceByName()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -132,7 +132,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G5_PredefinedTaskNeedsNameAndSalary()
+    public void PredefinedTaskNeedsNameAndSalary()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -144,7 +144,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G1_EmployeeWithRolePrefillAndMonthOfAttendance()
+    public void EmployeeWithRolePrefillAndMonthOfAttendance()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -166,7 +166,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G2_EmployeeListCardsAndAttendanceCards()
+    public void EmployeeListCardsAndAttendanceCards()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -185,7 +185,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G3_DetailPanelCountsTheChosenMonth()
+    public void DetailPanelCountsTheChosenMonth()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -200,7 +200,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G6_DesktopAttendanceMarkIsSaved()
+    public void DesktopAttendanceMarkIsSaved()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -215,7 +215,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G7_MobileAttendanceFollowsTheDate()
+    public void MobileAttendanceFollowsTheDate()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -232,7 +232,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G8_MobileProfileCountsTheMonth()
+    public void MobileProfileCountsTheMonth()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -246,7 +246,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G9_PhotoFromCameraAndGalleryIsUploadedAndShown()
+    public void PhotoFromCameraAndGalleryIsUploadedAndShown()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -264,7 +264,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G10_JoinRequestAcceptedOrRejected()
+    public void JoinRequestAcceptedOrRejected()
     {
         using var app = new App();
         app.Run("set FirebaseAuthentication.Email ravi@staff.in", "set FirebaseAuthentication.Password staff123", "call FirebaseAuthentication.SignUp");
@@ -283,7 +283,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G11_PermissionsSavedAndShownAgain()
+    public void PermissionsSavedAndShownAgain()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -299,7 +299,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G12_JobWithTasksAndImageIsSaved()
+    public void JobWithTasksAndImageIsSaved()
     {
         using var app = WithFtp();
         app.SignedInWithBusiness();
@@ -314,7 +314,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G12_CustomerLookupFillsTheJobForm()
+    public void CustomerLookupFillsTheJobForm()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -327,7 +327,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G13_JobsListedByPeriod()
+    public void JobsListedByPeriod()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -341,7 +341,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G14_JobMovedToCompletedIsRecordedForItsEmployees()
+    public void JobMovedToCompletedIsRecordedForItsEmployees()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -361,7 +361,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G15_JobDetailsTaskAndImage()
+    public void JobDetailsTaskAndImage()
     {
         using var app = WithFtp();
         app.SignedInWithBusiness();
@@ -378,7 +378,7 @@ public class HrTests
     }
 
     [Fact]
-    public void G16_G17_SubTaskAddedAndTicked()
+    public void SubTaskAddedAndTicked()
     {
         var (app, s) = Business();
         using var _ = app;
@@ -408,7 +408,7 @@ public class HrTests
     [Theory]
     [InlineData("3", "120")]
     [InlineData("", "0")]
-    public void G18_JobBasedSalaryIsRateTimesQuantity(string quantity, string salary)
+    public void JobBasedSalaryIsRateTimesQuantity(string quantity, string salary)
     {
         var (app, s) = Business();
         using var _ = app;

@@ -41,7 +41,7 @@ public class IntegrationsTests
     static JToken Software(App app) => app.Db(app.Show("DatabaseManager.UserId") + "/SoftwareDetails");
 
     [Fact]
-    public void H1_ImportsChosenVoucherTypesOfTheDateRangeAndUploadsThemAsBills()
+    public void ImportsChosenVoucherTypesOfTheDateRangeAndUploadsThemAsBills()
     {
         using var app = WithTally(Voucher("Sales", "20250510", "S-1", "Gupta Stores", "10") + Voucher("Purchase", "20250512", "P-7", "Mehta Mills", "100")
             + Voucher("Credit Note", "20250520", "CN-1", "Gupta Stores", "1") + Voucher("Sales", "20250701", "S-2", "Late Party", "2"));
@@ -70,7 +70,7 @@ public class IntegrationsTests
     }
 
     [Fact]
-    public void H2_ImportsStockItemsOnceWithUnitsHsnGstAndBatchesAtTheirClosingStock()
+    public void ImportsStockItemsOnceWithUnitsHsnGstAndBatchesAtTheirClosingStock()
     {
         using var app = WithTally("<UNIT NAME=\"Kg\"/><STOCKITEM NAME=\"Basmati Rice\"><BASEUNITS>Kg</BASEUNITS><HSNDETAILS.LIST><HSNCODE>1006</HSNCODE></HSNDETAILS.LIST>" +
             "<BATCHALLOCATIONS.LIST><BATCHNAME>R-101</BATCHNAME><OPENINGBALANCE>40 Kg</OPENINGBALANCE><OPENINGRATE>90/Kg</OPENINGRATE></BATCHALLOCATIONS.LIST>" +
@@ -95,7 +95,7 @@ public class IntegrationsTests
     }
 
     [Fact]
-    public void H3_SendsTheStockItemToTallyWhenLoaded()
+    public void SendsTheStockItemToTallyWhenLoaded()
     {
         using var app = WithTally("");
         app.Run("show WriteInventory.enabled", "frames 100", "call WriteInventory.SendStockItemToTally \"\" \"\" Nos 1 1 1 1");
@@ -108,7 +108,7 @@ public class IntegrationsTests
     }
 
     [Fact]
-    public void H4_AskingAiFillsHsnBrandAndDescriptionOrEndsTheLoadingBar()
+    public void AskingAiFillsHsnBrandAndDescriptionOrEndsTheLoadingBar()
     {
         string table = Path.Combine(Path.GetTempPath(), "hsn-" + Guid.NewGuid().ToString("N") + ".csv");
         File.WriteAllText(table, "HSN Code,Description\n1006,Rice\n3401,Soap$ organic surface-active products used as soap\n");
@@ -132,7 +132,7 @@ public class IntegrationsTests
     }
 
     [Fact]
-    public void H5_ChatStreamsTheAnswerIntoABubbleAndStops()
+    public void ChatStreamsTheAnswerIntoABubbleAndStops()
     {
         string table = Path.Combine(Path.GetTempPath(), "hsn-" + Guid.NewGuid().ToString("N") + ".csv");
         File.WriteAllText(table, "HSN Code,Description\n1006,Rice\n");
@@ -152,7 +152,7 @@ public class IntegrationsTests
     }
 
     [Fact]
-    public void H6_RegistersAWhatsAppSenderAndRefusesANumberWithoutCountryCode()
+    public void RegistersAWhatsAppSenderAndRefusesANumberWithoutCountryCode()
     {
         using var app = new App();
         app.Run("call AddNewPhoneNumber.AddSender 919876543210 \"Sharma Traders\"", "call AddNewPhoneNumber.AddSender 12345 \"Sharma Traders\"");
@@ -162,7 +162,7 @@ public class IntegrationsTests
     }
 
     [Fact]
-    public void H8_BroadcastsThePreviewedOfferToEveryCustomer()
+    public void BroadcastsThePreviewedOfferToEveryCustomer()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -180,7 +180,7 @@ public class IntegrationsTests
     }
 
     [Fact]
-    public void H9_UploadsAnEmployeePhotoAndDownloadsJobImagesOverHttp()
+    public void UploadsAnEmployeePhotoAndDownloadsJobImagesOverHttp()
     {
         using var app = new App();
         app.SignedInWithBusiness();

@@ -43,7 +43,7 @@ public class ShellTests
     static string InstallFolder(App app) => Path.GetDirectoryName(app.PersistentData);
 
     [Fact]
-    public void A1_StartSetsFinancialYearAndWritesPathForTheUpdater()
+    public void StartSetsFinancialYearAndWritesPathForTheUpdater()
     {
         using var app = new App();
         var now = DateTime.Now;
@@ -55,7 +55,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A2_UpdateCheckShowsTheLogAndUpdateRunsTheUpdater()
+    public void UpdateCheckShowsTheLogAndUpdateRunsTheUpdater()
     {
         using var app = new App();
         Put("VersionInfo", "{\"version\":\"1.1.0\",\"updateLog\":\"GSTR-1 export\"}");
@@ -72,7 +72,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A2_SameVersionShowsNoUpdate()
+    public void SameVersionShowsNoUpdate()
     {
         using var app = new App();
         Put("VersionInfo", "{\"version\":\"" + UnityEngine.Application.version + "\",\"updateLog\":\"-\"}");
@@ -81,7 +81,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A3_ZoomIsClampedSavedAndRestoredAtStart()
+    public void ZoomIsClampedSavedAndRestoredAtStart()
     {
         using var app = new App();
         app.Run("call ApplicationManager.ZoomUI true", "call ApplicationManager.ZoomUI true");
@@ -96,7 +96,7 @@ public class ShellTests
     [Theory]
     [InlineData("wrong1", "Sign in failed: INVALID_PASSWORD")]
     [InlineData("", "Enter your email and password")]
-    public void A4_SignInWithAMistakeIsRefused(string password, string toast)
+    public void SignInWithAMistakeIsRefused(string password, string toast)
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -110,7 +110,7 @@ public class ShellTests
     [Theory]
     [InlineData("ApplicationManager")]
     [InlineData("SettingsPage")]
-    public void A5_LogOutForgetsTheLogin(string page)
+    public void LogOutForgetsTheLogin(string page)
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -123,7 +123,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A6_FreePlanAllowsOneBusiness()
+    public void FreePlanAllowsOneBusiness()
     {
         using var app = new App();
         app.Run("set FirebaseAuthentication.Email owner@sharma.in", "set FirebaseAuthentication.Password secret1", "call FirebaseAuthentication.SignUp",
@@ -140,7 +140,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A7_SwitchBusinessOpensTheOther()
+    public void SwitchBusinessOpensTheOther()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -154,7 +154,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A8_SettingsAreLoadedIntoThePage()
+    public void SettingsAreLoadedIntoThePage()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -179,7 +179,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A9_BusinessDetailsAreSaved()
+    public void BusinessDetailsAreSaved()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -197,7 +197,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A10_InvoiceDesignIsPreviewedAndSaved()
+    public void InvoiceDesignIsPreviewedAndSaved()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -222,7 +222,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A11_ChoosingAStyleRedrawsThePreview()
+    public void ChoosingAStyleRedrawsThePreview()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -238,7 +238,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A11_UnlistedCustomStyleIsHidden()
+    public void UnlistedCustomStyleIsHidden()
     {
         using var app = new App();
         app.Run("set BillStyleSelect.isCustomBillStyle true");
@@ -246,7 +246,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A12_ApplicationSettingsAreSaved()
+    public void ApplicationSettingsAreSaved()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -258,7 +258,7 @@ public class ShellTests
     [Theory]
     [InlineData("EditReminderMessage", "reminderMessageData", 0, "Namaste {CustomerName}, {Amount} is due since {DueDate}.")]
     [InlineData("EditDocumentMessage", "documentMessageData", 1, "Your bill {InvoiceNumber} from {BusinessName}")]
-    public void A13_MessageTemplateIsSaved(string edit, string node, int type, string message)
+    public void MessageTemplateIsSaved(string edit, string node, int type, string message)
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -274,7 +274,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A14_AppLockLocksWhenIdleAndUnlocks()
+    public void AppLockLocksWhenIdleAndUnlocks()
     {
         using var app = new App();
         string lockFile = Path.Combine(app.PersistentData, "applock.infix");
@@ -299,7 +299,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A14_ForgotAppLockSignsOut()
+    public void ForgotAppLockSignsOut()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -315,7 +315,7 @@ public class ShellTests
     [InlineData("call AppLock.SetupAppLock", "Please enter password")]
     [InlineData("set AppLock.cp_CurrentPasswordInput 1111|call AppLock.ChangeAppLock", "current password is incorrect")]
     [InlineData("set AppLock.cp_CurrentPasswordInput 1111|call AppLock.RemoveAppLock", "Current password is incorrect")]
-    public void A14_AppLockMistakesAreRefused(string commands, string toast)
+    public void AppLockMistakesAreRefused(string commands, string toast)
     {
         using var app = new App();
         string lockFile = Path.Combine(app.PersistentData, "applock.infix");
@@ -328,7 +328,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A15_RoleIsSavedWithItsPermissions()
+    public void RoleIsSavedWithItsPermissions()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -340,7 +340,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A16_UserPermissionsAreShownAndChanged()
+    public void UserPermissionsAreShownAndChanged()
     {
         using var app = new App();
         app.SignedInWithBusiness();
@@ -365,7 +365,7 @@ public class ShellTests
     }
 
     [Fact]
-    public void A17_UpdaterExtractsTheReleaseIntoTheInstallFolder()
+    public void UpdaterExtractsTheReleaseIntoTheInstallFolder()
     {
         using var app = new App();
         PublishRelease("1.2.0");
