@@ -575,18 +575,10 @@ public partial class PrintingManager : MonoBehaviour
                     expiryCell.Border = PdfPCell.RIGHT_BORDER;
                     MiddleSheet.AddCell(expiryCell);
                 }
-                else if (data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
-                {
-                    PdfPCell expiryCell = new PdfPCell(GetFinalPhrase(data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate, 8f, false, leftTop1Color));
-                    expiryCell.PaddingTop = yOffsetForData;
-                    expiryCell.HorizontalAlignment = Element.ALIGN_CENTER;
-                    expiryCell.VerticalAlignment = Element.ALIGN_CENTER;
-                    expiryCell.Border = PdfPCell.RIGHT_BORDER;
-                    MiddleSheet.AddCell(expiryCell);
-                }
                 else
                 {
-                    PdfPCell expiryCell = new PdfPCell(GetFinalPhrase("-", 8f, false, leftTop1Color));
+                    string batchExpiry = data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId) ? data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate : "-";
+                    PdfPCell expiryCell = new PdfPCell(GetFinalPhrase(batchExpiry, 8f, false, leftTop1Color));
                     expiryCell.PaddingTop = yOffsetForData;
                     expiryCell.HorizontalAlignment = Element.ALIGN_CENTER;
                     expiryCell.VerticalAlignment = Element.ALIGN_CENTER;

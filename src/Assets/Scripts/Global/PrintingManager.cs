@@ -522,18 +522,10 @@ public partial class PrintingManager : MonoBehaviour
                     cellItemsExpiry.Border = Rectangle.NO_BORDER;
                     itemsTable.AddCell(cellItemsExpiry);
                 }
-                else if (data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
-                {
-                    PdfPCell cellItemsExpiry = new PdfPCell(new Phrase(data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate, normalSmallText));
-                    cellItemsExpiry.PaddingTop = paddingTop;
-                    cellItemsExpiry.HorizontalAlignment = Element.ALIGN_CENTER;
-                    cellItemsExpiry.VerticalAlignment = Element.ALIGN_CENTER;
-                    cellItemsExpiry.Border = Rectangle.NO_BORDER;
-                    itemsTable.AddCell(cellItemsExpiry);
-                }
                 else
                 {
-                    PdfPCell cellItemsExpiry = new PdfPCell(new Phrase("-", normalSmallText));
+                    string batchExpiry = data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId) ? data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate : "-";
+                    PdfPCell cellItemsExpiry = new PdfPCell(new Phrase(batchExpiry, normalSmallText));
                     cellItemsExpiry.PaddingTop = paddingTop;
                     cellItemsExpiry.HorizontalAlignment = Element.ALIGN_CENTER;
                     cellItemsExpiry.VerticalAlignment = Element.ALIGN_CENTER;

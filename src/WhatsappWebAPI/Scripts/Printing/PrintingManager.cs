@@ -563,18 +563,10 @@ public partial class PrintingManager : MonoBehaviour
                     productTable.AddCell(expiryDate);
                     
                 }
-                else if(data.billItems[i].product.batches == null || !data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId))
-                {
-                    PdfPCell expiryDate = new PdfPCell(GetFinalPhrase("-", 8, false, primary));
-                    expiryDate.PaddingTop = paddingtop;
-                    expiryDate.HorizontalAlignment = PdfPCell.ALIGN_CENTER;
-                    expiryDate.VerticalAlignment = PdfPCell.ALIGN_CENTER;
-                    expiryDate.Border = Rectangle.RIGHT_BORDER;
-                    productTable.AddCell(expiryDate);
-                }
                 else
                 {                   
-                    PdfPCell expiryDate = new PdfPCell(GetFinalPhrase(data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate, 8, false, primary));
+                    string batchExpiry = data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId) ? data.billItems[i].product.batches[data.billItems[i].batchId].expiryDate : "-";
+                    PdfPCell expiryDate = new PdfPCell(GetFinalPhrase(batchExpiry, 8, false, primary));
                     expiryDate.PaddingTop = paddingtop;
                     expiryDate.HorizontalAlignment = PdfPCell.ALIGN_CENTER;
                     expiryDate.VerticalAlignment = PdfPCell.ALIGN_CENTER;
