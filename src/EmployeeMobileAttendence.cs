@@ -126,7 +126,6 @@ public class EmployeeMobileAttendence : MonoBehaviour
                                     AttendenceDropdown.RefreshShownValue();
                                     AttendenceDropdown.interactable = true;
                                 }
-                                AttendenceDropdown.onValueChanged.AddListener(ChangeAttendence);
                                 break;
                             }
                         }
@@ -143,6 +142,7 @@ public class EmployeeMobileAttendence : MonoBehaviour
                 }
             }
         }
+        AttendenceDropdown.onValueChanged.AddListener(ChangeAttendence);
    }
 
     public void ChangeDate()
@@ -199,10 +199,10 @@ public class EmployeeMobileAttendence : MonoBehaviour
                     AttendenceDropdown.interactable = true;
                 }
 
-                AttendenceDropdown.onValueChanged.AddListener(ChangeAttendence);
                 break;
             }
         }
+        AttendenceDropdown.onValueChanged.AddListener(ChangeAttendence);
     }
 
     public void AttendenceOntheBasisofCalender()

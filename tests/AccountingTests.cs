@@ -293,6 +293,8 @@ public class AccountingTests
         Expense(app, "Milk", "Milk", "30", "Cash"); // yesterday: cash starts today at -30
         Assert.Equal($"{DateTime.Today.Day}/{DateTime.Today.Month}", app.Show("ContraVoucher.TransferDateInput.day") + "/" + app.Show("ContraVoucher.TransferDateInput.month"));  // its own date
         app.Run("set ExpenseManager.dateSelect.calender.year " + DateTime.Today.Year, "set ExpenseManager.dateSelect.calender.month " + DateTime.Today.Month, "set ExpenseManager.dateSelect.calender.date " + DateTime.Today.Day);
+        app.Run("call ExpenseManager.dateSelect.SelectDate", "call ExpenseManager.dateSelect.calender.nextMonth", "frames 2"); // browsing months picks no date
+        Assert.Equal(DateTime.Today.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture), app.Show("ExpenseManager.dateSelect.DateDisplay"));
         Expense(app, "Raju", "Rent", "1200", "0");
         Expense(app, "Chai", "Tea", "50", "Cash");
         Expense(app, "Sharma", "Stationery", "300", "0");
@@ -365,6 +367,8 @@ public class AccountingTests
         Assert.Equal("365 days", app.Show("LoanShowPage.LoanTenureShow"));
         Assert.Equal(interest.ToString("#,##0.##"), Amount(app, "LoanShowPage.InterestShow"));
         Assert.Equal((principal + interest).ToString("#,##0.##"), Amount(app, "LoanShowPage.RepaymentAmountShow"));
+        var first = given.AddMonths(1);
+        Assert.StartsWith($"{first.Day}/{first.Month}/{first.Year} ", app.Show("LoanShowPage.NextRepaymentDateShow")); // the first repayment is a month after the loan
 
         app.Run("call LoanShowPage.OpenRepaymentPage", "set LoanShowPage.PenaltyInput 100", "set LoanShowPage.BankAccountsList Cash",
             "set LoanShowPage.ReceiversNameInput Owner", "frames 1", "call LoanShowPage.SaveRepayment");

@@ -109,7 +109,15 @@ public class HrTests
     {
         var (app, s) = EarlierEmployees();
         using var _ = app;
-        app.Run("call AddEmployee.ReadEmployeeDataMobile", "call DateSettings.PrevDate", "call DateSettings.NextDate");
+        int ravi = 0, other = Today.Day == 1 ? 2 : 1;
+        Put(s + $"EmployeeData/9876543210/Attendence/{Today.Year}/{Month}", new Dictionary<string, string> { [Day(other)] = "A" });
+        app.Run("call AddEmployee.ReadEmployeeDataMobile");
+        while (app.Show($"EmployeeMobileAttendence[{ravi}].Employeename") != "Ravi Kumar") ravi++;
+        // Ravi's month holds another day only: a change of today's is sent too, before and after the date moves
+        app.Run($"set EmployeeMobileAttendence[{ravi}].AttendenceDropdown OFF", "call AddEmployee.SendAttendenceMobile");
+        Assert.Equal("OFF", (string)app.Db(s + $"EmployeeData/9876543210/Attendence/{Today.Year}/{Month}/{Day(Today.Day)}"));
+        app.Run("call DateSettings.PrevDate", "call DateSettings.NextDate", $"set EmployeeMobileAttendence[{ravi}].AttendenceDropdown PL", "call AddEmployee.SendAttendenceMobile");
+        Assert.Equal("PL", (string)app.Db(s + $"EmployeeData/9876543210/Attendence/{Today.Year}/{Month}/{Day(Today.Day)}"));
         Assert.Equal("Mohan Lal", app.Show("EmployeeMobileAttendence[1].Employeename"));
         Assert.Equal("1 P", app.Show("EmployeeMobileAttendence[1].AttendenceDropdown"));
         Assert.Equal("1 P", app.Show("EmployeeMobileAttendence[2].AttendenceDropdown")); // Sita: this year created
@@ -173,7 +181,12 @@ public class HrTests
         app.Run("call AddEmployee.GetEmployeeData");
         AddEmployee(app, "Ravi Kumar", "9876543210");
         AddEmployee(app, "Anil Tailor", "9000000001", "Job Based");
+        app.Run("set AddEmployee.FromTime 9:00 am", "set AddEmployee.ToTime 6:00 pm");
+        AddEmployee(app, "Hari Das", "9000000003", "Hourly");
         app.Run("call AddEmployee.GetEmployeeData", "call AddEmployee.GetEmployeeData");
+        int hari = 0;
+        while (app.Show($"AttendenceCard[{hari}].Employeename") != "Hari Das") hari++;
+        Assert.Equal("139500", app.Show($"AttendenceCard[{hari}].UnitSalary")); // an hourly rate of 15500 over the 9 hours from 9 am to 6 pm
         string list = app.Show("AddEmployee.EmployeeProfileChildHolder"), cards = app.Show("AddEmployee.childholder");
         Assert.Contains("Ravi Kumar", list);
         Assert.Contains("9000000001", list);

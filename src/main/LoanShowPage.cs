@@ -251,14 +251,7 @@ public class LoanShowPage : MonoBehaviour
             remainingPrincipal = data.loanAmount;
             if (data.repaymentInterval == 0)
             {
-                if (data.loanMonth == DateTime.Now.Month)
-                {
-                    if(data.loanYear == DateTime.Now.Year)
-                    {
-                        nextRepaymentDate = nextRepaymentDate.AddMonths(1);
-                    }
-                        
-                }
+                nextRepaymentDate = nextRepaymentDate.AddMonths(1);
             }
 
             if (data.repaymentInterval == 1)

@@ -210,7 +210,7 @@ public partial class PrintingManager : MonoBehaviour
                     PdfPCell cell22 = new PdfPCell(new Phrase(data.billItems[i].productName, contentFont1));
                     cell22.Border = 4;
                     table1.AddCell(cell22);
-                    PdfPCell cell23 = new PdfPCell(new Phrase(data.billItems[i].brandName, contentFont1));
+                    PdfPCell cell23 = new PdfPCell(new Phrase(data.billItems[i].HSNCode, contentFont1));
                     cell23.Border = 4;
                     table1.AddCell(cell23);
 

@@ -290,7 +290,7 @@ public partial class PrintingManager : MonoBehaviour
                     itemQuantityCell.Border = PdfPCell.LEFT_BORDER;
                     billTable.AddCell(itemQuantityCell);
 
-                    PdfPCell itemHSNCell = new PdfPCell(new Phrase(data.billItems[i].HSNCode.ToString(), customItemNameFont));
+                    PdfPCell itemHSNCell = new PdfPCell(new Phrase(data.billItems[i].product.batches != null && data.billItems[i].product.batches.ContainsKey(data.billItems[i].batchId) ? data.billItems[i].product.batches[data.billItems[i].batchId].batchName : "-", customItemNameFont));
                     itemHSNCell.Border = PdfPCell.LEFT_BORDER;
                     billTable.AddCell(itemHSNCell);
                     PdfPCell itemExpCell = new PdfPCell(new Phrase(formatExpiryDate(data.billItems[i].product.ExpiryDate), customItemNameFont));

@@ -61,6 +61,8 @@ public class CalenderInput : MonoBehaviour
             DateDisplay.text = placeholder;
         }
 
+        if (calender.gameObject.activeSelf) return; // months stepped through while it is open are no date picked
+
         day = calender.date;
         month = calender.month;
         year = calender.year;

@@ -65,7 +65,7 @@ public class AttendenceCard : MonoBehaviour
         }
         if (employeedetails.SalaryType == "Hourly")
         {
-            UnitSalary = Salary / DateTime.DaysInMonth(DateTime.ParseExact(YearDropdown.options[YearDropdown.value].text, "yyyy", CultureInfo.InvariantCulture).Year, DateTime.ParseExact(MonthDropdown.options[MonthDropdown.value].text.Substring(IndexInMonth), "MMMM", CultureInfo.InvariantCulture).Month);
+            UnitSalary = Salary * (float)(((DateTime.Parse(employeedetails.ToTime, CultureInfo.InvariantCulture) - DateTime.Parse(employeedetails.FromTime, CultureInfo.InvariantCulture)).TotalHours + 24) % 24); // the rate times the hours from FromTime to ToTime
         }
 
         if (employeedetails.Attendence != null)
@@ -234,7 +234,7 @@ public class AttendenceCard : MonoBehaviour
         }
         if (employeedetails.SalaryType == "Hourly")
         {
-            UnitSalary = Salary / DateTime.DaysInMonth(DateTime.ParseExact(YearDropdown.options[YearDropdown.value].text, "yyyy", CultureInfo.InvariantCulture).Year, DateTime.ParseExact(MonthDropdown.options[MonthDropdown.value].text.Substring(IndexInMonth), "MMMM", CultureInfo.InvariantCulture).Month);
+            UnitSalary = Salary * (float)(((DateTime.Parse(employeedetails.ToTime, CultureInfo.InvariantCulture) - DateTime.Parse(employeedetails.FromTime, CultureInfo.InvariantCulture)).TotalHours + 24) % 24); // the rate times the hours from FromTime to ToTime
         }
 
 

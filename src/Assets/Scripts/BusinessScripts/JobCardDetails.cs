@@ -99,7 +99,7 @@ public class JobCardDetails : MonoBehaviour
 
         JobUIData.Instance.imageindex = 0;
 
-        JobUIData.Instance.ImageDetails.Clear();
+        JobUIData.Instance.ImageDetails = new Dictionary<string, string>();
 
         JobUIData.Instance.Images.Clear();
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
@@ -83,7 +84,7 @@ public class EditProduct : MonoBehaviour
 			{
 				productUsage.batch = "0";
 			}
-			productUsage.Quantity = -(float.Parse(InputField.text));
+			productUsage.Quantity = -(float.Parse(InputField.text, CultureInfo.InvariantCulture));
 			productUsage.id = ApplicationManager.instance.GetCurrentTimeStamp();
 			productUsage.usageType = "EditStock";
 			string jsondata = JsonConvert.SerializeObject(productUsage);
@@ -110,7 +111,7 @@ public class EditProduct : MonoBehaviour
 			{
 				productUsage.batch = "0";
 			}
-			productUsage.Quantity = (float.Parse(InputField.text));
+			productUsage.Quantity = (float.Parse(InputField.text, CultureInfo.InvariantCulture));
 			productUsage.id = ApplicationManager.instance.GetCurrentTimeStamp();
 			productUsage.usageType = "EditStock";
 			string jsondata = JsonConvert.SerializeObject(productUsage);
@@ -138,7 +139,7 @@ public class EditProduct : MonoBehaviour
 			{
 				productUsage.batch = "0";
 			}
-			productUsage.Quantity = (float.Parse(InputField.text));
+			productUsage.Quantity = (float.Parse(InputField.text, CultureInfo.InvariantCulture));
 			productUsage.id = ApplicationManager.instance.GetCurrentTimeStamp();
 			productUsage.usageType = "MissingStock";
 			string jsondata = JsonConvert.SerializeObject(productUsage);
@@ -167,7 +168,7 @@ public class EditProduct : MonoBehaviour
 			{
 				productUsage.batch = "0";
 			}
-			productUsage.Quantity = (float.Parse(InputField.text));
+			productUsage.Quantity = (float.Parse(InputField.text, CultureInfo.InvariantCulture));
 			productUsage.id = ApplicationManager.instance.GetCurrentTimeStamp();
 			productUsage.usageType = "DamagedStock";
 			string jsondata = JsonConvert.SerializeObject(productUsage);
